@@ -1,0 +1,6 @@
+namespace CalvaRia.Bel
+{
+    public partial class LightTaskHelper //任务分配类
+    {
+    }
+}

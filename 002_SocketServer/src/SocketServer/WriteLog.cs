@@ -1,0 +1,43 @@
+namespace SocketServer {
+    using System;
+    using System.IO;
+    using System.Windows.Forms;
+
+    public class WriteLog {
+        /// <summary>
+        /// Returns at once; the append runs on a thread-pool thread and any failure is swallowed,
+        /// so nothing reports a lost message.
+        /// </summary>
+        public static void Write(string msg, string logFile) {
+            Action LogMsg = () => {
+
+                try {
+                    // Relative to the current working directory, which can differ from the
+                    // executable's folder.
+                    var basePath = Environment.CurrentDirectory.ToString() + @"\Log\";
+                    if (!Directory.Exists(basePath)) {
+                        Directory.CreateDirectory(basePath);
+                    }
+                    // logFile is a bare name; "server" becomes Log\server.log.
+                    logFile = basePath + logFile + ".log";
+                    // A new file gets a header line before its first entry.
+                    if (!File.Exists(logFile)) {
+                        FileStream fsn = new FileStream(logFile, FileMode.CreateNew);
+                        fsn.Close();
+                        using (StreamWriter writer = File.AppendText(logFile)) {
+                            writer.WriteLine("电子标签控制服务端");
+                        }
+                    }
+                    using (StreamWriter writer = File.AppendText(logFile)) {
+                        writer.WriteLine(DateTime.Now.ToString() + "\t\t" + msg);
+                    }
+                } catch {
+
+                }
+            };
+            // Calls run independently, so two writes to one file may interleave or collide; a
+            // collision drops the message silently.
+            LogMsg.BeginInvoke(null, null);
+        }
+    }
+}
