@@ -12,6 +12,8 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using GarbeLia.MDIFrom;
 using RegServerControl;
+using LEDControlDao;
+using SocketServer;
 
 namespace GarbeLia
 {
@@ -30,7 +32,7 @@ namespace GarbeLia
         private string secondKey = "<SECOND_DES_KEY>";
         private static List<NewOrOld> NewOrOld = new List<NewOrOld>();
         private static Dictionary<string, string> keyOldNew = new Dictionary<string, string>();
-        private string sendIP = "203.0.113.10";
+        private string sendIP = ini.ReadValue("系统设置", "注册服务器IP", "203.0.113.10");
         private static string publicKey = @"BgIAAACkAABSU0ExAAQAAAEAAQBJUmCqiSSIqpTq3Os26mHV7AyvWC53lH8D0XdVthKSYU3ex48v7WtiCIXPGZk60JPtWQlWsF5AocOiBUi/eLsLBCTDhZeAIVIx1EUrRVEYkCZHLi06704XL8O+hUefpWRW5GxL4zRuJo7TyfhDH/oKk9ngBSd3MG+K+orL3PV5wQ==";
         private string firstRegDate = "";
         private static int sendInterval = 2 * 7;
@@ -315,7 +317,7 @@ namespace GarbeLia
                         dataInfos.ForEach(delegate (DataInfo d)
                         {
                             NewOrOld.Add(new NewOrOld() { Mkbh = d.Remark, NewOld = true });
-                            keyOldNew.Add(d.Mkbh, secondKey);
+                            keyOldNew.Add(d.Remark, secondKey);
                         });
                     }
                     catch (Exception err)

@@ -8,7 +8,7 @@ namespace SocketServer {
         /// Returns at once; the append runs on a thread-pool thread and any failure is swallowed,
         /// so nothing reports a lost message.
         /// </summary>
-        public static void Write(string msg, string logFile) {
+        public static void Write(string msg, string logFile = "server") {
             Action LogMsg = () => {
 
                 try {
