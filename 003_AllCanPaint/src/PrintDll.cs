@@ -15,12 +15,6 @@ using System.Web.UI;
 using System.Windows.Forms;
 using AllCanPaint.Code;
 using AllCanPaint.Uc;
-using FastReport;
-using FastReport.Data;
-using FastReport.Design;
-using FastReport.Design.StandardDesigner;
-using FastReport.Import.Xml;
-using FastReport.Preview;
 using MessageBoxShowSpace;
 using SqlRun;
 using WMS;
@@ -138,7 +132,6 @@ namespace AllCanPaint
                         // ChargePrint advances nowRowIndex and groupValue while building pages.
                         // These are reset after it so that the print handlers start from page 0 of
                         // a clean state.
-                        model.nowCs = 0;
                         model.nowRowIndex = 0;
                         model.yeMa = 0;
                         model.groupValue = "";
@@ -306,6 +299,7 @@ namespace AllCanPaint
                                     groupKey = model.groupKey
                                 };
                                 CdSource.Enqueue(m);
+                                Interlocked.Exchange(ref lockNum, 0);
                             }
                             else
                             {

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 
 namespace AllCanPaint
 {
@@ -22,5 +23,10 @@ namespace AllCanPaint
         void LocationUp();
         event Action<object> Delete;
         void DeleteHandles();
+        int Left { get; set; }
+        int Top { get; set; }
+        int Width { get; set; }
+        int Height { get; set; }
+        Rectangle Bounds { get; }
     }
 }

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using WMS;
 using WMS.Class;
-using WMS.UserCon;
 
 namespace SelectForms
 {
@@ -137,7 +136,7 @@ namespace SelectForms
                 txtShengccj.Width = colWidth - lblShengccj.Width - 10;
 
 
-                lblGuiGe.Location = new Point(colWidth * 3 + 3, 8);
+                lblGuiGe.Location = new Point(colWidth * 2 + 3, 8);
                 lblGuiGe.Width = colWidth / 3;
                 txtGuiGe.Location = new Point(lblGuiGe.Width + lblGuiGe.Location.X + 2, 3);
                 txtGuiGe.Width = colWidth - lblGuiGe.Width - 10;
@@ -146,14 +145,14 @@ namespace SelectForms
             }
             else
             {
-                // Vertical layout needs at least 90 pixels, giving three rows of Height/3. At 90
-                // the rows start at y = 3, 33 and 63, and labels sit 5 pixels lower to line up
+                // Vertical layout needs at least 120 pixels, giving four rows of Height/4. At 120
+                // the rows start at y = 3, 33, 63 and 93, and labels sit 5 pixels lower to line up
                 // with the textbox text.
-                if (Height < 90)
+                if (Height < 120)
                 {
-                    Height = 90;
+                    Height = 120;
                 }
-                colWidth = Height / 3;
+                colWidth = Height / 4;
                 lblGoodsCode.Location = new Point(3, 8);
                 // In vertical layout, labels take a third of the full width and textboxes take the
                 // rest minus 10.
@@ -173,7 +172,7 @@ namespace SelectForms
                 txtShengccj.Width = Width - lblShengccj.Width - 10;
 
 
-                lblGuiGe.Location = new Point(3, colWidth * 2 + 8);
+                lblGuiGe.Location = new Point(3, colWidth * 3 + 8);
                 lblGuiGe.Width = Width / 3;
                 txtGuiGe.Location = new Point(lblShengccj.Width + 5, colWidth * 2 + 3);
                 txtGuiGe.Width = Width - lblShengccj.Width - 10;

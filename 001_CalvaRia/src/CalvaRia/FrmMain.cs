@@ -364,6 +364,7 @@ namespace CalvaRia
             ltHelper.GetTaskType = frmworkstyle.TaskType;
             ltHelper.ShowPihao = frmworkstyle.ShowPiHao;
             ltHelper.taskInterval = frmworkstyle.TaskInterval;
+            ltHelper.LanZiType = frmworkstyle.LanZiType;
             ltHelper.FhtShowBs = frmworkstyle.FhtShowBs;
             ltHelper.RFID_On = frmworkstyle.RFIDOn;
             ltHelper.Last_FM = frmworkstyle.LastFm;
@@ -563,12 +564,14 @@ namespace CalvaRia
             }
             // A disabled start item means that mode was started by the user. It is started again
             // after each successful check, using the selected listen IP.
-            if (!tsmBzStart.Enabled)
+            if (!tsmBzStart.Enabled && this.isDPSRegister)
             {
                 ltHelper.StartDPS(tsCobIP.Text);
             }
-            if (!tsmJhStart.Enabled)
+            if (!tsmJhStart.Enabled && this.isJPSRegister)
             {
+                ltHelper.ctsJPS = new CancellationTokenSource();
+                ltHelper.tokenJPS = ltHelper.ctsJPS.Token;
                 ltHelper.StartJPS();
             }
             this.Text = "恒远拣货电子标签控制程序";

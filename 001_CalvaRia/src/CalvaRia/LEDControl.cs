@@ -428,7 +428,7 @@ namespace CalvaRia
         /// <param name="dot">需要顯示功能字符數值“0”表示數值顯示不帶小數點“6”表示最后兩位整數顯示小數點第一位</param>
         /// <param name="iStrInterval">標簽閃爍次數（1-30為閃爍次數，0表示點亮之后始終點亮沒有閃爍，-1表示閃爍由硬件設置決定）</param>
         /// <param name="iLEDColor">燈光是否閃爍（0-7為燈光顏色，12永久紅色，13永法绿色，14永久黃色，15永久白色）</param>
-        public void Tag_ShowData_One(int Gwid, int iNodeAddr, string CaseUnit, int sShowData, string Ldbs, short iStrInterval, byte iLEDColor, string dot)
+        public void Tag_ShowData_One(int Gwid, int iNodeAddr, string CaseUnit, int sShowData, string Ldbs, short iStrInterval = 0, byte iLEDColor = 1, string dot = "0")
         {
             try
             {
@@ -643,7 +643,7 @@ namespace CalvaRia
         /// Numeric display without an LED change. The iLEDColor and iLEDInterval parameters are not
         /// used.
         /// </summary>
-        public void AB_LB_DspNum(int Gwid, int iNodeAddr, int sShowData, string iDigitPoint, short iStrInterval, byte iLEDColor, byte iLEDInterval)
+        public void AB_LB_DspNum(int Gwid, int iNodeAddr, int sShowData, string iDigitPoint, short iStrInterval, byte iLEDColor, byte iLEDInterval = 0)
         {
             try
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using AblePick;
 
 namespace LEDControlDao
 {
@@ -599,8 +600,9 @@ namespace LEDControlDao
         /// <param name="iNodeAddr">小灯地址</param>
         /// <param name="rData">小灯地址UID</param>
         /// <returns></returns>
-        public int Tag_RcvDate(short iNodeAddr,ref  string rData, ref bool lampType)
+        public int Tag_RcvDate(short iNodeAddr,ref  string rData)
         {
+            bool lampType = false;
             return NewRcvMsg(iNodeAddr, ref rData, ref lampType);
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Drawing.Printing;
-using CSkin;
 using SelectForms;
 using System.Windows.Forms;
 using System.Data;

@@ -28,7 +28,7 @@ namespace CalvaRia.Bel
         {
             try
             {
-                bool bSetOk = FenveDexGlobalFun.SetEventWay(false);   //模式1：false,模式2：true
+                FenveDexGlobalFun.SetEventWay(false);   //模式1：false,模式2：true
                 bool bIsEventWay = FenveDexGlobalFun.GetEventWay();
             }
             catch (Exception)
@@ -203,9 +203,9 @@ namespace CalvaRia.Bel
         private void GetTYString(Byte[] arrByte, ref int bh, ref int addr, ref string bs)
         {
             addr = int.Parse(Encoding.ASCII.GetString(new Byte[] { arrByte[1], arrByte[2], arrByte[3], arrByte[4] }));
-            if (arrByte[7] > 29 && arrByte[7] < 40)
+            if (arrByte[7] > 47 && arrByte[7] < 58)
                 bh = int.Parse(((char)arrByte[7]).ToString());
-            if (arrByte[6] > 29 && arrByte[6] < 40)
+            if (arrByte[6] > 47 && arrByte[6] < 58)
                 bs = ((char)arrByte[6]).ToString();
         }
 

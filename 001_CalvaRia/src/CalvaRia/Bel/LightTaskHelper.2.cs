@@ -10,6 +10,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 
+using RegServerControl;
 namespace CalvaRia.Bel
 {
     public partial class LightTaskHelper

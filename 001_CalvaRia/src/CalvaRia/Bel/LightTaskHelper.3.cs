@@ -10,39 +10,17 @@ using CalvaRia.Model;
 using Newtonsoft.Json;
 using System.Threading;
 using SqlSugar;
+using RegServerControl;
 namespace CalvaRia.Bel
 {
     public partial class LightTaskHelper
     {
-        public int RwcsKjfs;
-        public CancellationToken tokenTotall;
-        public int FhtShowBs;
-        public int RFID_On;
-        public int Last_FM;
         #region 灭灯数据处理相关队列
-        private ConcurrentBag<LempContectTable> lempList = null;
-        private ConcurrentDictionary<string, ConcurrentBag<LempContectTable>> XiangDaoList = null;
-        private ConcurrentDictionary<string, LempMieData> LastFenZuLemp = null;
-        private ConcurrentQueue<LempMieData> MieDengDataQueue = null;
         #endregion
 
         #region 亮灯数据处理相关队列
-        private ConcurrentQueue<LempLiangData> LiangDengDataQueue = null;
-        private ConcurrentDictionary<string, ConcurrentQueue<LempLiangData>> DengWaitingDataQueue = null;
-        private ConcurrentQueue<Object> backDataQueue = null;
-        private ConcurrentQueue<LanZiData> SaoLanZiQueue = null;
-        private ConcurrentDictionary<string, LempContectData> GateLemp = null;
-        private ConcurrentDictionary<string, ConcurrentBag<LempContectTable>> FenOrderShine = null;
-        private ConcurrentDictionary<string, string> DzyNameList = null;
-        private int reciveLock = 0;
-        private bool hasOrderShine = false;
-        private bool hasLangDeng = false;
         #endregion
 
-        ConcurrentQueue<LempContectData> FhLzQueue = null;
-        ConcurrentDictionary<string, string> FHTLempList = null;
-        internal static LEDControl LED = null;
-        internal static FenveDexControl hsLed = null;
 
         /// <summary>
         /// 驱动-点亮数据队列
@@ -402,6 +380,11 @@ namespace CalvaRia.Bel
                         }
                         continue;
                     }
+                    else if (FHTLempList.ContainsKey(lemp.GatewayID.ToString() + lemp.NodeAddr.ToString()))
+                    {
+                        FhLzQueue.Enqueue(new LempContectData { GatewayID = curLemp.GatewayID, NodeAddr = curLemp.NodeAddr, State = 0, FenZu = curLemp.FenZu, Jwh = curLemp.Jwh });
+                        continue;
+                    }
                     else if (!OnlyOne.Intence.JPSFactory.ContainsKey(fenzu))
                     {
                         SetJPSTips("处理接收数据发生异常:分组“" + fenzu + "”不存在当前任务列表中");
@@ -418,11 +401,6 @@ namespace CalvaRia.Bel
                     {
                         var data = LightDataRecord.GateLempData[lemp.GatewayID.ToString() + lemp.NodeAddr.ToString()].Data;
                         ReLightLemp(data, lemp.GatewayID, lemp.NodeAddr, lemp.UID);
-                        continue;
-                    }
-                    else if (FHTLempList.ContainsKey(lemp.GatewayID.ToString() + lemp.NodeAddr.ToString()))
-                    {
-                        FhLzQueue.Enqueue(new LempContectData { GatewayID = curLemp.GatewayID, NodeAddr = curLemp.NodeAddr, State = 0, FenZu = curLemp.FenZu, Jwh = curLemp.Jwh });
                         continue;
                     }
                     if (RFID_On == 1)

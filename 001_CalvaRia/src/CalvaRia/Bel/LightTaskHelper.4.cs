@@ -16,17 +16,8 @@ namespace CalvaRia.Bel
     public partial class LightTaskHelper
     {
 
-        public CancellationToken tokenJPS;
-        private readonly System.Collections.Generic.List<TaskDataModel> taskHz;
 
         #region 点灯处理
-        private ConcurrentBag<LempContectTable> lempList;
-        private ConcurrentQueue<LempLiangData> LiangDengDataQueue;
-        private ConcurrentQueue<object> backDataQueue;
-        private ConcurrentQueue<LanZiData> SaoLanZiQueue;
-        public int GetTaskType;//0跳过处理篮子，1按boss单处理，2按单处理(先到先分机制)
-        private ConcurrentDictionary<string, ConcurrentBag<LempContectTable>> FenOrderShine;
-        private bool hasOrderShine;
 
         /// <summary>
         /// Worker loop for scanned baskets, one queued scan per pass, until tokenJPS is cancelled.

@@ -15,7 +15,9 @@ using Newtonsoft.Json;
 using System.Net.Sockets;
 using De = System.Collections.Concurrent.ConcurrentDictionary<string, CalvaRia.Model.LempContectData>;
 using Ca = System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.LempLiangData>;
+#if WCS
 using WCS;
+#endif
 using System.Text;
 using det3 = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.LempLiangData>>;
 using qb = System.Collections.Concurrent.ConcurrentQueue<object>;
@@ -39,16 +41,10 @@ namespace CalvaRia.Bel
         /// </summary>
         private System.Threading.Timer tiGetTaskFromSql;
         private System.Threading.Timer tiCheckTaskNoUpdate;
-        private System.Threading.Thread thLiangDeng;
-        private System.Threading.Timer tiReciveMsg;
         private System.Threading.Thread thTaskQueue;
         private System.Threading.Thread thLempLight;
-        private System.Threading.Thread thChuLiJieGuo;
         private System.Threading.Thread thChuLiLanZi;
         private System.Threading.Thread thChuLiData;
-        private System.Threading.Thread thChuLiFh;
-        private System.Threading.Thread svrThread;
-        private Socket serverSocket;
         #endregion
 
         public void SetJPSTips(string str)
@@ -607,6 +603,7 @@ namespace CalvaRia.Bel
             if (Interlocked.Exchange(ref sqlLock, 1) == 1)
                 return;
 
+#if WCS
             Task.Factory.StartNew(() =>
             {
                 SetJPSTips($"开始拉取分拣任务数据,取数时间间隔为{taskInterval}s");
@@ -708,6 +705,9 @@ namespace CalvaRia.Bel
                     Interlocked.Exchange(ref sqlLock, 0);
                 }
             });
+#else
+            Task.Factory.StartNew(ay);
+#endif
 
 
         }
@@ -736,8 +736,7 @@ namespace CalvaRia.Bel
                         #region 当前执行队列中还有任务的时候不能取新内容
                         if (OnlyOne.Intence.JPSFactory.ContainsKey(key))
                         {
-                            if (OnlyOne.Intence.JPSFactory[key].TaskState == EFzTState.over ||
-                            OnlyOne.Intence.JPSFactory[key].TaskState == EFzTState.wcs_delete_add_gd)
+                            if (OnlyOne.Intence.JPSFactory[key].TaskState == EFzTState.over)
                             {
                                 FenZuTask fenzutask;
                                 // taskFactory holds a queue for every group in fenzuConCurrent,

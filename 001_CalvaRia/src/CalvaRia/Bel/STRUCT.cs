@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace CalvaRia.Bel
 {
-    enum EBqCj//扫码的工厂枚举
+    public enum EBqCj//扫码的工厂枚举
     {
         ShangShang = 0,
         FenveDex
