@@ -136,7 +136,7 @@ namespace SelectForms
                 txtShengccj.Width = colWidth - lblShengccj.Width - 10;
 
 
-                lblGuiGe.Location = new Point(colWidth * 2 + 3, 8);
+                lblGuiGe.Location = new Point(colWidth * 3 + 3, 8);
                 lblGuiGe.Width = colWidth / 3;
                 txtGuiGe.Location = new Point(lblGuiGe.Width + lblGuiGe.Location.X + 2, 3);
                 txtGuiGe.Width = colWidth - lblGuiGe.Width - 10;
@@ -174,7 +174,7 @@ namespace SelectForms
 
                 lblGuiGe.Location = new Point(3, colWidth * 3 + 8);
                 lblGuiGe.Width = Width / 3;
-                txtGuiGe.Location = new Point(lblShengccj.Width + 5, colWidth * 2 + 3);
+                txtGuiGe.Location = new Point(lblShengccj.Width + 5, colWidth * 3 + 3);
                 txtGuiGe.Width = Width - lblShengccj.Width - 10;
             }
         }

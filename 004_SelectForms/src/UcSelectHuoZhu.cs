@@ -183,6 +183,8 @@ namespace SelectForms
         {
             txtMain.Text = "";
             txtMain.Tag = null;
+            txtHuoZhu.Text = "";
+            txtHuoZhu.Tag = null;
         }
 
         /// <summary>

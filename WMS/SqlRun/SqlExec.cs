@@ -65,7 +65,7 @@ namespace SqlRun
                 if (type == CommandType.StoredProcedure)
                 {
                     foreach (var name in DeclaredParameters(con, sql))
-                        if (false && given.Add(name))
+                        if (given.Add(name))
                             cmd.Parameters.AddWithValue(name, DBNull.Value);
                 }
                 var dt = new DataTable();

@@ -34,7 +34,9 @@ namespace CalvaRia.Tests
             LightTaskHelper.GatewayState[1] = 7;
             while (QueTips.Tips.TryDequeue(out _)) { }
             Tips.Clear();
-            return new LightTaskHelper();
+            var lt = new LightTaskHelper();
+            lt.GatewayIDs.Add(1); // as FrmMain reads IPINDEX
+            return lt;
         }
 
         /// <summary>StartJPS as FrmMain's 拣货任务执行 calls it after the registration check: with a fresh JPS token.</summary>

@@ -53,5 +53,126 @@ namespace CalvaRia.Tests
             Assert.Null(Cal.Get(lt, "thLempLight"));
             Assert.True(Cal.Tip("服务已停止"));
         }
+
+        static int Count(string text) => Cal.Log().Count(l => l.Contains(text));
+
+        [Fact]
+        public void BasketMode1_ScanStartsOrder_BusyZoneShowsE_MasterCodeAndRestartRelight()
+        {
+            var lt = Cal.NewHelper();
+            lt.GetTaskType = 1;
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Cal.Until(() => ((System.Collections.IList)Cal.Get(lt, "taskHz")).Count == 1), "L"+238+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.Null(State("A"));                                   // cached, waits for its basket
+                Dapapi.Press(1, 6, data: "L001");
+                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived), "L"+503+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Shown(1, "C11  5") && Shown(5, "L001"), "L"+585+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Dapapi.Press(1, 6, data: "L002");
+                Assert.True(Shown(5, "EL001"), "L"+704+Cal.Dump()+string.Join("\n", Cal.Log()));                             // zone busy with basket L001
+
+                Dapapi.Press(1, 1);
+                Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcMx WHERE ID=1") == 2), "L"+847+Cal.Dump()+string.Join("\n", Cal.Log()));
+                int a1 = Count("(1,1,\"C11  5\""), a3 = Count("AB_3W_LB_DspNum(1,3,\"2\",\"1\",12,");
+                Dapapi.Press(1, 6, data: "caldetia66009393");               // master code: relight the open rows
+                Assert.True(Cal.Until(() => Count("AB_3W_LB_DspNum(1,3,\"2\",\"1\",12,") == a3 + 1), "L"+1190+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Cal.Tip("任务重送完成"), "L"+1292+Cal.Dump()+string.Join("\n", Cal.Log()));
+                lt.RestartJPS("A");                                          // within 3 s: ignored
+                Dapapi.Press(1, 3);
+                Assert.True(Shown(5, "1-5"), "L"+1476+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.Equal(a1, Count("(1,1,\"C11  5\""));
+                Assert.Single(Cal.Tips, t => t.Contains("任务重送完成"));
+
+                System.Threading.Thread.Sleep(3100);
+                int r = Count("AB_AHA_DspStr(1,5,\"1-5\"");
+                lt.RestartJPS("A");                                          // all rows done: review no. again
+                Assert.True(Cal.Until(() => Count("AB_AHA_DspStr(1,5,\"1-5\"") == r + 1), "L"+1876+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.Equal(EFzTState.OutLightActived, State("A"));
+            }
+            finally { Cal.Stop(lt); }
+        }
+
+        [Fact]
+        public void BasketMode2_ScanBindsBasket_HandbackWaitsForIt()
+        {
+            var lt = Cal.NewHelper();
+            lt.GetTaskType = 2;
+            lt.LanZiType = 1;                                                // basket written to both databases at the scan
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived));
+                Dapapi.Press(1, 6, data: "L777");
+                Assert.True(Cal.Until(() => Cal.Scalar("SELECT CONCAT(fhtbh,zcwbh,Job_No) FROM calvaria_task.caldetia_wms_jhlzh WHERE lzh='L777'")?.Equals("15J001") == true));
+                Assert.Equal(1L, Cal.Scalar("SELECT COUNT(*) FROM calvaria_label.JianHuoLanZiHao WHERE lzh='L777'"));
+            }
+            finally { Cal.Stop(lt); }
+
+            lt = Cal.NewHelper();
+            lt.GetTaskType = 2;                                              // LanZiType 0: copied at the write-back
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived));
+                Dapapi.Press(1, 1);
+                Dapapi.Press(1, 3);
+                Assert.True(Shown(5, "1-5"));
+                Dapapi.Press(1, 5);
+                Assert.True(Cal.Until(() => State("A") == EFzTState.OutLight));
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(EFzTState.OutLight, State("A"));                // waits for the basket
+                Dapapi.Press(1, 6, data: "L888");
+                Assert.True(Cal.Until(() => State("A") == EFzTState.over));
+                Assert.True(Cal.Until(() => (long)Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.caldetia_wms_jhlzh WHERE lzh='L888' AND Job_No='J001'") == 1));
+                Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_task.dzbq_hz WHERE ID=1") == 2));
+            }
+            finally { Cal.Stop(lt); }
+        }
+
+        [Fact]
+        public void Presses_EmptyBusyAndErrors_RelightRestartOrReport()
+        {
+            var lt = Cal.NewHelper();
+            lt.RwcsKjfs = 1;
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived) && Shown(1, "C11  5"));
+                int n = Count("(1,1,\"C11  5\"");
+                Dapapi.Press(1, 1, 37, 1);                                   // kp (empty press) on a pick label: relit
+                Assert.True(Cal.Until(() => Count("(1,1,\"C11  5\"") == n + 1));
+                Dapapi.Press(1, 1, 100, 1);                                  // fm (busy): relit
+                Assert.True(Cal.Until(() => Count("(1,1,\"C11  5\"") == n + 2));
+                Dapapi.Press(1, 1, data: "");                                // confirm without data: relit
+                Assert.True(Cal.Until(() => Count("(1,1,\"C11  5\"") == n + 3));
+                Dapapi.Press(1, 3, 13);                                      // kj (stuck key): reported, slot on the order display
+                Assert.True(Cal.Tip("卡键异常") && Shown(5, "A-03"));
+                Assert.Equal(1, Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcMx WHERE ID=1"));
+                Dapapi.Press(1, 5, 37, 1);                                   // kp on the order display with RwcsKjfs 1: restart
+                Assert.True(Cal.Tip("任务重送完成"));
+                Assert.True(Cal.Until(() => Count("(1,1,\"C11  5\"") == n + 4));
+            }
+            finally { Cal.Stop(lt); }
+        }
+
+        [Fact]
+        public void Rfid_UnknownCardRefused_KnownPickerWritten()
+        {
+            var lt = Cal.NewHelper();
+            lt.RFID_On = 1;
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived) && Shown(1, "C11  5"));
+                Assert.Contains(Cal.Log(), l => l.Contains("AB_TAG_RFID(1,"));
+                Dapapi.Press(1, 1, uid: "BAD1");
+                Assert.True(Cal.Tip("未记录的UID：BAD1"));
+                Assert.Equal(1, Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcMx WHERE ID=1"));
+                Dapapi.Press(1, 1, uid: "UID001");
+                Assert.True(Cal.Until(() => "张三".Equals(Cal.Scalar("SELECT PickupName FROM calvaria_label.BiaoQianHcMx WHERE ID=1 AND jkbs=2"))));
+            }
+            finally { Cal.Stop(lt); }
+        }
     }
 }

@@ -14,13 +14,19 @@ namespace SelectForms.Tests
     public class SelectFormsTests : IDisposable
     {
         readonly Form host = new Form();
+        readonly Modal unexpected = new Modal { Fallback = true };
 
         public SelectFormsTests()
         {
             PubVar.sqlstr = "Server=127.0.0.1;Port=3306;Database=selectforms;User ID=wms;Password=Wms#2026";
         }
 
-        public void Dispose() => host.Dispose();
+        public void Dispose()
+        {
+            unexpected.Dispose();
+            host.Dispose();
+            Assert.Empty(unexpected.Seen);
+        }
 
         T Show<T>(T c) where T : Control
         {

@@ -7,9 +7,12 @@ using System.Windows.Forms;
 namespace SelectForms.Tests
 {
     /// <summary>Answers the modal boxes that open while it lives: a picker gets the row holding the next value
-    /// (none: cancel), a message box is closed. Seen lists "caption:visible headers:rows" or the message.</summary>
+    /// (none: cancel), a message box is closed. Seen lists "caption:visible headers:rows" or the message.
+    /// A Fallback one answers only while no other Modal lives, so an unexpected box never blocks a test.</summary>
     sealed class Modal : IDisposable
     {
+        static int live;
+        public bool Fallback;
         readonly Timer timer = new Timer { Interval = 50 };
         readonly Queue<string> picks;
         readonly HashSet<Form> done = new HashSet<Form>();
@@ -18,8 +21,10 @@ namespace SelectForms.Tests
         public Modal(params string[] picks)
         {
             this.picks = new Queue<string>(picks);
+            live++;
             timer.Tick += (s, e) =>
             {
+                if (Fallback && live > 1) return;
                 foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && done.Add(f)).ToList())
                     Answer(f);
             };
@@ -48,7 +53,11 @@ namespace SelectForms.Tests
             Ui.All(f).OfType<Button>().First(b => b.Text == "确定").PerformClick();
         }
 
-        public void Dispose() => timer.Dispose();
+        public void Dispose()
+        {
+            timer.Dispose();
+            live--;
+        }
     }
 
     static class Ui
