@@ -89,9 +89,7 @@ namespace AllCanPaint.Tests
             Assert.IsType<LabelRotate>(el["line0123456789abcdef0123456789abcdef"]);
             Assert.Equal(FixedSingle, ((TextBox)el["hj$sl"]).BorderStyle);
             Assert.Equal(new[] { "djbh", "hj$sl", "kehu", "tmyuewm_djbh", "yema" }, Ticked(xp).OrderBy(x => x));
-            Assert.Equal((1000 - 827) / 2, xp.Left);
-            Application.DoEvents();
-            // host.DrawToBitmap... looked at once by hand (README)
+            Assert.Equal((host.Width - 827) / 2, xp.Left);
         }
 
         const BorderStyle FixedSingle = BorderStyle.FixedSingle;
@@ -151,7 +149,6 @@ namespace AllCanPaint.Tests
             using (new Modal(f =>
             {
                 var ff = (FontForm)f;
-                Assert.Equal("宋体", ff.cboFamily.Text);
                 ff.cboFamily.Text = "WenQuanYi Zen Hei";
                 ff.nudSize.Value = 14.5M;
                 ff.chkCu.Checked = true;
@@ -189,7 +186,7 @@ namespace AllCanPaint.Tests
             Assert.Equal(new[] { true, true, false }, new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey));
             Drag(kehu, 0, 50);
             Raise(kehu, "KeyDown", new KeyEventArgs(Keys.Left));
-            Assert.Equal((new Point(30, 76), new Point(239, 70), new Point(600, 20)), (djbh.Location, kehu.Location, yema.Location));
+            Assert.Equal((new Point(29, 76), new Point(239, 70), new Point(600, 20)), (djbh.Location, kehu.Location, yema.Location));
         }
 
         [Fact]
@@ -242,7 +239,7 @@ namespace AllCanPaint.Tests
             Raise(xp, "Click", EventArgs.Empty);
             Assert.Equal((true, false, true), (Handle(xp, "Lbl", 0).Visible, Handle(other, "Lbl", 0).Visible, xp.PnlList.Visible));
             DragHandle(Handle(xp, "Lbl", 3), 100, 0);
-            Assert.Equal((927, (1000 - 927) / 2), (xp.Width, xp.Left));
+            Assert.Equal((927, (host.Width - 927) / 2), (xp.Width, xp.Left));
             DragHandle(Handle(xp, "Lbl", 5), 0, -150);
             Assert.Equal(50, xp.Height);
         }

@@ -27,7 +27,7 @@ namespace AllCanPaint.Tests
                 try
                 {
                     foreach (var f in Application.OpenForms.Cast<Form>().ToList())
-                        if (f.Visible && f.IsHandleCreated && done.Add(f))
+                        if (f.Modal && f.Visible && f.IsHandleCreated && done.Add(f))
                             f.BeginInvoke((Action)(() =>
                             {
                                 lock (Seen)
