@@ -44,6 +44,16 @@ namespace AllCanPaint.Tests
             Application.DoEvents();
         }
 
+        /// <summary>Sends the control the WM_CONTEXTMENU of a right click, which opens its menu on it.</summary>
+        static ContextMenuStrip RightClick(Control c)
+        {
+            var p = c.PointToScreen(new Point(2, 2));
+            var args = new object[] { Message.Create(c.Handle, 0x7B, c.Handle, (IntPtr)(p.X | p.Y << 16)) };
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, args);
+            Application.DoEvents();
+            return c.ContextMenuStrip;
+        }
+
         static MouseEventArgs At(int x, int y) => new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
 
         static void Drag(Control c, int dx, int dy)
@@ -123,17 +133,13 @@ namespace AllCanPaint.Tests
             var el = Elements(xp);
             var pic = (PictureBoxRotate)el["tmyuewm_spbh"];
             Assert.True(pic.IsRotate);
-            xp.menuStrip.Show(pic, new Point(2, 2));
-            xp.menuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "旋转").PerformClick();
-            xp.menuStrip.Close();
+            RightClick(pic).Items.Cast<ToolStripItem>().Single(i => i.Text == "旋转").PerformClick();
             Assert.False(pic.IsRotate);
             Assert.Equal(new Size(160, 80), pic.Size);
             Assert.True(pic.Image.Width > pic.Image.Height);
 
             var txt = el["spmch"];
-            txt.ContextMenuStrip.Show(txt, new Point(2, 2));
-            txt.ContextMenuStrip.Items[0].PerformClick();
-            txt.ContextMenuStrip.Close();
+            RightClick(txt).Items[0].PerformClick();
             var keys = (TextBox)typeof(PictureBoxRotate).GetField("textbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pic);
             Raise(keys, "KeyDown", new KeyEventArgs(Keys.Delete));
             Raise(el["spbh"], "KeyDown", new KeyEventArgs(Keys.Delete));
@@ -185,7 +191,9 @@ namespace AllCanPaint.Tests
             Raise(xp, "MouseUp", At(300, 40));
             Assert.Equal(new[] { true, true, false }, new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey));
             Drag(kehu, 0, 50);
+            var dbg = string.Join(",", new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey));
             Raise(kehu, "KeyDown", new KeyEventArgs(Keys.Left));
+            Assert.Equal("", dbg + string.Join(",", new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey)) + djbh.Location);
             Assert.Equal((new Point(29, 76), new Point(239, 70), new Point(600, 20)), (djbh.Location, kehu.Location, yema.Location));
         }
 

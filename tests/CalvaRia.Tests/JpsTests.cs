@@ -24,6 +24,7 @@ namespace CalvaRia.Tests
             try
             {
                 Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived && State("B") == EFzTState.JPSActived && Line("AB_AHA_DspStr(1,5,") >= 0));
+                Assert.Equal("J001", OnlyOne.Intence.JPSFactory["A"].Job_No);                 // J003 waits in the zone's queue
                 int a1 = Line("AB_LB_DspStr(1,1,\"C11  5\""), a3 = Line("AB_3W_LB_DspNum(1,3,\"2\",\"1\",12,");
                 Assert.True(a1 >= 0 && a3 > a1, string.Join("\n", Cal.Log()));
                 Assert.True(Line("AB_LB_DspNum(1,7,") >= 0 && Line("AB_DIO_SetDO(1,8,1,1)") >= 0); // both lanes of zone A
@@ -37,7 +38,7 @@ namespace CalvaRia.Tests
                 Assert.True(Shown(5, "1-5"));                                                     // review-station no.
                 Assert.Equal(EFzTState.OutLightActived, State("A"));
                 Dapapi.Press(1, 5);                                                               // review press
-                Assert.True(Cal.Until(() => State("A") == EFzTState.over));
+                Assert.True(Cal.Until(() => OnlyOne.Intence.JPSFactory["A"].Job_No == "J003"));      // handed back; the zone takes its next order
                 Assert.True(Cal.Until(() => (long)Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE jwh IN ('A-01','A-03') AND jkbs=2") == 2));
                 Assert.Equal(5, Cal.Scalar("SELECT sjshl FROM calvaria_task.dzbq_mx WHERE ID=1"));
 
@@ -47,7 +48,7 @@ namespace CalvaRia.Tests
                 Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcHz WHERE ID=1") == 2));
                 Assert.Equal(2, Cal.Scalar("SELECT jkbs FROM calvaria_task.dzbq_hz WHERE ID=1"));
                 Assert.Equal(0L, Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE Job_No='J001' AND jkbs<>2"));
-                Assert.True(Cal.Until(() => !((System.Collections.IEnumerable)Cal.Get(lt, "taskHz")).Cast<object>().Any()));
+                Assert.True(Cal.Until(() => !((System.Collections.Generic.List<TaskDataModel>)Cal.Get(lt, "taskHz")).Any(t => t.Job_No == "J001")));
             }
             finally { Cal.Stop(lt); }
             Assert.Null(Cal.Get(lt, "thLempLight"));
@@ -64,30 +65,30 @@ namespace CalvaRia.Tests
             Cal.Start(lt);
             try
             {
-                Assert.True(Cal.Until(() => ((System.Collections.IList)Cal.Get(lt, "taskHz")).Count == 1), "L"+238+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Cal.Until(() => ((System.Collections.IList)Cal.Get(lt, "taskHz")).Count == 2));
                 Assert.Null(State("A"));                                   // cached, waits for its basket
                 Dapapi.Press(1, 6, data: "L001");
-                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived), "L"+503+Cal.Dump()+string.Join("\n", Cal.Log()));
-                Assert.True(Shown(1, "C11  5") && Shown(5, "L001"), "L"+585+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived));
+                Assert.True(Shown(1, "C11  5") && Line("AB_AHA_DspStr(1,5,\"L001\"") >= 0);   // basket no. on the order display
                 Dapapi.Press(1, 6, data: "L002");
-                Assert.True(Shown(5, "EL001"), "L"+704+Cal.Dump()+string.Join("\n", Cal.Log()));                             // zone busy with basket L001
+                Assert.True(Shown(5, "EL001"));                             // zone busy with basket L001
 
                 Dapapi.Press(1, 1);
-                Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcMx WHERE ID=1") == 2), "L"+847+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcMx WHERE ID=1") == 2));
                 int a1 = Count("(1,1,\"C11  5\""), a3 = Count("AB_3W_LB_DspNum(1,3,\"2\",\"1\",12,");
                 Dapapi.Press(1, 6, data: "caldetia66009393");               // master code: relight the open rows
-                Assert.True(Cal.Until(() => Count("AB_3W_LB_DspNum(1,3,\"2\",\"1\",12,") == a3 + 1), "L"+1190+Cal.Dump()+string.Join("\n", Cal.Log()));
-                Assert.True(Cal.Tip("任务重送完成"), "L"+1292+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Cal.Until(() => Count("AB_3W_LB_DspNum(1,3,\"2\",\"1\",12,") == a3 + 1));
+                Assert.True(Cal.Tip("任务重送完成"));
                 lt.RestartJPS("A");                                          // within 3 s: ignored
                 Dapapi.Press(1, 3);
-                Assert.True(Shown(5, "1-5"), "L"+1476+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Shown(5, "1-5"));
                 Assert.Equal(a1, Count("(1,1,\"C11  5\""));
                 Assert.Single(Cal.Tips, t => t.Contains("任务重送完成"));
 
                 System.Threading.Thread.Sleep(3100);
                 int r = Count("AB_AHA_DspStr(1,5,\"1-5\"");
                 lt.RestartJPS("A");                                          // all rows done: review no. again
-                Assert.True(Cal.Until(() => Count("AB_AHA_DspStr(1,5,\"1-5\"") == r + 1), "L"+1876+Cal.Dump()+string.Join("\n", Cal.Log()));
+                Assert.True(Cal.Until(() => Count("AB_AHA_DspStr(1,5,\"1-5\"") == r + 1));
                 Assert.Equal(EFzTState.OutLightActived, State("A"));
             }
             finally { Cal.Stop(lt); }
@@ -123,7 +124,7 @@ namespace CalvaRia.Tests
                 System.Threading.Thread.Sleep(500);
                 Assert.Equal(EFzTState.OutLight, State("A"));                // waits for the basket
                 Dapapi.Press(1, 6, data: "L888");
-                Assert.True(Cal.Until(() => State("A") == EFzTState.over));
+                Assert.True(Cal.Until(() => OnlyOne.Intence.JPSFactory["A"].Job_No == "J003"));      // handed back; the zone takes its next order
                 Assert.True(Cal.Until(() => (long)Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.caldetia_wms_jhlzh WHERE lzh='L888' AND Job_No='J001'") == 1));
                 Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_task.dzbq_hz WHERE ID=1") == 2));
             }
