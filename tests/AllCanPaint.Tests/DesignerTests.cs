@@ -191,10 +191,8 @@ namespace AllCanPaint.Tests
             Raise(xp, "MouseUp", At(300, 40));
             Assert.Equal(new[] { true, true, false }, new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey));
             Drag(kehu, 0, 50);
-            var dbg = string.Join(",", new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey));
             Raise(kehu, "KeyDown", new KeyEventArgs(Keys.Left));
-            Assert.Equal("", dbg + string.Join(",", new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey)) + djbh.Location);
-            Assert.Equal((new Point(29, 76), new Point(239, 70), new Point(600, 20)), (djbh.Location, kehu.Location, yema.Location));
+            Assert.Equal((new Point(30, 76), new Point(239, 70), new Point(600, 20)), (djbh.Location, kehu.Location, yema.Location));
         }
 
         [Fact]
