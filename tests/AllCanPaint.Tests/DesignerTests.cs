@@ -44,7 +44,8 @@ namespace AllCanPaint.Tests
             Application.DoEvents();
         }
 
-        /// <summary>Sends the control the WM_CONTEXTMENU of a right click, which opens its menu on it.</summary>
+        /// <summary>Sends the control the WM_CONTEXTMENU of a right click, which opens its menu on it. (On a TextBox,
+        /// Mono opens its own modal edit menu instead.)</summary>
         static ContextMenuStrip RightClick(Control c)
         {
             var p = c.PointToScreen(new Point(2, 2));
@@ -52,6 +53,18 @@ namespace AllCanPaint.Tests
             typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, args);
             Application.DoEvents();
             return c.ContextMenuStrip;
+        }
+
+        /// <summary>Presses or releases Ctrl on the X display (xdotool), as Control.ModifierKeys reads it there.</summary>
+        void CtrlKey(string action)
+        {
+            var p = host.PointToScreen(new Point(2, 2));
+            System.Diagnostics.Process.Start("xdotool", $"mousemove {p.X} {p.Y} {action} ctrl").WaitForExit();
+            for (var i = 0; i < 20 && (Control.ModifierKeys == Keys.Control) != (action == "keydown"); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+                Application.DoEvents();
+            }
         }
 
         static MouseEventArgs At(int x, int y) => new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
@@ -138,10 +151,8 @@ namespace AllCanPaint.Tests
             Assert.Equal(new Size(160, 80), pic.Size);
             Assert.True(pic.Image.Width > pic.Image.Height);
 
-            var txt = el["spmch"];
-            RightClick(txt).Items[0].PerformClick();
-            var keys = (TextBox)typeof(PictureBoxRotate).GetField("textbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pic);
-            Raise(keys, "KeyDown", new KeyEventArgs(Keys.Delete));
+            RightClick(pic).Items.Cast<ToolStripItem>().Single(i => i.Text == "删除").PerformClick();
+            Raise(el["spmch"], "KeyDown", new KeyEventArgs(Keys.Delete));
             Raise(el["spbh"], "KeyDown", new KeyEventArgs(Keys.Delete));
             Assert.Equal(new[] { "line0123456789abcdef0123456789abcdee" }, Elements(xp).Keys);
             Assert.Empty(Ticked(xp));
@@ -191,8 +202,16 @@ namespace AllCanPaint.Tests
             Raise(xp, "MouseUp", At(300, 40));
             Assert.Equal(new[] { true, true, false }, new[] { djbh, kehu, yema }.Select(c => ((RotateControl)c).IsCtrlKey));
             Drag(kehu, 0, 50);
+            Assert.Equal((new Point(31, 76), new Point(240, 70)), (djbh.Location, kehu.Location));
+            // Ctrl+click adds yema and takes djbh out; the next move takes yema along.
+            CtrlKey("keydown");
+            Raise(yema, "MouseDown", At(5, 5));
+            Raise(yema, "MouseUp", At(5, 5));
+            Raise(djbh, "MouseDown", At(5, 5));
+            Raise(djbh, "MouseUp", At(5, 5));
+            CtrlKey("keyup");
             Raise(kehu, "KeyDown", new KeyEventArgs(Keys.Left));
-            Assert.Equal((new Point(30, 76), new Point(239, 70), new Point(600, 20)), (djbh.Location, kehu.Location, yema.Location));
+            Assert.Equal((new Point(31, 76), new Point(239, 70), new Point(599, 20)), (djbh.Location, kehu.Location, yema.Location));
         }
 
         [Fact]

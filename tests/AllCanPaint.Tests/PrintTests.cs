@@ -110,6 +110,23 @@ namespace AllCanPaint.Tests
         }
 
         [Fact]
+        public void The_print_dialog_chooses_a_page_range()
+        {
+            var p = new PrintDll("T1");
+            p.SetDYCiShu("D001", 1, true);
+            string shown = null;
+            using (new Modal(f =>
+            {
+                var d = (FrmPrintDialog)f;
+                shown = d.PrintName;
+                d.FromNum = d.ToNum = 2;
+                ((Button)d.AcceptButton).PerformClick();
+            }))
+                Assert.Equal(1, Pdf.Pages(Pdf.Print(p.print).Single()));
+            Assert.Equal("PDF", shown);
+        }
+
+        [Fact]
         public void Preview_opens_the_preview_dialog()
         {
             using (var m = new Modal())
