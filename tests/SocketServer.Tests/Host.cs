@@ -30,6 +30,7 @@ namespace SocketServer.Tests
         public readonly Controller Ctrl;
         public FrmMain Form;
         readonly System.Threading.Timer closer;
+        readonly Thread ui;
 
         public Host()
         {
@@ -51,7 +52,7 @@ namespace SocketServer.Tests
             }, null, 200, 200);
             Ctrl = new Controller(CtrlPort);
             var ready = new ManualResetEventSlim();
-            var ui = new Thread(() =>
+            ui = new Thread(() =>
             {
                 Form = new FrmMain();
                 Set("ini", new IniReadorWrite(Path.Combine(Dir, "LedAPI.INI")));
@@ -141,7 +142,15 @@ namespace SocketServer.Tests
         {
             closer.Dispose();
             Ctrl.Dispose();
-            if (Form.IsHandleCreated) Ui(() => Call("tsButStop_Click", null, null));
+            if (!Form.IsHandleCreated) return;
+            Ui(() => Call("tsButStop_Click", null, null));
+            Ui(() => // ends the UI thread before the test domain unloads; FormClosed would call Environment.Exit
+            {
+                Form.FormClosing -= (FormClosingEventHandler)Delegate.CreateDelegate(typeof(FormClosingEventHandler), Form, "FrmMain_FormClosing");
+                Form.FormClosed -= (FormClosedEventHandler)Delegate.CreateDelegate(typeof(FormClosedEventHandler), Form, "FrmMain_FormClosed");
+                Form.Close();
+            });
+            ui.Join(5000);
         }
     }
 

@@ -127,9 +127,12 @@ namespace SocketServer.Tests
         [Fact]
         public void ClearButton_EmptiesLog()
         {
-            h.Ui(() => h.Call("AddRunningInfo", "x"));
-            h.Ui(() => h.Call("tsButClear_Click", null, EventArgs.Empty));
-            Assert.Equal(0, h.Ui(() => h.Ctl<ListBox>("lstRunningInfo").Items.Count));
+            Assert.Equal(0, h.Ui(() => // one UI turn: no other thread's log line can come between
+            {
+                h.Call("AddRunningInfo", "x");
+                h.Call("tsButClear_Click", null, EventArgs.Empty);
+                return h.Ctl<ListBox>("lstRunningInfo").Items.Count;
+            }));
         }
 
         [Fact]
