@@ -25,7 +25,7 @@ namespace SocketServer.Tests
     {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         public readonly int ServerPort = FreePort(), ClientPort = FreePort(), HttpPort = FreePort(), CtrlPort = FreePort();
-        public readonly string Dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "run");
+        public readonly string Dir = Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location), "run");
         public readonly ConcurrentQueue<string> Boxes = new ConcurrentQueue<string>();
         public readonly Controller Ctrl;
         public FrmMain Form;
