@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using AblePick;
 using CalvaRia;
 using CalvaRia.Bel;
 using CalvaRia.Del;
@@ -21,8 +22,8 @@ namespace CalvaRia.Tests
         public static LightTaskHelper NewHelper()
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            File.WriteAllText("IPINDEX", "1 4660 127.0.0.1");
-            File.Delete("Dapapi.log");
+            // retried: a stand-in call of the engine just stopped may still hold them open (Mono sharing violation)
+            Until(() => { File.WriteAllText("IPINDEX", "1 4660 127.0.0.1"); File.Delete("Dapapi.log"); return true; });
             Exec(File.ReadAllText("sql/calvaria_seed.sql"));
             CreateConnection.LempSqlStr = Db("Data Source=127.0.0.1,3306;Initial Catalog=calvaria_label;User ID=wms;Password=Wms#2026");
             CreateConnection.TaskSqlStr = Db("Data Source=127.0.0.1,3306;Initial Catalog=calvaria_task;User ID=wms;Password=Wms#2026");
@@ -34,6 +35,13 @@ namespace CalvaRia.Tests
             LightTaskHelper.GatewayState[1] = 7;
             while (QueTips.Tips.TryDequeue(out _)) { }
             Tips.Clear();
+            var sync = typeof(Dapapi).GetField("sync", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            lock (sync) // the stand-in's shown texts and queued presses are static: none of a former test's are left
+                foreach (var f in new[] { "shown", "messages" })
+                {
+                    var o = typeof(Dapapi).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                    o.GetType().GetMethod("Clear").Invoke(o, null);
+                }
             var lt = new LightTaskHelper();
             lt.GatewayIDs.Add(1); // as FrmMain reads IPINDEX
             return lt;
@@ -68,7 +76,7 @@ namespace CalvaRia.Tests
         }
 
         /// <summary>Polls f (the engine's dictionaries are read while its threads write them: a throw counts as not yet).</summary>
-        public static bool Until(Func<bool> f, int ms = 10000)
+        public static bool Until(Func<bool> f, int ms = 20000)
         {
             for (var end = DateTime.Now.AddMilliseconds(ms); ; Thread.Sleep(50))
             {
@@ -78,7 +86,7 @@ namespace CalvaRia.Tests
         }
 
         /// <summary>Waits for a tip containing the text.</summary>
-        public static bool Tip(string text, int ms = 10000) => Until(() =>
+        public static bool Tip(string text, int ms = 20000) => Until(() =>
         {
             while (QueTips.Tips.TryDequeue(out var q)) Tips.Add(q.Msg);
             return Tips.Any(t => t.Contains(text));

@@ -45,15 +45,14 @@ namespace CalvaRia.Tests
                 "INSERT INTO calvaria_task.dzbq_mx (ID,Job_No,jwh,shl,sjshl,pihao,spmch,dw,jkbs) VALUES (6,'J003','C-01',7,0,'P1','药品六','盒',0);");
             try
             {
-                Assert.True(Cal.Until(() => Log().Contains("P5 1 13 on C C-01,药品六,,,P1,7,盒,")));
-                Assert.Contains("T 1 14 on 3", Log());
+                Assert.True(Cal.Until(() => Log().Contains("P5 1 13 on C C-01,药品六,,,P1,7,盒,") && Log().Contains("T 1 14 on 3")), Log());
                 File.WriteAllText("GenitopElecDll.press", "1 13\n");
                 Assert.True(Cal.Until(() => OnlyOne.Intence.JPSFactory["C"].MxCount == 0));
                 var row = OnlyOne.Intence.JPSFactory["C"].Details.Single();
                 Assert.Equal(2, row.jkbs);
                 Assert.Equal(7, row.sjshl);
             }
-            finally { lt.StopJPS(); }
+            finally { Cal.Stop(lt); }
         }
 
         [Fact]
@@ -65,7 +64,7 @@ namespace CalvaRia.Tests
                 File.WriteAllText("GenitopElecDll.press", "1 13 c 0\n");
                 Assert.True(Cal.Tip("货位-C-01信号超时"));
             }
-            finally { lt.StopJPS(); }
+            finally { Cal.Stop(lt); }
             lt.ClearGateway();
             Assert.EndsWith("Init 1\nShutDown 1\n", Log());
         }

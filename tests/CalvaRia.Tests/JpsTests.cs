@@ -16,6 +16,9 @@ namespace CalvaRia.Tests
 
         static int Line(string call) => Array.FindIndex(Cal.Log(), l => l.Contains(call));
 
+        /// <summary>Zone A active and its order display lit: it is queued after the zone's rows, so they are shown too.</summary>
+        static bool Lit() => Cal.Until(() => State("A") == EFzTState.JPSActived && Line("AB_AHA_DspStr(1,5,") >= 0);
+
         [Fact]
         public void Order_IsLitInSlotOrder_Picked_Reviewed_AndWrittenBack()
         {
@@ -29,7 +32,7 @@ namespace CalvaRia.Tests
                 Assert.True(a1 >= 0 && a3 > a1, string.Join("\n", Cal.Log()));
                 Assert.True(Line("AB_LB_DspNum(1,7,") >= 0 && Line("AB_DIO_SetDO(1,8,1,1)") >= 0); // both lanes of zone A
                 Assert.Equal("R001", Dapapi.LastShown(1, 5));                                   // order display
-                Assert.Equal("C11  3", Dapapi.LastShown(1, 9));                                 // zone B's row
+                Assert.True(Shown(9, "C11  3"));                                                 // zone B's row (queued after A's)
 
                 Dapapi.Press(1, 1);
                 Assert.True(Cal.Until(() => Cal.Scalar("SELECT CONCAT(jkbs,'/',sjshl) FROM calvaria_label.BiaoQianHcMx WHERE ID=1").Equals("2/5")));
@@ -39,7 +42,7 @@ namespace CalvaRia.Tests
                 Assert.Equal(EFzTState.OutLightActived, State("A"));
                 Dapapi.Press(1, 5);                                                               // review press
                 Assert.True(Cal.Until(() => OnlyOne.Intence.JPSFactory["A"].Job_No == "J003"));      // handed back; the zone takes its next order
-                Assert.True(Cal.Until(() => (long)Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE jwh IN ('A-01','A-03') AND jkbs=2") == 2));
+                Assert.True(Cal.Until(() => (long)Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE jwh IN ('A-01','A-03') AND jkbs=2") == 2), Cal.Dump());
                 Assert.Equal(5, Cal.Scalar("SELECT sjshl FROM calvaria_task.dzbq_mx WHERE ID=1"));
 
                 Dapapi.Press(1, 9);
@@ -69,7 +72,7 @@ namespace CalvaRia.Tests
                 Assert.Null(State("A"));                                   // cached, waits for its basket
                 Dapapi.Press(1, 6, data: "L001");
                 Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived));
-                Assert.True(Shown(1, "C11  5") && Line("AB_AHA_DspStr(1,5,\"L001\"") >= 0);   // basket no. on the order display
+                Assert.True(Cal.Until(() => Line("AB_AHA_DspStr(1,5,\"L001\"") >= 0) && Shown(1, "C11  5"));   // basket no. on the order display
                 Dapapi.Press(1, 6, data: "L002");
                 Assert.True(Shown(5, "EL001"));                             // zone busy with basket L001
 
@@ -115,7 +118,7 @@ namespace CalvaRia.Tests
             Cal.Start(lt);
             try
             {
-                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived));
+                Assert.True(Lit());
                 Dapapi.Press(1, 1);
                 Dapapi.Press(1, 3);
                 Assert.True(Shown(5, "1-5"));
@@ -139,8 +142,9 @@ namespace CalvaRia.Tests
             Cal.Start(lt);
             try
             {
-                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived) && Shown(1, "C11  5"));
+                Assert.True(Lit() && Shown(1, "C11  5"));
                 int n = Count("(1,1,\"C11  5\"");
+                Assert.Equal(1, n);
                 Dapapi.Press(1, 1, 37, 1);                                   // kp (empty press) on a pick label: relit
                 Assert.True(Cal.Until(() => Count("(1,1,\"C11  5\"") == n + 1));
                 Dapapi.Press(1, 1, 100, 1);                                  // fm (busy): relit
@@ -165,7 +169,7 @@ namespace CalvaRia.Tests
             Cal.Start(lt);
             try
             {
-                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived) && Shown(1, "C11  5"));
+                Assert.True(Lit() && Shown(1, "C11  5"));
                 Assert.Contains(Cal.Log(), l => l.Contains("AB_TAG_RFID(1,"));
                 Dapapi.Press(1, 1, uid: "BAD1");
                 Assert.True(Cal.Tip("未记录的UID：BAD1"));
