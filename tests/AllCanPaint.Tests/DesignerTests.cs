@@ -110,12 +110,10 @@ namespace AllCanPaint.Tests
             Assert.IsType<PictureBoxRotate>(el["tmyuewm_djbh"]);
             Assert.NotNull(((PictureBox)el["tmyuewm_djbh"]).Image);
             Assert.IsType<LabelRotate>(el["line0123456789abcdef0123456789abcdef"]);
-            Assert.Equal(FixedSingle, ((TextBox)el["hj$sl"]).BorderStyle);
+            Assert.Equal(BorderStyle.FixedSingle, ((TextBox)el["hj$sl"]).BorderStyle);
             Assert.Equal(new[] { "djbh", "hj$sl", "kehu", "tmyuewm_djbh", "yema" }, Ticked(xp).OrderBy(x => x));
             Assert.Equal((host.Width - 827) / 2, xp.Left);
         }
-
-        const BorderStyle FixedSingle = BorderStyle.FixedSingle;
 
         [Fact]
         public void Drop_adds_a_field_a_barcode_and_a_line_and_refuses_a_placed_field()

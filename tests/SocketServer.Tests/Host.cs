@@ -194,10 +194,7 @@ namespace SocketServer.Tests
             });
         }
     }
-}
 
-namespace SocketServer.Tests
-{
     /// <summary>The 驿传 HTTP controller on loopback: records every posted command, answers ok unless Reply says otherwise.</summary>
     public class Controller : IDisposable
     {
