@@ -2,7 +2,8 @@
 // Gateways are the IDs listed in IPINDEX ("ID Port IP" per line) of the working directory: they open and report
 // status 7. Every call sent to a gateway appends one line to Dapapi.log in the working directory, e.g.
 // AB_LB_DspStr(1,12,"    34",0,0). A button press is read from Dapapi.press ("gw node" per line, consumed) or
-// queued by Press(); it is returned by AB_Tag_RcvUIDMsg / AB_Tag_RcvMsg with the text last shown on that tag.
+// queued by Press(); it is returned by AB_Tag_RcvUIDMsg / AB_Tag_RcvMsg with the text last shown on that tag
+// (a 2- or 3-window label answers "C" + its two case digits + the quantity, the form the program reads).
 // Node +252 / -252 = every tag on port 2 / port 1 of the gateway.
 using System;
 using System.Collections.Generic;
@@ -68,16 +69,21 @@ namespace AblePick
             lock (sync)
             {
                 if (File.Exists("Dapapi.press"))
-                {
-                    string[] lines = File.ReadAllLines("Dapapi.press");
-                    File.Delete("Dapapi.press");
-                    foreach (string l in lines)
+                    try
                     {
-                        string[] f = l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                        int gw, node;
-                        if (f.Length >= 2 && int.TryParse(f[0], out gw) && int.TryParse(f[1], out node)) Press(gw, node);
+                        // taken over (renamed) before it is read: a line appended meanwhile starts a new Dapapi.press
+                        string taken = "Dapapi.press." + (++seq);
+                        File.Move("Dapapi.press", taken);
+                        string[] lines = File.ReadAllLines(taken);
+                        File.Delete(taken);
+                        foreach (string l in lines)
+                        {
+                            string[] f = l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                            int gw, node;
+                            if (f.Length >= 2 && int.TryParse(f[0], out gw) && int.TryParse(f[1], out node)) Press(gw, node);
+                        }
                     }
-                }
+                    catch (IOException) { }
                 return messages.Count > 0 ? messages.Dequeue() : null;
             }
         }
@@ -125,9 +131,9 @@ namespace AblePick
         public static int AB_LB_DspStr(int gw, int node, string text, byte dot, short interval)
         { return Show(gw, node, interval == -3 ? "" : text, "AB_LB_DspStr", gw, node, text, dot, interval); }
         public static int AB_2W_LB_DspNum(int gw, int node, int caseUnit, int pieceUnit, byte dot, int interval)
-        { return Show(gw, node, interval == -3 ? "" : caseUnit.ToString().PadLeft(3) + pieceUnit.ToString().PadLeft(3), "AB_2W_LB_DspNum", gw, node, caseUnit, pieceUnit, dot, interval); }
+        { return Show(gw, node, interval == -3 ? "" : "C" + caseUnit.ToString("00") + pieceUnit, "AB_2W_LB_DspNum", gw, node, caseUnit, pieceUnit, dot, interval); }
         public static int AB_3W_LB_DspNum(int gw, int node, string row, string col, int value, byte dot, int interval)
-        { return Show(gw, node, interval == -3 ? "" : row + col + value.ToString().PadLeft(4), "AB_3W_LB_DspNum", gw, node, row, col, value, dot, interval); }
+        { return Show(gw, node, interval == -3 ? "" : "C" + row + col + value, "AB_3W_LB_DspNum", gw, node, row, col, value, dot, interval); }
         public static int AB_AHA_DspStr(int gw, int node, string text, byte beConfirm, byte digitSta)
         { return Show(gw, node, text, "AB_AHA_DspStr", gw, node, text, beConfirm, digitSta); }
         public static int AB_AHA_ClrDsp(int gw, int node) { return Show(gw, node, "", "AB_AHA_ClrDsp", gw, node); }

@@ -17,6 +17,8 @@ namespace CalvaRia.Tests
     {
         public const string Conn = "Server=127.0.0.1;Port=3306;User ID=wms;Password=Wms#2026;CharacterSet=utf8mb4";
         public static readonly List<string> Tips = new List<string>();
+        /// <summary>The AblePick stand-in's lock, under which it appends to Dapapi.log.</summary>
+        static readonly object Sync = typeof(Dapapi).GetField("sync", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
         /// <summary>Reloads the seed rows, points the program at 127.0.0.1 and returns a fresh engine.</summary>
         public static LightTaskHelper NewHelper()
@@ -35,8 +37,7 @@ namespace CalvaRia.Tests
             LightTaskHelper.GatewayState[1] = 7;
             while (QueTips.Tips.TryDequeue(out _)) { }
             Tips.Clear();
-            var sync = typeof(Dapapi).GetField("sync", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            lock (sync) // the stand-in's shown texts and queued presses are static: none of a former test's are left
+            lock (Sync) // the stand-in's shown texts and queued presses are static: none of a former test's are left
                 foreach (var f in new[] { "shown", "messages" })
                 {
                     var o = typeof(Dapapi).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
@@ -100,7 +101,10 @@ namespace CalvaRia.Tests
         public static object Call(object o, string method, params object[] args) =>
             o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
 
-        /// <summary>Lines of Dapapi.log (the AblePick stand-in's record of every display call).</summary>
-        public static string[] Log() => File.Exists("Dapapi.log") ? File.ReadAllLines("Dapapi.log") : new string[0];
+        /// <summary>
+        /// Lines of Dapapi.log (the AblePick stand-in's record of every display call), read under the stand-in's lock:
+        /// under Mono a read while the engine appends makes that display call fail (sharing violation), its line lost.
+        /// </summary>
+        public static string[] Log() { lock (Sync) return File.Exists("Dapapi.log") ? File.ReadAllLines("Dapapi.log") : new string[0]; }
     }
 }

@@ -107,6 +107,17 @@ namespace CalvaRia.Tests
         }
 
         [Fact]
+        public void Group_PressedLabel_LightsForTheNextJob()
+        {
+            Assert.Equal("Server Say Yes", Ask(":fz&4&02_2"));
+            Assert.True(Shown(12, "N    2"));
+            Dapapi.Press(1, 12);
+            Assert.Equal("02$True", Callback());
+            Assert.Equal("Server Say Yes", Ask(":fz&4&02_8"));
+            Assert.True(Shown(12, "N    8"));
+        }
+
+        [Fact]
         public void Group_CurtainOnSlotOutsideTheJob_ShowsErr()
         {
             Assert.Equal("Server Say Yes", Ask(":fz&4&01_6"));

@@ -44,13 +44,16 @@ namespace CalvaRia.Tests
                 Assert.True(Cal.Until(() => OnlyOne.Intence.JPSFactory["A"].Job_No == "J003"));      // handed back; the zone takes its next order
                 Assert.True(Cal.Until(() => (long)Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE jwh IN ('A-01','A-03') AND jkbs=2") == 2), Cal.Dump());
                 Assert.Equal(5, Cal.Scalar("SELECT sjshl FROM calvaria_task.dzbq_mx WHERE ID=1"));
+                var j1 = ((System.Collections.Generic.List<TaskDataModel>)Cal.Get(lt, "taskHz")).Single(t => t.Job_No == "J001");
+                Assert.Equal(new[] { 5, 12, 0 }, j1.dzbqMx.OrderBy(m => m.ID).Select(m => m.sjshl));    // picked values kept for a retry
+                Assert.NotEqual(9, j1.jkbs);                                                      // zone B's line is still open
 
                 Dapapi.Press(1, 9);
                 Assert.True(Shown(10, "1-5"));
                 Dapapi.Press(1, 10);
                 Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcHz WHERE ID=1") == 2));
                 Assert.Equal(2, Cal.Scalar("SELECT jkbs FROM calvaria_task.dzbq_hz WHERE ID=1"));
-                Assert.Equal(0L, Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE Job_No='J001' AND jkbs<>2"));
+                Assert.Equal("2/5,2/12,2/3", Cal.Scalar("SELECT GROUP_CONCAT(jkbs,'/',sjshl ORDER BY ID) FROM calvaria_task.dzbq_mx WHERE Job_No='J001' AND jhwctime<>''"));
                 Assert.True(Cal.Until(() => !((System.Collections.Generic.List<TaskDataModel>)Cal.Get(lt, "taskHz")).Any(t => t.Job_No == "J001")));
             }
             finally { Cal.Stop(lt); }
@@ -130,6 +133,22 @@ namespace CalvaRia.Tests
                 Assert.True(Cal.Until(() => OnlyOne.Intence.JPSFactory["A"].Job_No == "J003"));      // handed back; the zone takes its next order
                 Assert.True(Cal.Until(() => (long)Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.caldetia_wms_jhlzh WHERE lzh='L888' AND Job_No='J001'") == 1));
                 Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_task.dzbq_hz WHERE ID=1") == 2));
+            }
+            finally { Cal.Stop(lt); }
+        }
+
+        [Fact]
+        public void TwoAndThreeWindowLabels_ConfirmWritesTheShownQuantity()
+        {
+            var lt = Cal.NewHelper();
+            Cal.Exec("UPDATE calvaria_label.LempContectTable SET LempType=0 WHERE Id=1");      // A-01 (5) on a two-window label
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Lit());
+                Dapapi.Press(1, 1);
+                Dapapi.Press(1, 3);                                                               // A-03 (12), three windows
+                Assert.True(Cal.Until(() => "5/12".Equals(Cal.Scalar("SELECT GROUP_CONCAT(sjshl ORDER BY ID SEPARATOR '/') FROM calvaria_label.BiaoQianHcMx WHERE ID IN (1,2) AND jkbs=2"))), Cal.Dump());
             }
             finally { Cal.Stop(lt); }
         }

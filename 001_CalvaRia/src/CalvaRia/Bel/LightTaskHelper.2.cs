@@ -233,7 +233,7 @@ namespace CalvaRia.Bel
                                 // made by TransClass is what goes to backDataQueue, so it already
                                 // carries the new state.
                                 taskItem.TaskState = EFzTState.Unactived;
-                                FenZuTask local = TransClass<FenZuTask, FenZuTask>.Trans(OnlyOne.Intence.JPSFactory[Fenzu]);
+                                FenZuTask local = TransClass<FenZuTask, FenZuTask>.Trans(taskItem);
                                 backDataQueue.Enqueue(local);
 
 

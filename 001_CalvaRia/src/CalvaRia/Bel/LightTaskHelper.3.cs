@@ -382,6 +382,9 @@ namespace CalvaRia.Bel
                     }
                     else if (FHTLempList.ContainsKey(lemp.GatewayID.ToString() + lemp.NodeAddr.ToString()))
                     {
+                        // Freed like any confirmed label, releasing one parked light.
+                        GateLemp[lemp.GatewayID.ToString() + lemp.NodeAddr.ToString()].State = 0;
+                        if (DengWaitingDataQueue.TryGetValue(lemp.GatewayID.ToString() + lemp.NodeAddr.ToString(), out var waiting) && waiting.TryDequeue(out LempLiangData parked)) LiangDengDataQueue.Enqueue(parked);
                         FhLzQueue.Enqueue(new LempContectData { GatewayID = curLemp.GatewayID, NodeAddr = curLemp.NodeAddr, State = 0, FenZu = curLemp.FenZu, Jwh = curLemp.Jwh });
                         continue;
                     }

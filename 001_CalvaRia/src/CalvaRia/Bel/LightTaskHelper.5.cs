@@ -313,7 +313,7 @@ namespace CalvaRia.Bel
                                     List<dzbq_mx> jobList = mixed.dzbqMx.Where((dzbq_mx d) => d.Job_No == bzmx.Job_No && d.jwh == bzmx.jwh).ToList();
                                     if (jobList.Count == 1)
                                     {
-                                        jobList[0] = bzmx;
+                                        jobList[0] = mixed.dzbqMx[mixed.dzbqMx.IndexOf(jobList[0])] = bzmx;
                                         jobList[0].jkbs = 2;
                                     }
                                     else
@@ -355,7 +355,7 @@ namespace CalvaRia.Bel
                                     sqlTask.Updateable(dzbqMx).ExecuteCommand();
                                     sqlTask.Updateable(dzbqhz).ExecuteCommand();
                                 });
-                                mixed.jkbs = 9;
+                                if (mixed.dzbqMx.All(d => d.jkbs == 2)) mixed.jkbs = 9;
                             }
                             else if (obj is JianHuoLanZiHao)
                             {
