@@ -16,8 +16,12 @@ namespace CalvaRia.Tests
 
         static int Line(string call) => Array.FindIndex(Cal.Log(), l => l.Contains(call));
 
-        /// <summary>Zone A active and its order display lit: it is queued after the zone's rows, so they are shown too.</summary>
-        static bool Lit() => Cal.Until(() => State("A") == EFzTState.JPSActived && Line("AB_AHA_DspStr(1,5,") >= 0);
+        /// <summary>
+        /// Zone A active and its order display lit: it is queued after the zone's rows, so they are shown too. And J001
+        /// marked 1 in the task database, which the pull does after writing the cache rows that a confirm updates.
+        /// </summary>
+        static bool Lit() => Cal.Until(() => State("A") == EFzTState.JPSActived && Line("AB_AHA_DspStr(1,5,") >= 0
+            && (int)Cal.Scalar("SELECT jkbs FROM calvaria_task.dzbq_hz WHERE ID=1") == 1);
 
         [Fact]
         public void Order_IsLitInSlotOrder_Picked_Reviewed_AndWrittenBack()
@@ -26,7 +30,7 @@ namespace CalvaRia.Tests
             Cal.Start(lt);
             try
             {
-                Assert.True(Cal.Until(() => State("A") == EFzTState.JPSActived && State("B") == EFzTState.JPSActived && Line("AB_AHA_DspStr(1,5,") >= 0));
+                Assert.True(Lit() && Cal.Until(() => State("B") == EFzTState.JPSActived));
                 Assert.Equal("J001", OnlyOne.Intence.JPSFactory["A"].Job_No);                 // J003 waits in the zone's queue
                 int a1 = Line("AB_LB_DspStr(1,1,\"C11  5\""), a3 = Line("AB_3W_LB_DspNum(1,3,\"2\",\"1\",12,");
                 Assert.True(a1 >= 0 && a3 > a1, string.Join("\n", Cal.Log()));
