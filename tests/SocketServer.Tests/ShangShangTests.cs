@@ -68,7 +68,7 @@ namespace SocketServer.Tests
                 Assert.Contains("AB_AHA_BUZ_On(1,252,0)", off);
                 string one = Host.Dapapi(() => c.Send(":led&7"));
                 Assert.Contains("AB_LB_DspNum(1,7,0,0,-3)", one);
-                Assert.DoesNotContain("252", one);
+                Assert.DoesNotMatch(",-?252[,)]", one);                 // no broadcast (a line's time may hold 252)
             }
         }
 
