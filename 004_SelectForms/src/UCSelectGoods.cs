@@ -192,11 +192,13 @@ namespace SelectForms
                 // The typed code, even when empty, is sent as the filter under the name in
                 // CodeParamName.
                 DataTable dt = exec.RunProcedureDR(this.Proc, new SqlParameter("@type", this.CodeType), new SqlParameter(this.CodeParamName, this.txtGoodsCode.Text));
-                SelectForm sl = new SelectForm(dt);
-                sl.SetForm("选择  商品");
-                if (sl.ShowDialog() != DialogResult.OK)
+                using (SelectForm sl = new SelectForm(dt))
                 {
-                    return;
+                    sl.SetForm("选择  商品");
+                    if (sl.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
                 }
                 string codeField = "", goodsField = "", goodsNameField = "", BaseGoodsFactoryField = "";
                 // A column matches when its name equals the field name or its part before '《'
@@ -328,11 +330,13 @@ namespace SelectForms
 
                 SqlExec exec = new SqlExec(PubVar.sqlstr);
                 DataTable dt = exec.RunProcedureDR(this.Proc, new SqlParameter("@type", this.FactoryType), new SqlParameter(this.FactoryParamName, this.txtShengccj.Text));
-                SelectForm sl = new SelectForm(dt);
-                sl.SetForm("选择 生产厂家");
-                if (sl.ShowDialog() != DialogResult.OK)
+                using (SelectForm sl = new SelectForm(dt))
                 {
-                    return;
+                    sl.SetForm("选择 生产厂家");
+                    if (sl.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
                 }
                 string shengcField = "";
                 foreach (DataColumn item in dt.Columns)

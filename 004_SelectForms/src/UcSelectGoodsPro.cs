@@ -217,12 +217,14 @@ namespace SelectForms
                 // any "@" the procedure expects. The @type value selects what the shared procedure
                 // returns.
                 var dt = new SqlExec(PubVar.sqlstr).RunProcedureDR(Proc, new SqlParameter("@type", CodeType), new SqlParameter(CodeParamName, txtGoodsCode.Text));
-                var select = new SelectForm(dt);
-                select.SetForm("选择  商品");
-                // Cancelling the picker leaves every field unchanged.
-                if (select.ShowDialog() != DialogResult.OK)
+                using (var select = new SelectForm(dt))
                 {
-                    return;
+                    select.SetForm("选择  商品");
+                    // Cancelling the picker leaves every field unchanged.
+                    if (select.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
                 }
                 var spbhCol = "";
                 var spidCol = "";
@@ -391,11 +393,13 @@ namespace SelectForms
             try
             {
                 var dt = new SqlExec(PubVar.sqlstr).RunProcedureDR(Proc, new SqlParameter("@type", FactoryType), new SqlParameter(FactoryParamName, txtShengccj.Text));
-                var select = new SelectForm(dt);
-                select.SetForm("选择 生产厂家");
-                if (select.ShowDialog() != DialogResult.OK)
+                using (var select = new SelectForm(dt))
                 {
-                    return;
+                    select.SetForm("选择 生产厂家");
+                    if (select.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
                 }
                 var shengccjCol = "";
                 foreach (DataColumn dataColumn in dt.Columns)

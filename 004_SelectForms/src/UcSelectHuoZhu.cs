@@ -70,8 +70,8 @@ namespace SelectForms
                 }
                 else
                 {
-                    // An owner cannot be looked up without a company key. Delete or Backspace in
-                    // the company box also clears that key.
+                    // An owner cannot be looked up without a company key. Editing the company
+                    // text also clears that key.
                     if(txtMain.Tag==null)
                     {
                         MessageBoxShow.ShowWarn("请先选择企业！");
@@ -148,10 +148,12 @@ namespace SelectForms
                 }
                 else
                 {
-                    var frmSelect =new SelectForm(dr);
-                    frmSelect.SetForm(isQy?"选择企业":"选择货主");
-                    if (frmSelect.ShowDialog() != DialogResult.OK)
-                    { return; }
+                    using (var frmSelect =new SelectForm(dr))
+                    {
+                        frmSelect.SetForm(isQy?"选择企业":"选择货主");
+                        if (frmSelect.ShowDialog() != DialogResult.OK)
+                        { return; }
+                    }
                     // The chosen row is found by its WMSID《0 column, using the id SelectForm holds
                     // in a static member after OK.
                     rtnDataRow = dr.Select("WMSID《0 = '" + SelectForm.WMSID + "'")[0];
@@ -185,6 +187,7 @@ namespace SelectForms
             txtMain.Tag = null;
             txtHuoZhu.Text = "";
             txtHuoZhu.Tag = null;
+            Tag = null;
         }
 
         /// <summary>
@@ -247,6 +250,26 @@ namespace SelectForms
         }
 
         /// <summary>
+        /// 企业文本改变：清除企业及所选货主的键
+        /// </summary>
+        private void txtMain_TextChanged(object sender, EventArgs e)
+        {
+            txtMain.Tag = null;
+            if (txtHuoZhu.Tag != null)
+            {
+                txtHuoZhu.Text = "";
+            }
+        }
+
+        /// <summary>
+        /// 货主文本改变：清除货主的键
+        /// </summary>
+        private void txtHuoZhu_TextChanged(object sender, EventArgs e)
+        {
+            txtHuoZhu.Tag = null;
+        }
+
+        /// <summary>
         /// 双击货主
         /// </summary>
         private void txtHuoZhu_DoubleClick(object sender, EventArgs e)
@@ -287,6 +310,7 @@ namespace SelectForms
             txtMain.TabIndex = 3;
             txtMain.DoubleClick += new EventHandler(txtMain_DoubleClick);
             txtMain.KeyDown += new KeyEventHandler(txtMain_KeyDown);
+            txtMain.TextChanged += new EventHandler(txtMain_TextChanged);
             // lblText
             lblText.BackColor = Color.Transparent;
             lblText.Location = new Point(3, 8);
@@ -301,6 +325,7 @@ namespace SelectForms
             txtHuoZhu.TabIndex = 5;
             txtHuoZhu.DoubleClick += new EventHandler(txtHuoZhu_DoubleClick);
             txtHuoZhu.KeyDown += new KeyEventHandler(txtHuoZhu_KeyDown);
+            txtHuoZhu.TextChanged += new EventHandler(txtHuoZhu_TextChanged);
             // lblHuoZhu
             lblHuoZhu.BackColor = Color.Transparent;
             lblHuoZhu.Location = new Point(297, 8);

@@ -65,9 +65,9 @@ namespace SelectForms
         [Description("选择的结果")]
         public string Text { 
             // The Tag holds the key of the chosen row and wins over the typed text; Delete,
-            // Backspace and ClearInfo remove it.
+            // Backspace, ClearInfo and assigning Text remove it.
             get { return this.txtMain.Tag?.ToString() ?? this.txtMain.Text; }
-            set {  this.txtMain.Text = value; }
+            set {  this.txtMain.Tag = null; this.txtMain.Text = value; }
         }
         #endregion
 
@@ -136,11 +136,13 @@ namespace SelectForms
                     dt = exec.RunProcedureDR(Proc, new SqlParameter("@type", ProcType), new SqlParameter(ProcParam, txtMain.Text), new SqlParameter(RelationKey, relationValue));
                 }
 
-                SelectForm sl = new SelectForm(dt);
-                sl.SetForm(Title);
-                if (sl.ShowDialog() != DialogResult.OK)
+                using (SelectForm sl = new SelectForm(dt))
                 {
-                    return;
+                    sl.SetForm(Title);
+                    if (sl.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
                 }
 
                 // Missing field names default to 'key' and 'text'; the defaults are stored in the

@@ -1025,9 +1025,12 @@ namespace GarbeLia
             {
                 e.DrawBackground();
             }
-            e.Graphics.DrawString(text, new Font("宋体", 9), Brushes.Black, textRect.X, textRect.Y);
-            e.Graphics.DrawString(text2, new Font("宋体", 9), Brushes.Black, textRect.X, textRect.Y + 20);
-            e.Graphics.DrawString(text3, new Font("宋体", 9), Brushes.Black, textRect.X + 150, textRect.Y + 20);
+            using (var font = new Font("宋体", 9))
+            {
+                e.Graphics.DrawString(text, font, Brushes.Black, textRect.X, textRect.Y);
+                e.Graphics.DrawString(text2, font, Brushes.Black, textRect.X, textRect.Y + 20);
+                e.Graphics.DrawString(text3, font, Brushes.Black, textRect.X + 150, textRect.Y + 20);
+            }
         }
 
         private void rSAToolStripMenuItem_Click(object sender, EventArgs e)

@@ -158,6 +158,7 @@ namespace SelectForms.Tests
                 hz.Raise("txtMain", "KeyDown", Key(Keys.Enter));
                 Assert.Equal(new[] { "选择企业:key,text:2" }, m.Seen);
             }
+            Assert.Equal("", hz.Text); // another company drops the owner chosen for the old one
             hz.Child("txtHuoZhu").Text = "";
             using (var m = new Modal())
             {
@@ -165,6 +166,8 @@ namespace SelectForms.Tests
                 Assert.Empty(m.Seen);
             }
             Assert.Equal(("H03", "H03"), (hz.Text, hz.Tag));
+            hz.Child("txtHuoZhu").Text = "康泰";
+            Assert.Equal("康泰", hz.Text); // an edited owner is no longer the chosen key
 
             hz.Raise("txtMain", "KeyDown", Key(Keys.Delete));
             using (var m = new Modal())
