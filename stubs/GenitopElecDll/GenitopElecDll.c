@@ -3,8 +3,8 @@
  * No hardware: controllers are the IPINDEX entries (`id port ip`) of the working directory;
  * every display call appends one line to GenitopElecDll.log; presses are read from
  * GenitopElecDll.press, one per line, consumed:
- *   `ctrl addr`          confirm ('d'): the label's P5 flag in bytes 7-10, the quantity last shown
- *                        (6th comma field) between 0x1F bytes, then the controller number
+ *   `ctrl addr`          confirm ('d'): the quantity last shown (6th comma field) in bytes 7-10,
+ *                        the label's P5 flag between 0x1F bytes, then the controller number
  *   `ctrl addr c F`      special event ('c') with flag character F
  *   `ctrl addr t TEXT`   scanner read ('t')
  * Events come only from started controllers; a confirm only from a lit label. */
@@ -188,11 +188,12 @@ void *GetReturnContent(void)
         char *q = l->msg;
         for (int i = 0; i < 5 && q; i++) { q = strchr(q, ','); if (q) q++; }
         char qty[8];
-        int k = snprintf(qty, sizeof qty, "%d", q ? atoi(q) % 10000 : 0);
+        snprintf(qty, sizeof qty, "%-4d", q ? atoi(q) % 10000 : 0);
+        int k = strnlen(l->flag, 4);
         ret[5] = ret[6] = '0';
-        for (int i = 0; i < 4; i++) ret[7 + i] = l->flag[i] ? l->flag[i] : ' ';
+        memcpy(ret + 7, qty, 4);
         ret[11] = 0x1F;
-        memcpy(ret + 12, qty, k);
+        memcpy(ret + 12, l->flag, k);
         ret[12 + k] = 0x1F;
         ret[13 + k] = (unsigned char)ctrl;
         l->lit = 0;

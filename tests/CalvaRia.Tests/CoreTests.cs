@@ -24,6 +24,7 @@ namespace CalvaRia.Tests
                 Assert.Equal(3L, Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE Job_No='J001' AND jkbs=1"));
                 Assert.Equal(0L, Cal.Scalar("SELECT COUNT(*) FROM calvaria_task.dzbq_mx WHERE Job_No='J002' AND jkbs<>0"));
                 Assert.Equal(1, Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcHz WHERE ID=1"));
+                Assert.Equal(0L, Cal.Scalar("SELECT COUNT(*) FROM calvaria_label.BiaoQianHcHz WHERE ID=2"));     // J002 not cached
                 Assert.Equal(3L, Cal.Scalar("SELECT COUNT(*) FROM calvaria_label.BiaoQianHcMx WHERE Job_No='J001'"));
             }
             finally { Cal.Stop(lt); }
@@ -60,6 +61,9 @@ namespace CalvaRia.Tests
                 Assert.Equal("ODA", ((ConcurrentDictionary<string, ConcurrentBag<LempContectTable>>)Cal.Get(lt, "FenOrderShine"))["A"].Single().Jwh);
             }
             finally { Cal.Stop(lt); }
+            OnlyOne.Intence.JPSFactory["C"] = new FenZuTask { Details = new System.Collections.Generic.List<JobMx>() };
+            lt.RestartJPS("C");                                   // all picked, zone without an order display
+            Assert.Equal(EFzTState.wcs_sending_no_over, OnlyOne.Intence.JPSFactory["C"].TaskState);
 
             lt = Cal.NewHelper();
             Cal.Exec("DELETE FROM calvaria_label.LempFenZuTable");

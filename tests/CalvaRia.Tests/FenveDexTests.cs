@@ -61,8 +61,9 @@ namespace CalvaRia.Tests
             var lt = Start("");
             try
             {
-                File.WriteAllText("GenitopElecDll.press", "1 13 c 0\n");
+                File.WriteAllText("GenitopElecDll.press", "1 14 c 1\n1 13 c 0\n");         // flag 1 is ignored
                 Assert.True(Cal.Tip("货位-C-01信号超时"));
+                Assert.DoesNotContain(Cal.Tips, t => t.Contains("货位-XC1"));
             }
             finally { Cal.Stop(lt); }
             lt.ClearGateway();

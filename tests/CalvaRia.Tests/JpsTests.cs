@@ -155,6 +155,19 @@ namespace CalvaRia.Tests
                 Assert.True(Cal.Until(() => "5/12".Equals(Cal.Scalar("SELECT GROUP_CONCAT(sjshl ORDER BY ID SEPARATOR '/') FROM calvaria_label.BiaoQianHcMx WHERE ID IN (1,2) AND jkbs=2"))), Cal.Dump());
             }
             finally { Cal.Stop(lt); }
+
+            lt = Cal.NewHelper();
+            Cal.Exec("UPDATE calvaria_label.LempContectTable SET LempType=6 WHERE Id=1");      // A-01 on a 3-digit one-window label
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Lit() && Shown(1, "N    5"));
+                Dapapi.Press(1, 1);
+                Assert.True(Cal.Until(() => (int)Cal.Scalar("SELECT jkbs FROM calvaria_label.BiaoQianHcMx WHERE ID=1") == 2));
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(0, Count("(1,1,\"C11"));                                          // its quantity only, no slot entry after it
+            }
+            finally { Cal.Stop(lt); }
         }
 
         [Fact]
@@ -168,6 +181,7 @@ namespace CalvaRia.Tests
                 Assert.True(Lit() && Shown(1, "C11  5"));
                 int n = Count("(1,1,\"C11  5\"");
                 Assert.Equal(1, n);
+                Dapapi.Press(1, 3, 60, 0, "");                               // a curtain message too short to read: later ones still are
                 Dapapi.Press(1, 1, 37, 1);                                   // kp (empty press) on a pick label: relit
                 Assert.True(Cal.Until(() => Count("(1,1,\"C11  5\"") == n + 1));
                 Dapapi.Press(1, 1, 100, 1);                                  // fm (busy): relit
@@ -180,6 +194,35 @@ namespace CalvaRia.Tests
                 Dapapi.Press(1, 5, 37, 1);                                   // kp on the order display with RwcsKjfs 1: restart
                 Assert.True(Cal.Tip("任务重送完成"));
                 Assert.True(Cal.Until(() => Count("(1,1,\"C11  5\"") == n + 4));
+            }
+            finally { Cal.Stop(lt); }
+        }
+
+        [Fact]
+        public void LastLabelBuzzer_QueuedOnce_TaskWithoutOpenRows_ShowsItsOrder()
+        {
+            var lt = Cal.NewHelper();
+            lt.Last_FM = 1;
+            Cal.Exec("DELETE FROM calvaria_label.LempContectTable WHERE LempType=1");           // no order display: the review no. waits
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Shown(9, "C11  3"));
+                Dapapi.Press(1, 9);                                          // zone B's only row: all picked, buzzer on its label
+                Assert.True(Cal.Until(() => Count("AB_AHA_BUZ_On(1,9,2)") == 1));
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(1, Count("AB_AHA_BUZ_On(1,9,2)"));
+            }
+            finally { Cal.Stop(lt); }
+
+            lt = Cal.NewHelper();
+            Cal.Exec("DELETE FROM calvaria_task.dzbq_hz");
+            Cal.Start(lt);
+            try
+            {
+                Assert.True(Cal.Tip("服务已启动"));
+                OnlyOne.Intence.JPSFactory["A"] = new FenZuTask { rwbs = "R009", MxCount = 1, TaskState = EFzTState.OrderAllot, Details = new System.Collections.Generic.List<JobMx>() };
+                Assert.True(Shown(5, "R009") && Cal.Until(() => State("A") == EFzTState.JPSActived));
             }
             finally { Cal.Stop(lt); }
         }

@@ -240,6 +240,9 @@ namespace CalvaRia
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
+                    // A link the file does not give stays blank, as for an empty file.
+                    LempLink = LempLink ?? new DataBaseConnectionString.LinkModel();
+                    TaskLink = TaskLink ?? new DataBaseConnectionString.LinkModel();
                 }
 
             }

@@ -421,12 +421,14 @@ namespace ObviVel
         /// <returns>返回新的LED方式值</returns>
         public int GetLedStatus(int clrSet, string strLedModel, bool bRed, bool bGreen, bool bBlue)
         {
-            // ORing LED_Mode_Off (0x00) changes nothing, so "led off" keeps whatever mode bits
-            // clrSet already had. Only the blinking and on branches clear the mode first. Any
-            // other string leaves the mode bits untouched, and a null strLedModel throws before
-            // any colour bit is set.
+            // Each mode branch clears the mode bits first, so "led off" leaves neither blinking
+            // nor on set. Any other string leaves the mode bits untouched, and a null strLedModel
+            // throws before any colour bit is set.
             if (strLedModel.Equals("led off"))
+            {
+                clrSet &= LED_mode_clear;
                 clrSet |= LED_Mode_Off;
+            }
             else if (strLedModel.Equals("led blinking"))
             {
                 // Clearing with ~0x18 drops both the blinking (0x08) and steady-on (0x10) bits, so

@@ -80,7 +80,7 @@ namespace CalvaRia.Bel
                         }
                         break;
                     case (byte)'d':		//请求事件
-                        GetString(Return_Buff, 0, Return_Buff.Length, ref gatewayID, ref nodeAddr, ref ldbs, ref bs);
+                        GetString(Return_Buff, 0, Return_Buff.Length, ref gatewayID, ref nodeAddr, ref bs, ref ldbs);
                         // The quantity is padded to five digits after the prefix: bs "A" with ldbs
                         // "12" gives "A00012".
                         data = bs + ldbs.PadLeft(5, '0');

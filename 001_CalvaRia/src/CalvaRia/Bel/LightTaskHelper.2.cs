@@ -106,11 +106,8 @@ namespace CalvaRia.Bel
                                         var lemps = XiangDaoList[XiangDao];
                                         foreach (var lemp in lemps) //分组内的灯具
                                         {
-                                            // Lane and order-display messages read LastBqMx.Job_No
-                                            // for their text. They assume at least one detail was
-                                            // lit. If none was, LastBqMx is null, the exception is
-                                            // caught for the whole pass, and the state does not
-                                            // advance.
+                                            // Lane messages read LastBqMx.Job_No for their text;
+                                            // a lane is listed only once a detail was lit.
                                             this.LiangDengDataQueue.Enqueue(new LempLiangData()
                                             {
                                                 #region 灯具相关
@@ -134,9 +131,8 @@ namespace CalvaRia.Bel
                                 if (hasOrderShine && FhtShowBs == 0)
                                 {
                                     // The order display is lit only when it is configured and
-                                    // FhtShowBs is 0. Here FenOrderShine is indexed without a
-                                    // ContainsKey check, so a missing group throws and is caught
-                                    // by the outer handler.
+                                    // FhtShowBs is 0. StartJPS gives every zone an entry in
+                                    // FenOrderShine, empty for a zone without a display.
                                     foreach (LempContectTable mMie in FenOrderShine[Fenzu])
                                     {
                                         this.LiangDengDataQueue.Enqueue(new LempLiangData()
@@ -148,7 +144,7 @@ namespace CalvaRia.Bel
                                             PieceUnit = 0,  //件包数量
                                             Interval = 0,
                                             Ldbs = "O",
-                                            Information = $"订单显示器亮O-拣货任务-任务{Fenzu}=G:{mMie.GatewayID}N:{mMie.NodeAddr}Job:{LastBqMx.Job_No},ID{LastBqMx.ID}Rwbs{taskItem.rwbs}",//操作说明，亮灯类型分析，成功失败信息提示等
+                                            Information = $"订单显示器亮O-拣货任务-任务{Fenzu}=G:{mMie.GatewayID}N:{mMie.NodeAddr}Job:{LastBqMx?.Job_No},ID{LastBqMx?.ID}Rwbs{taskItem.rwbs}",//操作说明，亮灯类型分析，成功失败信息提示等
                                             DdxsqStr = taskItem.rwbs,//订单显示器请求串---------------------------------
 
                                             #endregion
@@ -164,7 +160,9 @@ namespace CalvaRia.Bel
                             // JPSActived is not checked again in the same pass.
                             if (taskItem.TaskState == EFzTState.GetActive)
                             {
-                                if (Last_FM == 1)
+                                // The buzzer is queued once: while it is recorded for this
+                                // group, a pass that leaves the task in GetActive adds none.
+                                if (Last_FM == 1 && (!LastFmAddr.ContainsKey(Fenzu) || LastFmAddr[Fenzu].IsEmpty))
                                 {
                                     // LastFenZuLemp must already hold this group. A missing key
                                     // throws and is caught by the outer handler.
@@ -401,8 +399,7 @@ namespace CalvaRia.Bel
         {
             if (mx != null)
             {
-                // Type 6 takes another branch below as well, because the next check is a separate
-                // if, not an else-if. So a type-6 label also gets the non-8 output.
+                // Type 6 gets only its quantity chunks.
                 if (mx.Lemp.LempType == 6)
                 {
                     // The quantity is split into chunks of at most 999. For example, 2100 gives
@@ -438,7 +435,7 @@ namespace CalvaRia.Bel
                 }
                 // Type 8 always shows slot plus quantity in one entry, even when the quantity is
                 // above 999.
-                if (mx.Lemp.LempType == 8)
+                else if (mx.Lemp.LempType == 8)
                 {
                     this.LiangDengDataQueue.Enqueue(new LempLiangData()
                     {

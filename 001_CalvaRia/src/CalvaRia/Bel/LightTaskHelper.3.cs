@@ -149,6 +149,8 @@ namespace CalvaRia.Bel
             // message is never taken twice.
             if (Interlocked.Exchange(ref reciveLock, 1) == 1) return;
             #endregion
+            try
+            {
             int GatewayID = 0;
             int NodeAddr = 0;
             string Data = "";
@@ -184,11 +186,18 @@ namespace CalvaRia.Bel
                     SetJPSTips($"未识别的cmdType：{xhlx},无需触发相应的功能，请联系开发人员");
                 }
             }
+            }
+            catch (Exception ex)
+            {
+                SetJPSTips("接收标签信息发生异常：" + ex.Message);
+            }
+            finally
+            {
             #region 确保执行完毕后释放接收锁
-            // Clears the flag so the next timer callback can read. This is reached only when the
-            // reading above returns normally.
+            // Clears the flag so the next timer callback can read, also after a failed read.
             Interlocked.Exchange(ref reciveLock, 0);
             #endregion
+            }
         }
 
         /// <summary>

@@ -423,7 +423,8 @@ namespace CalvaRia.Bel
                     return;
                 }
                 IPEndPoint clientEP = new IPEndPoint(clientAddress, this.ClientPort);
-                Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using (Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
                 if (FrmMain.isShowMx == 1) this.SetDPSTips($"发送【{clientEP.Address.ToString()}】按键:【{rData}】");
                 clientSocket.Connect(clientEP);
                 if (clientSocket.Connected)
@@ -436,6 +437,7 @@ namespace CalvaRia.Bel
                     reply = reply.Replace("\0", "");
                     if (FrmMain.isShowMx == 1) this.SetDPSTips($"接收【{clientSocket.RemoteEndPoint.ToString()}】回复:【{reply}】");
                     clientSocket.Close();
+                }
                 }
             }
             catch (SocketException ex)
@@ -479,7 +481,8 @@ namespace CalvaRia.Bel
                 try
                 {
                     byte[] buffer = new byte[2048];
-                    socket.Receive(buffer);
+                    // Zero bytes: the client has closed the connection.
+                    if (socket.Receive(buffer) == 0) { this.SetDPSTips("接收消息 :客户端断开链接"); socket.Close(); return; }
                     string message = Encoding.Unicode.GetString(buffer);
                     message = message.Replace("\0", "");
                     IPEndPoint remoteEP = socket.RemoteEndPoint as IPEndPoint;

@@ -262,9 +262,9 @@ namespace CalvaRia.Bel
                 ctsTotall.Cancel();
                 if (thLiangDeng != null) { if (thLiangDeng.IsAlive) thLiangDeng.Abort(); thLiangDeng = null; }
                 if (thChuLiJieGuo != null) { if (thChuLiJieGuo.IsAlive) thChuLiJieGuo.Abort(); thChuLiJieGuo = null; }
-                // Setting both periods to Infinite stops further timer callbacks before the
-                // reference is dropped.
-                if (tiReciveMsg != null) { tiReciveMsg.Change(Timeout.Infinite, Timeout.Infinite); tiReciveMsg = null; }
+                // Setting both periods to Infinite stops further timer callbacks; the timer is
+                // disposed before the reference is dropped.
+                if (tiReciveMsg != null) { tiReciveMsg.Change(Timeout.Infinite, Timeout.Infinite); tiReciveMsg.Dispose(); tiReciveMsg = null; }
 
             }
             SetDPSTips("服务已停止");

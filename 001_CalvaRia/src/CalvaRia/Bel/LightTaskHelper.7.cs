@@ -223,7 +223,8 @@ namespace CalvaRia.Bel
                                         });
                                     }
                                 }
-                                hzList.Add(d);
+                                // A header put back to 0 for its line count is not cached.
+                                if (d.jkbs == 1) hzList.Add(d);
                             }
                         });
                     }

@@ -182,6 +182,9 @@ namespace CalvaRia.Bel
                     foreach (var item in fenzuConCurrent)
                     {
                         taskFactory.TryAdd(item.FenZu, new ConcurrentQueue<FenZuTask>());
+                        // A zone without an order display gets an empty list, so the readers of
+                        // FenOrderShine find every zone once hasOrderShine is set.
+                        if (hasOrderShine) FenOrderShine.TryAdd(item.FenZu, new ConcurrentBag<LempContectTable>());
                     }
                     #endregion
                     #region RFId
@@ -643,7 +646,7 @@ namespace CalvaRia.Bel
                         LempFenZuTable fenzu = fenzuConCurrent.Where(m => ((dynamic)d).SKJRQ >= m.BeginTime && ((dynamic)d).SKJRQ <= m.EndTime).FirstOrDefault();
                         if (fenzu == null)
                             return;
-                        fenzu.PlanStart = ((dynamic)d).SKJRQ.ToString("yyyy-MM-dd HH:mm:ss.SSS");
+                        fenzu.PlanStart = ((dynamic)d).SKJRQ.ToString("yyyy-MM-dd HH:mm:ss.fff");
                         OnlyOne.Intence.fenzus.TryAdd(fenzu.FenZu, fenzu);
                         FenZuTask task;
                         // When the group already has a task in JPSFactory, the row is merged into
@@ -671,7 +674,7 @@ namespace CalvaRia.Bel
                             task.SSPH = ((dynamic)d).KHMC;
                             task.hzno = Guid.NewGuid().ToString("N");
                             task.WaveID = ((dynamic)d).SKJRQ.ToString("yyyyMMdd") + ((dynamic)d).WAVE_BH;
-                            task.plantime = ((dynamic)d).SKJRQ.ToString("yyyy-MM-dd HH:mm:ss.SSS");
+                            task.plantime = ((dynamic)d).SKJRQ.ToString("yyyy-MM-dd HH:mm:ss.fff");
                             task.ZSBH = ((dynamic)d).ZSBH;
                             task.ZSMC = ((dynamic)d).ZSMC;
                             task.LY = ((dynamic)d).XXGBM;
