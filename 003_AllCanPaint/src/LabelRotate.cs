@@ -105,7 +105,8 @@ namespace AllCanPaint
             this.Click += new EventHandler(TextBoxRotate_Click);
             this.KeyDown += new KeyEventHandler(TextBoxRotate_KeyDown);
 
-            this.InvokePaint(this, new PaintEventArgs(this.CreateGraphics(), this.ClientRectangle));
+            using (Graphics graphics = this.CreateGraphics())
+                this.InvokePaint(this, new PaintEventArgs(graphics, this.ClientRectangle));
 
         }
 
@@ -383,24 +384,24 @@ namespace AllCanPaint
                 // e.X and e.Y are relative to the handle, so they act as the drag distance. Top
                 // and left edges move the origin and stop at MinSize before the opposite edge;
                 // right and bottom edges change only the size, which stays above MinSize. Width
-                // and height for the moved edges are read from this.Left and this.Top, which still
-                // hold the bounds from before this event.
+                // and height for the moved edges are read from the new x and y, so the opposite
+                // edge stays where it was at the press.
                 switch (((Label)sender).TabIndex)
                 {
                     case 0:
                         x = startL + e.X < startL + startW - MinSize ? startL + e.X : startL + startW - MinSize;
                         y = startT + e.Y < startT + startH - MinSize ? startT + e.Y : startT + startH - MinSize;
-                        w = startL + startW - this.Left;
-                        h = startT + startH - this.Top;
+                        w = startL + startW - x;
+                        h = startT + startH - y;
                         break;
                     case 1:
                         y = startT + e.Y < startT + startH - MinSize ? startT + e.Y : startT + startH - MinSize;
-                        h = startT + startH - this.Top;
+                        h = startT + startH - y;
                         break;
                     case 2:
                         w = (startW + e.X) > MinSize ? startW + e.X : MinSize;
                         y = startT + e.Y < startT + startH - MinSize ? startT + e.Y : startT + startH - MinSize;
-                        h = startT + startH - this.Top;
+                        h = startT + startH - y;
                         break;
                     case 3:
                         w = (startW + e.X) > MinSize ? startW + e.X : MinSize;
@@ -414,12 +415,12 @@ namespace AllCanPaint
                         break;
                     case 6:
                         x = startL + e.X < startL + startW - MinSize ? startL + e.X : startL + startW - MinSize;
-                        w = startL + startW - this.Left;
+                        w = startL + startW - x;
                         h = (startH + e.Y) > MinSize ? startH + e.Y : MinSize;
                         break;
                     case 7:
                         x = startL + e.X < startL + startW - MinSize ? startL + e.X : startL + startW - MinSize;
-                        w = startL + startW - this.Left;
+                        w = startL + startW - x;
                         break;
                 }
 
@@ -491,7 +492,10 @@ namespace AllCanPaint
         public void DeleteHandles()
         {
             for (int i = 0; i < 8; i++)
+            {
                 this.Parent.Controls.Remove(lbl[i]);
+                lbl[i].Dispose();
+            }
         }
 
         public void ShowHandles()

@@ -136,6 +136,7 @@ namespace AllCanPaint
                 if (Parent == null) return;
 
                 this.Parent.Controls.Remove(textbox);
+                textbox.Dispose();
                 textbox = null;
 
                 if (Delete != null) Delete(this);
@@ -315,7 +316,7 @@ namespace AllCanPaint
         /// <summary>
         /// The drag distance is the mouse position inside the handle. Top and left edges stop
         /// MinSize before the opposite edge, and the size for a moved edge is worked out from
-        /// this.Left and this.Top as they stood before this event. Unlike the line element, no
+        /// the new x and y, so the opposite edge stays put. Unlike the line element, no
         /// height-change event is raised.
         /// </summary>
         void handle_MouseMove(object sender, MouseEventArgs e)
@@ -332,17 +333,17 @@ namespace AllCanPaint
                     case 0:
                         x = startL + e.X < startL + startW - MinSize ? startL + e.X : startL + startW - MinSize;
                         y = startT + e.Y < startT + startH - MinSize ? startT + e.Y : startT + startH - MinSize;
-                        w = startL + startW - this.Left;
-                        h = startT + startH - this.Top;
+                        w = startL + startW - x;
+                        h = startT + startH - y;
                         break;
                     case 1:
                         y = startT + e.Y < startT + startH - MinSize ? startT + e.Y : startT + startH - MinSize;
-                        h = startT + startH - this.Top;
+                        h = startT + startH - y;
                         break;
                     case 2:
                         w = (startW + e.X) > MinSize ? startW + e.X : MinSize;
                         y = startT + e.Y < startT + startH - MinSize ? startT + e.Y : startT + startH - MinSize;
-                        h = startT + startH - this.Top;
+                        h = startT + startH - y;
                         break;
                     case 3:
                         w = (startW + e.X) > MinSize ? startW + e.X : MinSize;
@@ -356,12 +357,12 @@ namespace AllCanPaint
                         break;
                     case 6:
                         x = startL + e.X < startL + startW - MinSize ? startL + e.X : startL + startW - MinSize;
-                        w = startL + startW - this.Left;
+                        w = startL + startW - x;
                         h = (startH + e.Y) > MinSize ? startH + e.Y : MinSize;
                         break;
                     case 7:
                         x = startL + e.X < startL + startW - MinSize ? startL + e.X : startL + startW - MinSize;
-                        w = startL + startW - this.Left;
+                        w = startL + startW - x;
                         break;
                 }
 
@@ -388,7 +389,10 @@ namespace AllCanPaint
         public void DeleteHandles()
         {
             for (int i = 0; i < 8; i++)
+            {
                 this.Parent.Controls.Remove(lbl[i]);
+                lbl[i].Dispose();
+            }
         }
 
         /// <summary>

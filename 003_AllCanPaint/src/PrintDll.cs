@@ -303,8 +303,8 @@ namespace AllCanPaint
                             }
                             else
                             {
-                                // The lock is released here only after the last copy has been
-                                // printed. While copies remain it stays at 1.
+                                // The last copy has been printed; the lock is released for the
+                                // next job, as it is above once the next copy is queued.
                                 Interlocked.Exchange(ref lockNum, 0);
                             }
                         };
@@ -446,6 +446,8 @@ namespace AllCanPaint
                                       model.controls.Where(d => d is XiaoPiao).Select(d => d.Height).Sum();
                 #endregion
                 var isPrintEnd = true;
+                // Each table block keeps its own row cursor across the pages.
+                var rowIndex = new Dictionary<string, int>();
                 do
                 {
                     var top = 0;
@@ -474,6 +476,7 @@ namespace AllCanPaint
                         // A control whose query returned no rows is skipped entirely, including
                         // its captions and totals.
                         if (tabData == null || tabData.Rows.Count == 0) continue;
+                        rowIndex.TryGetValue(uc.Name, out model.nowRowIndex);
                         if (uc is XiaoPiao)
                         {
                             var i = isFirstRow ? 0 : yeMa - 1;
@@ -482,7 +485,7 @@ namespace AllCanPaint
                                 // Top-docked blocks stack downward from top. Bottom-docked blocks
                                 // are placed up from the paper's bottom edge after the bottom
                                 // blocks already placed.
-                                tabPx = uc.LocalDock == DockStyle.Top ? top : model.paper.Height - btm - (int)(uc.Height * px);
+                                tabPx = uc.LocalDock == DockStyle.Top ? top : model.paper.Height - btm - uc.Height;
                                 #region 生成数据对象
                                 if (obj is TextBoxModel tm)
                                 {
@@ -660,7 +663,7 @@ namespace AllCanPaint
                                             }
                                             // Closes the table with its left border, from the top
                                             // rule down through every row drawn so far.
-                                            printSource.Add(new LinePrint { Rec = new Rectangle(minX, lineTop, minX, lineTop + printH), Pen = new Pen(oBrush) });
+                                            printSource.Add(new LinePrint { Rec = new Rectangle(minX, lineTop, minX, lineTop + (int)(printH * px)), Pen = new Pen(oBrush) });
                                             break;
                                         }
 
@@ -709,7 +712,7 @@ namespace AllCanPaint
                                     {
 
                                         isPrintEnd = false;
-                                        printSource.Add(new LinePrint { Rec = new Rectangle(minX, lineTop, minX, lineTop + printH), Pen = new Pen(oBrush) });
+                                        printSource.Add(new LinePrint { Rec = new Rectangle(minX, lineTop, minX, lineTop + (int)(printH * px)), Pen = new Pen(oBrush) });
                                         break;
                                     }
                                     // All rows are placed, so this table no longer asks for
@@ -744,7 +747,7 @@ namespace AllCanPaint
                                             }
                                             #endregion
                                         }
-                                        printSource.Add(new LinePrint { Rec = new Rectangle(minX, lineTop, minX, lineTop + printH), Pen = new Pen(oBrush) });
+                                        printSource.Add(new LinePrint { Rec = new Rectangle(minX, lineTop, minX, lineTop + (int)(printH * px)), Pen = new Pen(oBrush) });
                                     }
                                 }
                             }
@@ -838,6 +841,7 @@ namespace AllCanPaint
                             }
 
                         }
+                        rowIndex[uc.Name] = model.nowRowIndex;
                     }
 
                     // Pages are added until every table reports its rows as done. totalPage is the
@@ -1070,8 +1074,12 @@ namespace AllCanPaint
                     if (isShowPrintDialog)
                     {
                         var frm = new FrmPrintDialog { PrintName = printDocument.PrinterSettings.PrinterName };
-                        model.fromPage = frm.FromNum;
-                        model.toPage = frm.ToNum;
+                        if (frm.ShowDialog() != DialogResult.OK)
+                        {
+                            return;
+                        }
+                        model.fromPage = fromPage = frm.FromNum;
+                        model.toPage = toPage = frm.ToNum;
                         printDocument.PrinterSettings.PrinterName = frm.PrintName;
                     }
                     else

@@ -86,6 +86,13 @@ namespace AllCanPaint.Tests
             Raise(h, "MouseUp", At(dx, dy));
         }
 
+        /// <summary>The bars across the middle of a barcode image, as they read from left to right.</summary>
+        static string Bars(Image img)
+        {
+            var b = (Bitmap)img;
+            return string.Concat(Enumerable.Range(0, b.Width).Select(x => b.GetPixel(x, b.Height / 2).GetBrightness() < 0.5f ? '|' : ' '));
+        }
+
         static Dictionary<string, Control> Elements(BaseControl b) => b.Controls.Cast<Control>().Where(c => c is RotateControl).ToDictionary(c => c.Name);
 
         static string[] Ticked(BaseControl b) => b.PnlList.Controls.OfType<CheckBox>().Where(c => c.Checked).Select(c => c.Name).ToArray();
@@ -148,6 +155,12 @@ namespace AllCanPaint.Tests
             Assert.False(pic.IsRotate);
             Assert.Equal(new Size(160, 80), pic.Size);
             Assert.True(pic.Image.Width > pic.Image.Height);
+            Assert.Equal(Bars(new Code128().GetBarcode("tmyuewm_spbh", 150, 75)), Bars(pic.Image));
+            // Turned and turned back in a free block, a barcode reads upright again.
+            var bar = (PictureBoxRotate)Elements(Load(new XiaoPiao(), "T1", "C1", "tmyuewm_djbh"))["tmyuewm_djbh"];
+            RightClick(bar).Items.Cast<ToolStripItem>().Single(i => i.Text == "旋转").PerformClick();
+            RightClick(bar).Items.Cast<ToolStripItem>().Single(i => i.Text == "旋转").PerformClick();
+            Assert.Equal((false, Bars(new Code128().GetBarcode("tmyuewm_djbh", 150, 75))), (bar.IsRotate, Bars(bar.Image)));
 
             RightClick(pic).Items.Cast<ToolStripItem>().Single(i => i.Text == "删除").PerformClick();
             Raise(el["spmch"], "KeyDown", new KeyEventArgs(Keys.Delete));
@@ -210,6 +223,8 @@ namespace AllCanPaint.Tests
             CtrlKey("keyup");
             Raise(kehu, "KeyDown", new KeyEventArgs(Keys.Left));
             Assert.Equal((new Point(31, 76), new Point(239, 70), new Point(599, 20)), (djbh.Location, kehu.Location, yema.Location));
+            DragHandle(Handle(djbh, "lbl", 0), -10, -6); // the bottom-right corner stays
+            Assert.Equal(new Rectangle(21, 70, 231, 41), djbh.Bounds);
         }
 
         [Fact]
@@ -234,7 +249,7 @@ namespace AllCanPaint.Tests
         [Fact]
         public void BiaoGe_takes_dropped_columns_reorders_dragged_ones_and_keeps_one_height()
         {
-            var bg = Load(new BiaoGe(), "T1", "C2", "spbh", "spmch", "sl", "spgg");
+            var bg = Load(new BiaoGe(), "T1", "C2", "spbh", "spmch", "sl", "spgg", "beizhu");
             var el = Elements(bg);
             string Order() => string.Join(",", Elements(bg).Values.OrderBy(c => c.Left).Select(c => c.Name));
             Assert.Equal("spbh,spmch,sl", Order());
@@ -250,6 +265,11 @@ namespace AllCanPaint.Tests
             Drop(bg, bg.PnlList.Controls["spgg"], 800, 20);
             var spgg = Elements(bg)["spgg"];
             Assert.Equal((720, 40), (spgg.Left, spgg.Height));
+            // A column dropped between two keeps its slot when another column is dragged.
+            Drop(bg, bg.PnlList.Controls["beizhu"], 500, 20);
+            Assert.Equal("spmch,spbh,beizhu,sl,spgg", Order());
+            Drag(el["spmch"], 5, 0);
+            Assert.Equal("spmch,spbh,beizhu,sl,spgg", Order());
         }
 
         [Fact]
@@ -265,6 +285,12 @@ namespace AllCanPaint.Tests
             Assert.Equal((927, (host.Width - 927) / 2), (xp.Width, xp.Left));
             DragHandle(Handle(xp, "Lbl", 5), 0, -150);
             Assert.Equal(50, xp.Height);
+            // The handles on the top and left edges keep the opposite edges where they were.
+            DragHandle(Handle(xp, "Lbl", 0), 10, 5);
+            DragHandle(Handle(xp, "Lbl", 1), 0, 5);
+            DragHandle(Handle(xp, "Lbl", 2), 0, 5);
+            DragHandle(Handle(xp, "Lbl", 7), 17, 0);
+            Assert.Equal((900, 35), (xp.Width, xp.Height));
         }
     }
 

@@ -5,7 +5,7 @@ using AllCanPaint.Code;
 
 namespace AllCanPaint.Tests
 {
-    /// <summary>One document laid out as the print job does it (PrintDll.ChargePrint at scale 1): per page the
+    /// <summary>One document laid out as the print job does it (PrintDll.ChargePrint, scale 1 unless given): per page the
     /// draw items and the texts as the page handler prints them ("第n/m页" and "$" page totals filled in).
     /// Mono's printer Graphics misplaces text drawn into a rectangle, so the PDFs carry the pages but not
     /// all of their text; the texts are read here.</summary>
@@ -14,7 +14,7 @@ namespace AllCanPaint.Tests
         public readonly List<List<PrintModel>> Items = new List<List<PrintModel>>();
         public readonly List<List<string>> Texts = new List<List<string>>();
 
-        public Layout(PrintDll p, string djbh)
+        public Layout(PrintDll p, string djbh, decimal px = 1M)
         {
             const BindingFlags F = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
             var type = typeof(PrintDll).GetNestedType("CcqModel", F);
@@ -24,7 +24,7 @@ namespace AllCanPaint.Tests
             Set("printSource", new Dictionary<int, List<PrintModel>>());
             foreach (var f in new[] { "sql", "controls", "paper", "groupKey" })
                 Set(f, typeof(PrintDll).GetField(f, F).GetValue(p));
-            typeof(PrintDll).GetMethod("ChargePrint", F).Invoke(null, new[] { 1M, m });
+            typeof(PrintDll).GetMethod("ChargePrint", F).Invoke(null, new[] { px, m });
             var pages = (Dictionary<int, List<PrintModel>>)type.GetField("printSource", F).GetValue(m);
             var sums = (Dictionary<int, Dictionary<string, decimal>>)type.GetField("sumValue", F).GetValue(m);
             var total = (int)type.GetField("totalPage", F).GetValue(m);

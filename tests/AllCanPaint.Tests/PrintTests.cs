@@ -50,6 +50,9 @@ namespace AllCanPaint.Tests
             Assert.Equal(l.Items[0].OfType<LineRectanglePrint>().Count(), l.Items[1].OfType<LineRectanglePrint>().Count());
             var footer = l.Items[1].OfType<TextPrint>().Single(t => t.Title == "页脚备注");
             Assert.True(footer.Rec.Top > l.Items[1].OfType<LineRectanglePrint>().Max(r => r.Rec.Bottom));
+            // On a printer half as wide as the design the footer keeps its place at half scale.
+            var half = new Layout(p, "D001", 0.5M).Items[1].OfType<TextPrint>().Single(t => t.Title == "页脚备注");
+            Assert.Equal((1169 - 50 + 10) / 2, half.Rec.Top);
 
             var pdf = Pdf.Print(p.print).Single();
             Assert.Equal(2, Pdf.Pages(pdf));
@@ -59,7 +62,7 @@ namespace AllCanPaint.Tests
         }
 
         [Fact]
-        public void GroupKey_breaks_the_page_and_an_all_XiaoPiao_plan_prints_one_record_per_page()
+        public void GroupKey_breaks_the_page_an_all_XiaoPiao_plan_prints_one_record_per_page_and_two_tables_print_all_rows()
         {
             var g = new Layout(new PrintDll("T2"), "D002");
             Assert.Equal(2, g.Texts.Count);
@@ -68,6 +71,9 @@ namespace AllCanPaint.Tests
 
             var x = new Layout(new PrintDll("T4"), "D002");
             Assert.Equal(new[] { "SP001", "SP002", "SP003", "SP004", "SP005" }, x.Texts.Select(t => t[0]));
+
+            var two = new Layout(new PrintDll("T5"), "D002").Texts.Single();
+            Assert.Equal(new[] { "grp", "数量", "A", "6", "B", "9" }, two.SkipWhile(t => t != "grp"));
         }
 
         [Fact]

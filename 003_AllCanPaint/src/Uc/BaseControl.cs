@@ -114,7 +114,8 @@ namespace AllCanPaint.Uc
             // List throws here.
             List.Sort();
             // The field list is rebuilt on every Init, so the checkboxes always reflect the
-            // current List.
+            // current List; the old ones are released first.
+            foreach (Control old in PnlList.Controls.Cast<Control>().ToList()) old.Dispose();
             PnlList.Controls.Clear();
             foreach (string t in List)
             {
@@ -237,22 +238,23 @@ namespace AllCanPaint.Uc
                         // MinSize 20, x never passes 380.
                         x = StartL + e.X < StartL + StartW - MinSize ? StartL + e.X : StartL + StartW - MinSize;
                         y = StartT + e.Y < StartT + StartH - MinSize ? StartT + e.Y : StartT + StartH - MinSize;
-                        // The width comes from the fixed right edge minus the current Left, so the
+                        // The width comes from the fixed right edge minus the new x, so the
                         // right side stays anchored while the left edge moves.
-                        w = StartL + StartW - Left;
-                        h = StartT + StartH - Top;
+                        w = StartL + StartW - x;
+                        h = StartT + StartH - y;
                         break;
                     case 1://拖动正上方的点
                         y = StartT + e.Y < StartT + StartH - MinSize ? StartT + e.Y : StartT + StartH - MinSize;
 
-                        h = StartT + StartH - Top;
+                        h = StartT + StartH - y;
                         break;
                     case 2://拖动右上角的点
                         // The right-side handles grow the width by the pointer offset inside the
                         // handle, with MinSize as the floor. For example, StartW 300 and e.X -290
                         // give 20, not 10.
                         w = StartW + e.X > MinSize ? StartW + e.X : MinSize;
-                        h = StartT + StartH - Top;
+                        y = StartT + e.Y < StartT + StartH - MinSize ? StartT + e.Y : StartT + StartH - MinSize;
+                        h = StartT + StartH - y;
                         break;
                     case 3://拖动右边的点
                         w = StartW + e.X > MinSize ? StartW + e.X : MinSize;
@@ -266,12 +268,12 @@ namespace AllCanPaint.Uc
                         break;
                     case 6://拖动左下方的点
                         x = StartL + e.X < StartL + StartW - MinSize ? StartL + e.X : StartL + StartW - MinSize;
-                        w = StartL + StartW - Left;
+                        w = StartL + StartW - x;
                         h = StartH + e.Y > MinSize ? StartH + e.Y : MinSize;
                         break;
                     case 7://拖动左边的点
                         x = StartL + e.X < StartL + StartW - MinSize ? StartL + e.X : StartL + StartW - MinSize;
-                        w = StartL + StartW - Left;
+                        w = StartL + StartW - x;
                         break;
                     default:
                         break;
@@ -506,14 +508,17 @@ namespace AllCanPaint.Uc
         private void BaseControl_Paint(object sender, PaintEventArgs e)
         {
             Graphics graphics = e.Graphics;
-            var brush = new SolidBrush(Color.LightGray);
-            graphics.DrawString(ucName, new Font("宋体", 10), brush, new Point(0, 0));
+            using (var brush = new SolidBrush(Color.LightGray))
+            using (var font = new Font("宋体", 10))
+                graphics.DrawString(ucName, font, brush, new Point(0, 0));
         }
 
         private void DrawRact(bool b)
         {
-            var pen = new Pen(new SolidBrush(b ? Color.Gray : BackColor)) {DashStyle = System.Drawing.Drawing2D.DashStyle.Dot};
-            CreateGraphics().DrawRectangle(pen, MouseRect);
+            using (var brush = new SolidBrush(b ? Color.Gray : BackColor))
+            using (var pen = new Pen(brush) {DashStyle = System.Drawing.Drawing2D.DashStyle.Dot})
+            using (var graphics = CreateGraphics())
+                graphics.DrawRectangle(pen, MouseRect);
         }
 
         private void DrawRectangle(object sender)

@@ -324,6 +324,7 @@ namespace AllCanPaint.Uc
                 box.Tag = form.fontfamily;
                 box.BorderStyle = form.BorderStyle;
             }
+            form.Dispose();
         }
 
         private void BiaoGe_DragDrop(object sender, DragEventArgs e)
@@ -374,8 +375,13 @@ namespace AllCanPaint.Uc
                     control.HeightChanged += new Action<int>(this.ColumnHeightChanged);
                     this.controlList.Add(control);
                     // Re-packs the columns by Left, so the new column slots in beside its
-                    // neighbours instead of keeping its raw drop X.
+                    // neighbours instead of keeping its raw drop X, and renumbers the order to
+                    // match, so later drags keep it in that slot.
                     this.ColumnHeightChanged(height);
+                    for (int k = 0; k < this.controlList.Count; k++)
+                    {
+                        this.controlList[k].TabIndex = k;
+                    }
                     this.controlList.ForEach(delegate(Control d)
                     {
                         ((RotateControl)d).HideHandles();

@@ -55,7 +55,11 @@ namespace AllCanPaint.Uc
             pb.Height = pb.Width;
             pb.Width = height;
 
-            pb.Image = RotateImage(pb.Image);
+            // Turning back takes a further half turn, so a second toggle shows it upright again.
+            Image old = pb.Image;
+            pb.Image = RotateImage(old);
+            if (islate) pb.Image.RotateFlip(RotateFlipType.Rotate180FlipNone);
+            old.Dispose();
 
             pb.MoveHandles();
         }
@@ -350,6 +354,7 @@ namespace AllCanPaint.Uc
                 txtname.Tag = fontForm.fontfamily;
                 txtname.BorderStyle = fontForm.BorderStyle;
             }
+            fontForm.Dispose();
         }
 
         /// <summary>

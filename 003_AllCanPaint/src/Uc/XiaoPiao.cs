@@ -43,8 +43,11 @@ namespace AllCanPaint.Uc
             picRotate.Height = picRotate.Width;
             picRotate.Width = temp;
             // The image is rotated again on every toggle, not redrawn from the barcode text.
-            // Repeated toggles keep turning the same bitmap in one direction.
-            picRotate.Image = XiaoPiao.RotateImage(picRotate.Image);
+            // Turning it back takes a further half turn, so a second toggle shows it upright again.
+            Image old = picRotate.Image;
+            picRotate.Image = XiaoPiao.RotateImage(old);
+            if (isRotate) picRotate.Image.RotateFlip(RotateFlipType.Rotate180FlipNone);
+            old.Dispose();
             // The resize handles are repositioned because the bounds changed.
             picRotate.MoveHandles();
         }
@@ -352,6 +355,7 @@ namespace AllCanPaint.Uc
                 txt.Tag = frm.fontfamily;
                 txt.BorderStyle = frm.BorderStyle;
             }
+            frm.Dispose();
         }
 
 

@@ -14,7 +14,8 @@ DELETE FROM fldlist;
 INSERT INTO fldlist VALUES ('spbh', '商品编号'), ('spmch', '商品名称'), ('sl', '数量');
 DELETE FROM SYRERIA_WMS_FangAnHZ;
 INSERT INTO SYRERIA_WMS_FangAnHZ VALUES ('T1', 'A4', 827, 1169, FALSE, ''), ('T2', 'A4', 827, 1169, FALSE, 'grp'),
-  ('T3', 'A4', 827, 1169, FALSE, ''), ('T4', 'A5', 583, 827, FALSE, '');
+  ('T3', 'A4', 827, 1169, FALSE, ''), ('T4', 'A5', 583, 827, FALSE, ''),
+  ('T5', 'A4', 827, 1169, FALSE, '');
 DELETE FROM SYRERIA_WMS_FangAnControl;
 INSERT INTO SYRERIA_WMS_FangAnControl VALUES
   ('T1', 'C1', 'XiaoPiao', 0, 'Top', FALSE, 'select djbh, kehu, djbh as tmyuewm_djbh, '''' as hj$sl from t_order where djbh=@djbh', 827, 200),
@@ -22,7 +23,9 @@ INSERT INTO SYRERIA_WMS_FangAnControl VALUES
   ('T1', 'C3', 'XiaoPiao', 2, 'Bottom', FALSE, 'select beizhu from t_order where djbh=@djbh', 827, 50),
   ('T2', 'C1', 'BiaoGe', 0, NULL, FALSE, 'select grp, spbh, sl from t_order_line where djbh=@djbh order by grp, spbh', 827, 60),
   ('T3', 'C1', 'HDBiaoGe', 0, NULL, FALSE, 'select spbh, spmch, spbh as tmyuewm_spbh from t_order_line where djbh=@djbh order by spbh', 827, 200),
-  ('T4', 'C1', 'XiaoPiao', 0, 'Top', FALSE, 'select spbh, spmch from t_order_line where djbh=@djbh order by spbh', 583, 100);
+  ('T4', 'C1', 'XiaoPiao', 0, 'Top', FALSE, 'select spbh, spmch from t_order_line where djbh=@djbh order by spbh', 583, 100),
+  ('T5', 'C1', 'BiaoGe', 0, NULL, FALSE, 'select spbh, sl from t_order_line where djbh=@djbh order by spbh', 827, 60),
+  ('T5', 'C2', 'BiaoGe', 1, NULL, FALSE, 'select grp, sum(sl) as sl from t_order_line where djbh=@djbh group by grp order by grp', 827, 60);
 DELETE FROM SYRERIA_WMS_FangAnMX;
 INSERT INTO SYRERIA_WMS_FangAnMX VALUES
   ('T1', 'C1', 'djbh', 20, 20, 200, 30, '宋体', 12, TRUE, FALSE, ''),
@@ -43,4 +46,8 @@ INSERT INTO SYRERIA_WMS_FangAnMX VALUES
   ('T3', 'C1', 'tmyuewm_spbh', 600, 20, 80, 160, '宋体', 9, FALSE, TRUE, ''),
   ('T3', 'C1', 'line0123456789abcdef0123456789abcdee', 20, 190, 780, 2, '宋体', 9, FALSE, FALSE, ''),
   ('T4', 'C1', 'spbh', 20, 20, 200, 30, '宋体', 12, FALSE, FALSE, ''),
-  ('T4', 'C1', 'spmch', 240, 20, 300, 30, '宋体', 12, FALSE, FALSE, '');
+  ('T4', 'C1', 'spmch', 240, 20, 300, 30, '宋体', 12, FALSE, FALSE, ''),
+  ('T5', 'C1', 'spbh', 20, 15, 150, 30, '宋体', 10, FALSE, FALSE, ''),
+  ('T5', 'C1', 'sl', 170, 15, 100, 30, '宋体', 10, FALSE, FALSE, ''),
+  ('T5', 'C2', 'grp', 20, 15, 150, 30, '宋体', 10, FALSE, FALSE, ''),
+  ('T5', 'C2', 'sl', 170, 15, 100, 30, '宋体', 10, FALSE, FALSE, '');
