@@ -158,7 +158,7 @@ namespace SocketServer.Tests
     public class Client : IDisposable
     {
         readonly Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 5000 };
-        public Client(int port) { s.Connect(IPAddress.Loopback, port); Assert.Equal("Server Say Hello", Read(32)); }
+        public Client(int port, string from = "127.0.0.1") { s.Bind(new IPEndPoint(IPAddress.Parse(from), 0)); s.Connect(IPAddress.Loopback, port); Assert.Equal("Server Say Hello", Read(32)); }
 
         string Read(int n)
         {

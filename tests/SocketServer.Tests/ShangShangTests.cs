@@ -1,8 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using LEDControlDao;
 using Xunit;
 
 namespace SocketServer.Tests
@@ -25,6 +30,7 @@ namespace SocketServer.Tests
             string ini = File.ReadAllText("LedAPI.INI");
             Assert.Contains("调试=off", ini);
             Assert.Contains("IPINDEX=1", ini);
+            Assert.Contains("AB_LB_DspStr(2,5,", Host.Dapapi(() => new LEDControl(2).Tag_SetStr(5, "1"))); // a given controller id is kept
         }
 
         [Fact]
@@ -91,6 +97,29 @@ namespace SocketServer.Tests
             File.WriteAllText("Dapapi.press", "1 -15\n");
             Assert.Equal("15", press.Result);
             Assert.Contains("灭灯15|收到信号", h.Log());
+
+            // other check stations keep lighting their tags while presses for a later one are routed, several at a time
+            h.Set("debug", false);
+            int got = 0, done = 0;
+            var lit = new CountdownEvent(6);
+            var others = Enumerable.Range(2, 6).Select(n => new Thread(() =>
+            {
+                using (var o = new Client(h.ServerPort, "127.0.0." + n))
+                    for (int i = 0; Volatile.Read(ref done) == 0; i++) { o.Send("5" + n + "_1"); if (i == 0) lit.Signal(); }
+            }) { IsBackground = true }).ToArray();
+            foreach (var t in others) t.Start();
+            Assert.True(lit.Wait(30000));
+            var l = new TcpListener(IPAddress.Parse("127.0.0.9"), h.ClientPort);
+            l.Start();
+            Task.Run(() => { try { for (var b = new byte[1024]; ;) using (var a = l.AcceptSocket()) { if (Encoding.Unicode.GetString(b, 0, a.Receive(b)) == "16") Interlocked.Increment(ref got); a.Send(b, 2, SocketFlags.None); } } catch { } });
+            using (var c = new Client(h.ServerPort, "127.0.0.9"))
+                c.Send("16_3");
+            Task.WaitAll(Enumerable.Range(0, 3).Select(t => Task.Run(() => { for (int i = 0; i < 2000; i++) h.Call("SendSocketClient", "16"); })).ToArray());
+            Volatile.Write(ref done, 1);
+            h.Set("debug", true);
+            l.Stop();
+            foreach (var t in others) t.Join();
+            Assert.Equal(6000, Volatile.Read(ref got));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -76,20 +77,28 @@ namespace SocketServer.Tests
         public void Callback_ReachesClientThatLitLabel()
         {
             h.StartService("驿传");
-            var press = Client.AwaitPress(h.ClientPort);
             using (var c = new Client(h.ServerPort))
                 c.Send("31_2");
-            using (var cb = new TcpClient("127.0.0.1", h.HttpPort))
+            foreach (bool apart in new[] { false, true }) // a controller may write headers and body apart
             {
-                string body = "{\"Address\":\"31\"}";
-                var req = Encoding.UTF8.GetBytes("POST / HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
-                var s = cb.GetStream();
-                s.ReadTimeout = 5000;
-                s.Write(req, 0, req.Length);
-                var reply = new System.IO.StreamReader(s).ReadToEnd();
-                Assert.StartsWith("HTTP/1.1 200 OK\r\n", reply);
+                var press = Client.AwaitPress(h.ClientPort);
+                using (var cb = new TcpClient("127.0.0.1", h.HttpPort))
+                {
+                    string body = "{\"Address\":\"31\"}";
+                    string head = "POST / HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\n\r\n";
+                    var s = cb.GetStream();
+                    s.ReadTimeout = 5000;
+                    foreach (var part in apart ? new[] { head, body } : new[] { head + body })
+                    {
+                        var req = Encoding.UTF8.GetBytes(part);
+                        s.Write(req, 0, req.Length);
+                        Thread.Sleep(200);
+                    }
+                    var reply = new System.IO.StreamReader(s).ReadToEnd();
+                    Assert.StartsWith("HTTP/1.1 200 OK\r\n", reply);
+                }
+                Assert.Equal("31", press.Result);
             }
-            Assert.Equal("31", press.Result);
         }
 
         [Fact]

@@ -97,9 +97,10 @@ namespace LEDControlDao
             try
             {
                 ini = new IniReadorWrite(System.IO.Directory.GetCurrentDirectory() + "\\LedAPI.INI");
-                // A missing ID defaults to -1 and is reported as a configuration error with return
-                // -1. A non-numeric ID throws, is shown to the user and gives -2.
-                Gwid = int.Parse(ini.ReadValue("控制器设置", "ID", "-1"));
+                // An ID given to the constructor is kept; otherwise a missing ID defaults to -1 and is
+                // reported as a configuration error with return -1. A non-numeric ID throws, is shown
+                // to the user and gives -2.
+                if (Gwid < 0) Gwid = int.Parse(ini.ReadValue("控制器设置", "ID", "-1"));
                 if (Gwid < 0)
                 {
                     ShowMsgbox.Show("配置文件错误，控制器设置,请检查LEDAPI.INI");

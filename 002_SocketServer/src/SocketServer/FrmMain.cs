@@ -20,7 +20,7 @@ namespace SocketServer
         private Thread svrThread;
         private Socket serverSocket;
         internal static LEDControl ledCon = new LEDControl();
-        private Dictionary<IPAddress, string> IPTable = new Dictionary<IPAddress, string>();
+        private ConcurrentDictionary<IPAddress, string> IPTable = new ConcurrentDictionary<IPAddress, string>();
         readonly ConcurrentQueue<string> YiChuanAddress = new ConcurrentQueue<string>();
         int ServerPort = 6000;
         int ClientPort = 6001;
@@ -50,7 +50,7 @@ namespace SocketServer
                     ini.WriteValue("服务器设置", "服务器IP", ServerIP);
                     IPEndPoint ipe = new IPEndPoint(IPAddress.Parse(ServerIP), ServerPort);
                     serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    serverSocket.Bind(ipe);
+                    try { serverSocket.Bind(ipe); } catch { serverSocket.Close(); throw; }
                     serverSocket.Listen(10);
                     svrThread = new Thread(new ThreadStart(ListenClientConnect));
                     svrThread.Start();
@@ -139,6 +139,12 @@ namespace SocketServer
                 {
                     byte[] result = new byte[1024];
                     int receiveNumber = myClientSocket.Receive(result);
+                    if (receiveNumber == 0)
+                    {
+                        AddRunningInfo("ReceiveMessage:客户端断开链接");
+                        myClientSocket.Close();
+                        return;
+                    }
 
                     string recStr = Encoding.Unicode.GetString(result);
                     //去空
@@ -200,7 +206,7 @@ namespace SocketServer
 
                     if (!IPTable.ContainsKey(ip))
                     {
-                        IPTable.Add(ip, recCode);
+                        IPTable.TryAdd(ip, recCode);
                     }
                     else
                     {
@@ -324,6 +330,7 @@ namespace SocketServer
 
 
             IPAddress selectedIp = null;
+            Socket socketClient = null;
             try
             {
                 //根据按键,找到对应的IPAddress地址
@@ -362,7 +369,7 @@ namespace SocketServer
                 }
 
                 IPEndPoint point = new IPEndPoint(selectedIp, ClientPort);
-                Socket socketClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socketClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 socketClient.Connect(point);
                 if (socketClient.Connected)
                 {
@@ -389,6 +396,10 @@ namespace SocketServer
             {
 
                 AddRunningInfo("SendSocketClient：" + ex.Message);
+            }
+            finally
+            {
+                socketClient?.Close();
             }
         }
 

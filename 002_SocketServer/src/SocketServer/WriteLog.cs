@@ -4,6 +4,7 @@ namespace SocketServer {
     using System.Windows.Forms;
 
     public class WriteLog {
+        static readonly object locker = new object();
         /// <summary>
         /// Returns at once; the append runs on a thread-pool thread and any failure is swallowed,
         /// so nothing reports a lost message.
@@ -11,7 +12,7 @@ namespace SocketServer {
         public static void Write(string msg, string logFile = "server") {
             Action LogMsg = () => {
 
-                try {
+                lock (locker) try {
                     // Relative to the current working directory, which can differ from the
                     // executable's folder.
                     var basePath = Environment.CurrentDirectory.ToString() + @"\Log\";
@@ -35,8 +36,8 @@ namespace SocketServer {
 
                 }
             };
-            // Calls run independently, so two writes to one file may interleave or collide; a
-            // collision drops the message silently.
+            // Calls run on separate threads but write one at a time, so two messages may land in
+            // either order.
             LogMsg.BeginInvoke(null, null);
         }
     }

@@ -4,6 +4,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -342,9 +343,19 @@ namespace SocketServer
             {
                 //2.接收数据 
                 byte[] buffer = new byte[1024 * 64];
-                // A single Receive is made, so only what arrives in the first read of up to 64 KB
-                // is handled.
+                // Headers and body may come in separate reads, so reading goes on while a declared
+                // Content-Length is not yet in after the blank line (up to 64 KB in all).
                 int size = socket.Receive(buffer);//返回到buffer数组中的字节数
+                string head = Encoding.ASCII.GetString(buffer, 0, size);
+                Match length = Regex.Match(head, @"Content-Length:\s*(\d+)", RegexOptions.IgnoreCase);
+                int body = head.IndexOf("\r\n\r\n") + 4;
+                while (length.Success && size < buffer.Length && (body < 4 || size - body < int.Parse(length.Groups[1].Value)))
+                {
+                    int n = socket.Receive(buffer, size, buffer.Length - size, SocketFlags.None);
+                    if (n <= 0) break;
+                    size += n;
+                    body = Encoding.ASCII.GetString(buffer, 0, size).IndexOf("\r\n\r\n") + 4;
+                }
 
                 // The whole buffer is decoded, not just size bytes, so the unused tail becomes NUL
                 // characters that the next line strips.
