@@ -198,16 +198,16 @@ namespace SelectForms
             // The width is split into two halves with an 8-pixel gap. At 595 wide, each half is
             // 293 and each label 97. The boxes are 186 wide, the owner label sits at 301 and its
             // box at 403.
-            var tghf= (Width - 8) / 2;
-            lblText.Width = tghf / 3;
+            var halfWidth= (Width - 8) / 2;
+            lblText.Width = halfWidth / 3;
             txtMain.Location = new Point(lblText.Width + 5, 3);
-            txtMain.Width = tghf - lblText.Width - 10;
+            txtMain.Width = halfWidth - lblText.Width - 10;
             Height = 30;
 
-            lblHuoZhu.Width = tghf / 3;
-            lblHuoZhu.Left= tghf+8;
-            txtHuoZhu.Width = tghf - lblHuoZhu.Width - 10;
-            txtHuoZhu.Location = new Point(tghf+lblHuoZhu.Width + 13, 3);
+            lblHuoZhu.Width = halfWidth / 3;
+            lblHuoZhu.Left= halfWidth+8;
+            txtHuoZhu.Width = halfWidth - lblHuoZhu.Width - 10;
+            txtHuoZhu.Location = new Point(halfWidth+lblHuoZhu.Width + 13, 3);
         }
 
         private void UcSelectCompany_Load(object sender, EventArgs e)
