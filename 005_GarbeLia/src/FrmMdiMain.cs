@@ -353,14 +353,14 @@ namespace GarbeLia
             string hostname = Dns.GetHostName();	//获取主机名称
             IPHostEntry localhost = Dns.GetHostEntry(hostname);		//解析主机IP地址
             string[] aryLocalAddr = new string[localhost.AddressList.Length];
-            var num = 0;
+            var ipCount = 0;
             tsCobIP.Items.Clear();
             foreach (IPAddress addr in localhost.AddressList)
             {
                 if (addr.AddressFamily == AddressFamily.InterNetwork)
                 {
                     tsCobIP.Items.Add(addr.ToString());
-                    num++;
+                    ipCount++;
                 }
             }
             if ("" == ServerIP)
@@ -381,8 +381,8 @@ namespace GarbeLia
         {
             if (lstRunningInfo.InvokeRequired)
             {
-                AddRunInfo stu = AddRunningInfo;
-                this.Invoke(stu, message);
+                AddRunInfo addInfo = AddRunningInfo;
+                this.Invoke(addInfo, message);
             }
             else
             {
@@ -755,9 +755,9 @@ namespace GarbeLia
             {
                 try
                 {
-                    byte[] s = new byte[1024];
-                    int receiveLengt = ListenSocket.Receive(s);
-                    string receiveString = System.Text.Encoding.Unicode.GetString(s);
+                    byte[] buffer = new byte[1024];
+                    int receiveLengt = ListenSocket.Receive(buffer);
+                    string receiveString = System.Text.Encoding.Unicode.GetString(buffer);
                     receiveString = receiveString.Replace("\0", "");
                     IPEndPoint point = (IPEndPoint)ListenSocket.RemoteEndPoint;
                     try
@@ -1005,9 +1005,9 @@ namespace GarbeLia
             {
                 return;
             }
-            var text = item.Text;
-            var text2 = item.SubItems[1].Text;
-            var text3 = item.SubItems[2].Text;
+            var moduleName = item.Text;
+            var regDateText = item.SubItems[1].Text;
+            var endDateText = item.SubItems[2].Text;
             int days;
             var okNum = int.TryParse(item.SubItems[3].Text, out days);
             if (!okNum)
@@ -1027,9 +1027,9 @@ namespace GarbeLia
             }
             using (var font = new Font("宋体", 9))
             {
-                e.Graphics.DrawString(text, font, Brushes.Black, textRect.X, textRect.Y);
-                e.Graphics.DrawString(text2, font, Brushes.Black, textRect.X, textRect.Y + 20);
-                e.Graphics.DrawString(text3, font, Brushes.Black, textRect.X + 150, textRect.Y + 20);
+                e.Graphics.DrawString(moduleName, font, Brushes.Black, textRect.X, textRect.Y);
+                e.Graphics.DrawString(regDateText, font, Brushes.Black, textRect.X, textRect.Y + 20);
+                e.Graphics.DrawString(endDateText, font, Brushes.Black, textRect.X + 150, textRect.Y + 20);
             }
         }
 
