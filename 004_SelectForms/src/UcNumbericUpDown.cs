@@ -88,7 +88,7 @@ namespace SelectForms
         {
             // NumericUpDown throws ArgumentOutOfRangeException if zero lies outside
             // Minimum..Maximum, so those limits must include zero.
-            nudMain.Value = decimal.Zero;
+            nudMain.Value = 0;
         }
 
         /// <summary>
