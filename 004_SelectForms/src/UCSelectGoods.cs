@@ -292,7 +292,7 @@ namespace SelectForms
                 DataRow returnDr = dt.Select("WMSID《0 = '" + SelectForm.WMSID + "'")[0];
                 this.txtGoodsCode.Text = returnDr.TryGet(codeField)?.ToString() ?? "";
                 // When this Tag ends up null, GoodsId returns the code text instead.
-                this.txtGoodsCode.Tag = (returnDr.TryGet(goodsField)?.ToString());
+                this.txtGoodsCode.Tag = returnDr.TryGet(goodsField)?.ToString();
                 this.txtGoodsName.Text = returnDr.TryGet(goodsNameField)?.ToString() ?? "";
                 this.txtGoodsName.Tag = returnDr.TryGet(goodsNameField)?.ToString();
                 // The factory is taken from the goods row only when no separate factory lookup is
@@ -300,7 +300,7 @@ namespace SelectForms
                 if (string.IsNullOrWhiteSpace(this.FactoryType))
                 {
                     this.txtShengccj.Text = returnDr.TryGet(BaseGoodsFactoryField)?.ToString() ?? "";
-                    this.txtShengccj.Tag = (returnDr.TryGet(BaseGoodsFactoryField)?.ToString());
+                    this.txtShengccj.Tag = returnDr.TryGet(BaseGoodsFactoryField)?.ToString();
                 }
             }
             catch (Exception ex)
@@ -366,7 +366,7 @@ namespace SelectForms
                 }
                 DataRow returnDr = dt.Select("WMSID《0 = '" + SelectForm.WMSID + "'")[0];
                 this.txtShengccj.Text = returnDr.TryGet(shengcField)?.ToString() ?? "";
-                this.txtShengccj.Tag = (returnDr.TryGet(shengcField)?.ToString());
+                this.txtShengccj.Tag = returnDr.TryGet(shengcField)?.ToString();
             }
             catch (Exception ex)
             {

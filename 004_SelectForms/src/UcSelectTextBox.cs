@@ -212,7 +212,7 @@ namespace SelectForms
                 // and the catch logs it.
                 DataRow returnDr = dt.Select("WMSID《0 = '" + SelectForm.WMSID + "'")[0];
                 this.txtMain.Text = returnDr.TryGet(txtField)?.ToString() ?? "";
-                this.txtMain.Tag = (returnDr.TryGet(keyField)?.ToString());
+                this.txtMain.Tag = returnDr.TryGet(keyField)?.ToString();
                 // Raised only after a successful pick. The sender is the inner TextBox, not this
                 // control, and the args are a UtxtEventArg carrying the chosen row.
                 SetValueOver?.Invoke(this.txtMain, new UtxtEventArg() { DataRow = returnDr });
