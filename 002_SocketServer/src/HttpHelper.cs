@@ -44,8 +44,7 @@ public class HttpHelper {
                 return "";
             } else {
                 StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-                var result = reader.ReadToEnd();
-                return result;
+                return reader.ReadToEnd();
             }
 
         }

@@ -567,7 +567,7 @@ namespace SocketServer
             string str = "";
             str += this.Text + "\t设计：WZQ QQ10000001\r\n";
             str += "程序集版本：" + Assembly.GetExecutingAssembly().GetName().Version.ToString() + "\n";
-            str += "文件版本：" + Application.ProductVersion.ToString() + "\n";
+            str += "文件版本：" + Application.ProductVersion + "\n";
 
             MessageBox.Show(null, str, "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }

@@ -15,7 +15,7 @@ namespace SocketServer {
                 lock (locker) try {
                     // Relative to the current working directory, which can differ from the
                     // executable's folder.
-                    var basePath = Environment.CurrentDirectory.ToString() + @"\Log\";
+                    var basePath = Environment.CurrentDirectory + @"\Log\";
                     if (!Directory.Exists(basePath)) {
                         Directory.CreateDirectory(basePath);
                     }

@@ -56,8 +56,7 @@ namespace SocketServer
         {
             JsonSerializerSettings settings = new JsonSerializerSettings();
             settings.NullValueHandling = NullValueHandling.Ignore;
-            string json = JsonConvert.SerializeObject(model, Formatting.Indented, settings);
-            return json;
+            return JsonConvert.SerializeObject(model, Formatting.Indented, settings);
         }
 
         /// <summary>
@@ -248,10 +247,9 @@ namespace SocketServer
         /// </summary>     
         public void SetColor()
         {
-            string s = Color;
             // Any Color other than "0", "1" or "2", including null, leaves the previous ledColor
             // unchanged.
-            switch (s)
+            switch (Color)
             {
                 case "0":
                     ledColor = "010000";
@@ -336,9 +334,8 @@ namespace SocketServer
             svrThread.Start();
         }
         //接收亿川回复的数据
-        private void ReceiveMessage(Socket listenSocket)
+        private void ReceiveMessage(Socket socket)
         {
-            Socket socket = listenSocket;
             try
             {
                 //2.接收数据 
