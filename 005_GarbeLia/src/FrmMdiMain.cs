@@ -39,7 +39,7 @@ namespace GarbeLia
         private static readonly ManualResetEvent TimeoutObject = new ManualResetEvent(false);
         #endregion
 
-        #region 法
+        #region 方法
         /// <summary>
         /// 加密连接
         /// </summary>
@@ -409,7 +409,7 @@ namespace GarbeLia
             ntfIconMain.BalloonTipIcon = ToolTipIcon.Info;
             ntfIconMain.BalloonTipText = this.Text + " 自动运行在右下角！";
             ntfIconMain.BalloonTipTitle = "提示";
-            var autoRun = ini.ReadValue("系统设置", "自动运行", "0") == "1" ? true : false;
+            var autoRun = ini.ReadValue("系统设置", "自动运行", "0") == "1";
             if (autoRun)
             {
                 WindowState = FormWindowState.Minimized;
@@ -865,7 +865,7 @@ namespace GarbeLia
             string aboutString = "";
             aboutString += this.Text + "\t设计：示例科技有限公司\r\n";
             aboutString = aboutString + "程序集版本：" + Assembly.GetExecutingAssembly().GetName().Version.ToString() + "\n";
-            aboutString = aboutString + "文件版本：" + Application.ProductVersion.ToString() + "\n";
+            aboutString = aboutString + "文件版本：" + Application.ProductVersion + "\n";
             MessageBox.Show(null, aboutString, "提示", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, 0);
         }
 
