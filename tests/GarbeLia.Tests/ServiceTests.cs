@@ -8,7 +8,7 @@ using static GarbeLia.Tests.Host;
 
 namespace GarbeLia.Tests
 {
-    /// <summary>Issue 8: the service and the licence enforcement, behind the check (licence set in memory).</summary>
+    /// <summary>The service and the licence enforcement, behind the check (licence set in memory).</summary>
     public class ServiceTests
     {
         static string Today(int days) => DateTime.Now.AddDays(days).ToString("yyyy-MM-dd");

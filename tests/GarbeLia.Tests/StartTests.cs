@@ -9,7 +9,7 @@ using static GarbeLia.Tests.Host;
 
 namespace GarbeLia.Tests
 {
-    /// <summary>Issue 7: start-up, the settings dialogs, refused start, close guard.</summary>
+    /// <summary>Start-up, the settings dialogs, refused start, close guard.</summary>
     public class StartTests
     {
         [Fact]
