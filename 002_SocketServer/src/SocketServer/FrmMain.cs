@@ -118,10 +118,10 @@ namespace SocketServer
             {
                 try
                 {
-                    Socket ListenSocket = serverSocket.Accept();
-                    ListenSocket.Send(Encoding.Unicode.GetBytes("Server Say Hello"));
-                    new Action(() => { ReceiveMessage(ListenSocket); }).BeginInvoke(null, null);
-                    AddRunningInfo("客户连接[" + ListenSocket.RemoteEndPoint.ToString() + "]");
+                    Socket clientSocket = serverSocket.Accept();
+                    clientSocket.Send(Encoding.Unicode.GetBytes("Server Say Hello"));
+                    new Action(() => { ReceiveMessage(clientSocket); }).BeginInvoke(null, null);
+                    AddRunningInfo("客户连接[" + clientSocket.RemoteEndPoint.ToString() + "]");
 
                 }
                 catch (Exception ex)

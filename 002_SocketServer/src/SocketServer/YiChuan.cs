@@ -314,12 +314,12 @@ namespace SocketServer
                 {
                     try
                     {
-                        Socket ListenSocket = serverSocket.Accept();
+                        Socket clientSocket = serverSocket.Accept();
                         WriteLog.Write("接收信号Accept", "YcLog");
                         //开启任务
                         Task.Factory.StartNew(() =>
                         {
-                            ReceiveMessage(ListenSocket);
+                            ReceiveMessage(clientSocket);
                         });
                     }
                     catch (Exception ex)
