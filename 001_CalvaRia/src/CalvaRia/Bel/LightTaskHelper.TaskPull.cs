@@ -17,7 +17,7 @@ namespace CalvaRia.Bel
         /// <summary>
         /// 处理数据中大的
         /// </summary>
-        void ay()
+        void PullTasksFromSql()
         {
             try
             {

@@ -709,7 +709,7 @@ namespace CalvaRia.Bel
                 }
             });
 #else
-            Task.Factory.StartNew(ay);
+            Task.Factory.StartNew(PullTasksFromSql);
 #endif
 
 
