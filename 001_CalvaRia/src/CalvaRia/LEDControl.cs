@@ -1044,26 +1044,26 @@ namespace CalvaRia
                 // mapping, and subcommand 7, leave cmdType as it came in.
                 switch (iSubCmd)
                 {
-                    case 6:  //Confirm 按鈕被按壓
+                    case SUMCMD_CONFIRM_BUTTON:  //Confirm 按鈕被按壓
                         cmdType = "right";
                         sTxt += "Message:Confirmation key is pressed";
                         break;
-                    case 7: //Shortage按鈕被按下
+                    case SUBCMD_SHORTAGE_BUTTON: //Shortage按鈕被按下
                         sTxt += "Message:Shortage key is pressed";
                          break;
-                    case 10:  //Communication fail(time out)
+                    case SUBCMD_COMU_ERROR:  //Communication fail(time out)
                         cmdType = "cs";
                         sTxt += "Message:Communication fail(Time out)";
                         break;
-                    case 12:  //Unexecuted command
+                    case SUBCMD_UNEXECUTED:  //Unexecuted command
                         cmdType = "wzx";
                         sTxt += "Message:Un-executed command";
                         break;
-                    case 13:  //Keypad jam 
+                    case SUBCMD_KEY_JAM:  //Keypad jam 
                         cmdType = "kj";
                         sTxt += "Message:Confirmation key fault(Key jam)";
                         break;
-                    case 60:  //Directed
+                    case SUBCMD_DIRECIVED:  //Directed
                         int iCode = 0;
                         string sCode = "";
                         // Needs sData to be at least 3 characters long. A shorter value throws,
@@ -1076,7 +1076,7 @@ namespace CalvaRia
                         }
                         break;
 
-                    case 37:  //Stak mode not light的按鈕被按下
+                    case SUBCMD_STOCKMODE_RFCONFIRM:  //Stak mode not light的按鈕被按下
                         switch (iMsgType1)
                         {
                             case 1:  //Stack mode的Confirm按鈕被按下
@@ -1096,7 +1096,7 @@ namespace CalvaRia
                         }
                         break;
 
-                    case 100: //某標籤電子標簽提醒匹配框為紅色（沒亮燈）的按鍵被按壓
+                    case SUBCMD_NO_LIGHT_PUSH: //某標籤電子標簽提醒匹配框為紅色（沒亮燈）的按鍵被按壓
                         switch (iMsgType1)
                         {
                             case 0:  //未亮燈鍵按下
@@ -1171,11 +1171,11 @@ namespace CalvaRia
                         }
                         break;
 
-                    case 9:  //test result returned by Tag
+                    case SUBCMD_DIAGRESULT:  //test result returned by Tag
                         sTxt += "DiagResult";  //2017.12.22
                         break;
 
-                    case 252:  //ACK
+                    case SUBCMD_PRODUCT_FUNCTIONSETTING_INFO:  //ACK
                         cmdType = "td";
                         break;
                 }
