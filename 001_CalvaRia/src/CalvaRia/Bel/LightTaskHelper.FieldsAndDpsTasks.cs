@@ -232,7 +232,7 @@ namespace CalvaRia.Bel
         }
         /// <summary>
         /// Stops the check-station service. The shared light and result workers are stopped only
-        /// when the token on line 39 is in the cancelled state.
+        /// when tokenJPS is in the cancelled state.
         /// </summary>
         public void StopDPS()
         {

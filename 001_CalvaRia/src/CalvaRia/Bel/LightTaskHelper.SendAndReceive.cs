@@ -513,7 +513,7 @@ namespace CalvaRia.Bel
                                     item.jhwctime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                     item.State = true;
                                     if (!string.IsNullOrWhiteSpace(lemp.UID) && RFID_On == 1) item.PickupName = DzyNameList[lemp.UID];
-                                    // MxCount counts open rows in the group. The guard at 445
+                                    // MxCount counts open rows in the group. The check above
                                     // keeps it from going below 0.
                                     OnlyOne.Intence.JPSFactory[fenzu].MxCount = OnlyOne.Intence.JPSFactory[fenzu].MxCount - 1;
                                     // A copy is queued for write-back, so later changes to the

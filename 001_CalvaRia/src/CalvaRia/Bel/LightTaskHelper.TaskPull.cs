@@ -43,10 +43,10 @@ namespace CalvaRia.Bel
                     var bq = item.dzbqHz;
                     bq.jkbs = 2;
                     // The cache header is updated to 2 before the order leaves memory, so the
-                    // reload at 55 will not bring it back.
+                    // reload below will not bring it back.
                     sqlLemp.Updateable(bq).ExecuteCommand();
-                    // Removing is allowed here because the loop runs over the ToList copy made at
-                    // 30, not over taskHz itself.
+                    // Removing is allowed here because the loop runs over the ToList copy in
+                    // taskDatas, not over taskHz itself.
                     taskHz.Remove(item);
                     SetJPSTips("任务" + item.Job_No + "已移除缓存");
                 }
@@ -143,7 +143,7 @@ namespace CalvaRia.Bel
                             SetJPSTips("从任务表中读取到Job_no：" + d.Job_No + "开始逻辑处理");
                             d.jkbs = 1;
                             // A header whose ID is already in the cache with mark 1 is skipped and
-                            // not inserted again. Its mark is still set to 1 and written at 310.
+                            // not inserted again. Its mark is still set to 1 and written at the end.
                             if (bqhz.All(s => s.ID != d.ID))
                             {
                                 if (taskHz.All(s => s.ID != d.ID))
@@ -243,7 +243,7 @@ namespace CalvaRia.Bel
                             foreach (var item in tasks)
                             {
                                 // Mark 4 takes the order out of the jkbs == 1 filter on later
-                                // passes, so it is grouped only once. Count() at 214 already ran
+                                // passes, so it is grouped only once. Count() above already ran
                                 // the query before any mark changed.
                                 item.jkbs = 4;
                                 // level4.1.判断是否是未分配，如果是未分配则生成新的任务，加入数据集合队列中
@@ -340,7 +340,7 @@ namespace CalvaRia.Bel
                 catch (Exception ex)
                 {
                     // A failure while dispatching is caught here, so the cache inserts and task
-                    // updates at 301 still run.
+                    // updates below still run.
                     SetJPSTips("处理读取到的数据，分配给任务池时发生异常：" + ex.Message + ex.StackTrace);
                 }
                 // Nothing is written unless at least one header and one line were accepted in this
@@ -359,12 +359,12 @@ namespace CalvaRia.Bel
                     });
                     sqlTask.Ado.UseTran(() =>
                     {
-                        // This writes back every header read at 123, not only the ones added to
-                        // hzList. Headers already in the cache or in memory go out as 1 (set at
-                        // 132), and headers with a wrong line count go out as 0 (set at 165).
+                        // This writes back every header read from dzbq_hz, not only the ones added to
+                        // hzList. Headers already in the cache or in memory go out as 1 (set when
+                        // read), and headers with a wrong line count go out as 0.
                         sqlTask.Updateable(hz).ExecuteCommand();
                         // Lines of orders that were not accepted still hold 0 in memory, so this
-                        // leaves them at 0. Only lines set at 173 become 1.
+                        // leaves them at 0. Only lines of accepted orders become 1.
                         sqlTask.Updateable(dzbqmx).ExecuteCommand();
                     });
                 }
