@@ -25,17 +25,17 @@ namespace AllCanPaint.Uc
             {
                 return a.Left - b.Left;
             });
-            int num = 0;
+            int nextLeft = 0;
             foreach (Control control in this.controlList)
             {
-                if (num == 0)
+                if (nextLeft == 0)
                 {
-                    num = control.Left + control.Width;
+                    nextLeft = control.Left + control.Width;
                 }
                 else
                 {
-                    control.Left = num;
-                    num += control.Width;
+                    control.Left = nextLeft;
+                    nextLeft += control.Width;
                 }
                 control.Height = height;
             }
@@ -46,112 +46,112 @@ namespace AllCanPaint.Uc
         /// </summary>
         private void BLocationChanged()
         {
-            List<Control> list = new List<Control>();
+            List<Control> columns = new List<Control>();
             for (int i = 0; i < this.Controls.Count; i++)
             {
                 if (this.Controls[i] is TextBox)
                 {
-                    list.Add(this.Controls[i]);
+                    columns.Add(this.Controls[i]);
                 }
             }
             // TabIndex is the column order here, so every later step works from this ordering.
-            list = (from d in list
+            columns = (from d in columns
                     orderby d.TabIndex
-                    select d).ToList<Control>();
-            Control control = (from d in list
+                    select d).ToList();
+            Control firstSelected = (from d in columns
                                where ((RotateControl)d).IsCtrlKey
-                               select d).FirstOrDefault<Control>();
-            // The sign of num gives the direction of the move. A positive num means the group
-            // moved left, to a lower index.
-            int num = 0;
+                               select d).FirstOrDefault();
+            // The sign of indexShift gives the direction of the move. A positive indexShift means
+            // the group moved left, to a lower index.
+            int indexShift = 0;
             // Starts at int.MaxValue so the first real distance replaces it. It is only read when
-            // num is non-zero, and by then at least one distance has been taken.
-            int num2 = 0x7fffffff;
-            List<Control> list2 = (from d in list
+            // indexShift is non-zero, and by then at least one distance has been taken.
+            int minDistance = int.MaxValue;
+            List<Control> selected = (from d in columns
                                    where ((RotateControl)d).IsCtrlKey
-                                   select d).ToList<Control>();
-            for (int j = 0; j < list.Count; j++)
+                                   select d).ToList();
+            for (int j = 0; j < columns.Count; j++)
             {
                 // The target is the first unselected column whose horizontal span contains the
                 // left edge of the first selected control.
-                if ((list[j].Left < control.Left) && (list[j].Right > control.Left) && !((RotateControl)list[j]).IsCtrlKey)
+                if ((columns[j].Left < firstSelected.Left) && (columns[j].Right > firstSelected.Left) && !((RotateControl)columns[j]).IsCtrlKey)
                 {
-                    num = control.TabIndex - list[j].TabIndex;
-                    foreach (Control control2 in list2)
+                    indexShift = firstSelected.TabIndex - columns[j].TabIndex;
+                    foreach (Control selectedColumn in selected)
                     {
-                        // num2 is the smallest index distance between any selected control and the
+                        // minDistance is the smallest index distance between any selected control and the
                         // target. The whole group shifts by this much, which keeps its internal
                         // order.
-                        int num4 = Math.Abs((int)(control2.TabIndex - list[j].TabIndex));
-                        if (num4 < num2)
+                        int distance = Math.Abs(selectedColumn.TabIndex - columns[j].TabIndex);
+                        if (distance < minDistance)
                         {
-                            num2 = num4;
+                            minDistance = distance;
                         }
                     }
                     break;
                 }
             }
-            if (num != 0)
+            if (indexShift != 0)
             {
-                foreach (Control control3 in list2)
+                foreach (Control column in selected)
                 {
-                    if (num > 0)
+                    if (indexShift > 0)
                     {
-                        control3.TabIndex -= num2;
+                        column.TabIndex -= minDistance;
                     }
                     else
                     {
-                        control3.TabIndex += num2;
+                        column.TabIndex += minDistance;
                     }
                 }
                 // Each unselected column that now shares an index with a selected one is pushed
                 // the same way until it is free, so no two columns share an order slot.
-                foreach (Control control4 in from d in list
+                foreach (Control column in from d in columns
                                              where !((RotateControl)d).IsCtrlKey
                                              select d)
                 {
-                    while (list2.Any<Control>(delegate(Control d)
+                    while (selected.Any(delegate(Control d)
                     {
-                        return d.TabIndex == control4.TabIndex;
+                        return d.TabIndex == column.TabIndex;
                     }))
                     {
-                        if (num > 0)
+                        if (indexShift > 0)
                         {
-                            control4.TabIndex++;
+                            column.TabIndex++;
                         }
                         else
                         {
-                            control4.TabIndex--;
+                            column.TabIndex--;
                         }
                     }
                 }
             }
             // Packs the columns edge to edge in the new TabIndex order, the same way as
             // ColumnHeightChanged.
-            int num5 = 0;
-            foreach (Control control5 in (from d in list
+            int nextLeft = 0;
+            foreach (Control column in (from d in columns
                                           orderby d.TabIndex
                                           select d))
             {
-                if (num5 == 0)
+                if (nextLeft == 0)
                 {
-                    num5 = control5.Left + control5.Width;
+                    nextLeft = column.Left + column.Width;
                 }
                 else
                 {
-                    control5.Left = num5;
-                    num5 += control5.Width;
+                    column.Left = nextLeft;
+                    nextLeft += column.Width;
                 }
-                control5.SetBounds(control5.Left, control5.Top, control5.Width, control5.Height);
+                column.SetBounds(column.Left, column.Top, column.Width, column.Height);
             }
             // Renumbers the indices 0..n-1. The shifts above can leave gaps or negative values,
             // and later drags rely on contiguous indices.
-            int num6 = 0;
-            foreach (Control control6 in from d in list
+            int tabIndex = 0;
+            foreach (Control column in from d in columns
                                          orderby d.TabIndex
                                          select d)
             {
-                control6.TabIndex = num6++;
+                column.TabIndex = tabIndex++;
             }
         }
 
@@ -190,14 +190,14 @@ namespace AllCanPaint.Uc
         {
             base.Init();
             this.Controls.Clear();
-            int num = 0;
+            int tabIndex = 0;
             foreach (DataRow row in dt.Rows)
             {
                 TextBoxRotate textBox = new TextBoxRotate
                 {
                     Name = row["Txt"].ToString().Trim(),
                     Text = row["Txt"].ToString().Trim(),
-                    TabIndex = num,
+                    TabIndex = tabIndex,
                     Width = int.Parse(row["w"].ToString().Trim()),
                     Height = int.Parse(row["h"].ToString().Trim()),
                     Location = new Point(int.Parse(row["x"].ToString().Trim()), 15),
@@ -220,17 +220,17 @@ namespace AllCanPaint.Uc
                 textBox.MouseUped += new Action<object>(this.Control_MouseUped);
                 textBox.HeightChanged += new Action<int>(this.ColumnHeightChanged);
                 this.controlList.Add(textBox);
-                num++;
+                tabIndex++;
             }
-            List<string> list = (from d in this.controlList
-                                 select d.Name).ToList<string>();
+            List<string> names = (from d in this.controlList
+                                 select d.Name).ToList();
             // Ticks the field checkboxes whose text matches a loaded column, so the drop handler
             // refuses those fields as duplicates.
-            foreach (Control control2 in this.PnlList.Controls)
+            foreach (Control control in this.PnlList.Controls)
             {
-                if (control2 is CheckBox)
+                if (control is CheckBox)
                 {
-                    ((CheckBox)control2).Checked = list.Contains(control2.Text);
+                    ((CheckBox)control).Checked = names.Contains(control.Text);
                 }
             }
             this.SetBeCenter();
@@ -350,7 +350,7 @@ namespace AllCanPaint.Uc
                     Point pLocation = new Point(e.X - rectangle.X, 15);
                     // The new column copies the height of the existing columns so the row stays
                     // uniform. It uses 30 when the table is empty.
-                    int height = (this.controlList.Count > 0) ? this.controlList.First<Control>().Height : 30;
+                    int height = (this.controlList.Count > 0) ? this.controlList.First().Height : 30;
                     TextBoxRotate control = new TextBoxRotate
                     {
                         Name = box.Text,
