@@ -46,8 +46,8 @@ namespace AllCanPaint.Uc
             // control Init and the drop handler give menuStrip to.
             PictureBoxRotate pb = ((sender as ToolStripMenuItem).GetCurrentParent() as ContextMenuStrip).SourceControl as PictureBoxRotate;
 
-            var islate = pb.IsRotate;
-            pb.IsRotate = !islate;
+            var isRotate = pb.IsRotate;
+            pb.IsRotate = !isRotate;
 
             // Rotating by 90 degrees swaps the box size, so a 100x50 barcode box becomes 50x100.
             // The handles are moved afterwards to match the new bounds.
@@ -58,7 +58,7 @@ namespace AllCanPaint.Uc
             // Turning back takes a further half turn, so a second toggle shows it upright again.
             Image old = pb.Image;
             pb.Image = RotateImage(old);
-            if (islate) pb.Image.RotateFlip(RotateFlipType.Rotate180FlipNone);
+            if (isRotate) pb.Image.RotateFlip(RotateFlipType.Rotate180FlipNone);
             old.Dispose();
 
             pb.MoveHandles();
@@ -77,7 +77,7 @@ namespace AllCanPaint.Uc
             Graphics graph = Graphics.FromImage(bm);
 
             //move origin to the bottom edge of the new image 
-            graph.TranslateTransform(0, (float)bm.Height);
+            graph.TranslateTransform(0, bm.Height);
             //rotate 
             graph.RotateTransform(-90);
 
@@ -101,29 +101,29 @@ namespace AllCanPaint.Uc
 
             foreach (DataRow row in dt.Rows)
             {
-                var br = row["IsRotate"].ToString().Trim();
-                bool isbr = false;
+                var strIsRotate = row["IsRotate"].ToString().Trim();
+                bool isRotate = false;
                 // A blank or unparseable IsRotate or Bold value counts as false here. Init, by
                 // contrast, calls bool.Parse and throws on such values.
-                var bisReady = bool.TryParse(br, out isbr);
+                var b_isRotate = bool.TryParse(strIsRotate, out isRotate);
                 var txt = row["Txt"].ToString();
                 if (txt.StartsWith("tmyuewm"))
                 {
-                    Picture Pic = new Picture()
+                    Picture pic = new Picture()
                     {
                         Tag = row["Txt"].ToString().Trim(),
                         Left = int.Parse(row["x"].ToString().Trim()),
                         Top = int.Parse(row["y"].ToString().Trim()),
                         Width = int.Parse(row["w"].ToString().Trim()),
                         Height = int.Parse(row["h"].ToString().Trim()),
-                        IsRotate = bisReady && isbr
+                        IsRotate = b_isRotate && isRotate
                     };
 
-                    ListObj.Add(Pic);
+                    ListObj.Add(pic);
                 }
                 else if (txt.StartsWith("line") && txt.Length == 36)
                 {
-                    LabelModel txtControl = new LabelModel()
+                    LabelModel line = new LabelModel()
                     {
                         Width = int.Parse(row["w"].ToString().Trim()),
                         Height = int.Parse(row["h"].ToString().Trim()),
@@ -131,32 +131,32 @@ namespace AllCanPaint.Uc
                         Top = int.Parse(row["y"].ToString().Trim())
                     };
 
-                    ListObj.Add(txtControl);
+                    ListObj.Add(line);
                 }
                 else
                 {
-                    TextBoxModel txtControl = new TextBoxModel()
+                    TextBoxModel textModel = new TextBoxModel()
                     {
                         Text = row["Txt"].ToString().Trim(),
                         Width = int.Parse(row["w"].ToString().Trim()),
                         Height = int.Parse(row["h"].ToString().Trim()),
                         Left = int.Parse(row["x"].ToString().Trim()),
                         Top = int.Parse(row["y"].ToString().Trim()),
-                        IsRotate = bisReady && isbr
+                        IsRotate = b_isRotate && isRotate
                     };
-                    var bok = row["Bold"].ToString().Trim();
-                    var isBok = false;
-                    bool bBok = bool.TryParse(bok, out isBok);
+                    var str_Bold = row["Bold"].ToString().Trim();
+                    var isBold = false;
+                    bool b_isBold = bool.TryParse(str_Bold, out isBold);
                     FontStyle fontStyle = FontStyle.Regular;
-                    fontStyle = bBok && isBok ? FontStyle.Bold : FontStyle.Regular;
+                    fontStyle = b_isBold && isBold ? FontStyle.Bold : FontStyle.Regular;
                     Font font = new Font(row["fontfamily"].ToString().Trim(), float.Parse(row["fontsize"].ToString().Trim()), fontStyle);
-                    txtControl.Font = font;
-                    var bStyle = row["BorderStyle"].ToString().Trim();
+                    textModel.Font = font;
+                    var borderStyle = row["BorderStyle"].ToString().Trim();
                     // An empty BorderStyle defaults to FixedSingle. Any other value must match a
                     // BorderStyle member name, or Enum.Parse throws.
-                    txtControl.BorderStyle = (BorderStyle)Enum.Parse(typeof(BorderStyle), string.IsNullOrWhiteSpace(bStyle) ? "FixedSingle" : bStyle);
+                    textModel.BorderStyle = (BorderStyle)Enum.Parse(typeof(BorderStyle), string.IsNullOrWhiteSpace(borderStyle) ? "FixedSingle" : borderStyle);
 
-                    ListObj.Add(txtControl);
+                    ListObj.Add(textModel);
                 }
             }
         }
@@ -203,7 +203,7 @@ namespace AllCanPaint.Uc
                 }
                 else if (txt.StartsWith("line") && txt.Length == 36)
                 {
-                    LabelRotate txtControl = new LabelRotate()
+                    LabelRotate lineControl = new LabelRotate()
                     {
                         Name = txt,
                         Text = txt,
@@ -216,16 +216,16 @@ namespace AllCanPaint.Uc
                         Cursor = Cursors.Default,
                         IsRotate = false
                     };
-                    txtControl.DoubleClick += txt_DoubleClick;
-                    Controls.Add(txtControl);
-                    txtControl.ContextMenuStrip = deleteStrip;
-                    txtControl.Create();
-                    txtControl.MouseMoved += Control_MouseMoved;
-                    txtControl.MouseDowned += Control_MouseDowned;
-                    txtControl.MouseUped += Control_MouseUped;
-                    txtControl.Delete += DeleteWord;
-                    controlList.Add(txtControl);
-                    this.Controls.Add(txtControl);
+                    lineControl.DoubleClick += txt_DoubleClick;
+                    Controls.Add(lineControl);
+                    lineControl.ContextMenuStrip = deleteStrip;
+                    lineControl.Create();
+                    lineControl.MouseMoved += Control_MouseMoved;
+                    lineControl.MouseDowned += Control_MouseDowned;
+                    lineControl.MouseUped += Control_MouseUped;
+                    lineControl.Delete += DeleteWord;
+                    controlList.Add(lineControl);
+                    this.Controls.Add(lineControl);
                 }
                 else
                 {
@@ -334,10 +334,10 @@ namespace AllCanPaint.Uc
             Capture = false;
             Cursor.Clip = Rectangle.Empty;
 
-            TextBox txtname = sender as TextBox;
+            TextBox textBox = sender as TextBox;
             // Requires Tag to hold a font family string. Every text element created in this class
             // sets it.
-            FontForm fontForm = new FontForm(txtname.Font.Size.ToString(), txtname.Tag.ToString(), txtname.Font.Bold, txtname.BorderStyle);
+            FontForm fontForm = new FontForm(textBox.Font.Size.ToString(), textBox.Tag.ToString(), textBox.Font.Bold, textBox.BorderStyle);
             fontForm.ShowDialog();
             if (fontForm.DialogResult == DialogResult.OK)
             {
@@ -350,9 +350,9 @@ namespace AllCanPaint.Uc
                 {
                     myFont = new Font(fontForm.fontfamily, float.Parse(fontForm.fontsize), FontStyle.Regular);
                 }
-                txtname.Font = myFont;
-                txtname.Tag = fontForm.fontfamily;
-                txtname.BorderStyle = fontForm.BorderStyle;
+                textBox.Font = myFont;
+                textBox.Tag = fontForm.fontfamily;
+                textBox.BorderStyle = fontForm.BorderStyle;
             }
             fontForm.Dispose();
         }
@@ -374,15 +374,15 @@ namespace AllCanPaint.Uc
                 // relative to this control.
                 Point Pos = new Point(e.X - screenRectangle.X, e.Y - screenRectangle.Y);
                 //控件
-                Object LabelObject;
+                Object dragData;
 
                 // One drag can carry a Label, which adds a new free text line, or a CheckBox,
                 // which adds a data field.
-                LabelObject = e.Data.GetData(typeof(Label));
-                if (LabelObject != null)
+                dragData = e.Data.GetData(typeof(Label));
+                if (dragData != null)
                 {
                     string name = "line" + Guid.NewGuid().ToString("N"); //标签
-                    LabelRotate txtControl = new LabelRotate()
+                    LabelRotate lineControl = new LabelRotate()
                     {
                         Name = name,
                         Text = name,
@@ -392,42 +392,42 @@ namespace AllCanPaint.Uc
                         Cursor = Cursors.Default,
                         IsRotate = false
                     };
-                    txtControl.DoubleClick += txt_DoubleClick;
-                    Controls.Add(txtControl);
-                    txtControl.ContextMenuStrip = deleteStrip;
-                    txtControl.Create();
-                    txtControl.MouseMoved += Control_MouseMoved;
-                    txtControl.MouseDowned += Control_MouseDowned;
-                    txtControl.MouseUped += Control_MouseUped;
-                    txtControl.Delete += DeleteWord;
-                    controlList.Add(txtControl);
-                    this.Controls.Add(txtControl);
+                    lineControl.DoubleClick += txt_DoubleClick;
+                    Controls.Add(lineControl);
+                    lineControl.ContextMenuStrip = deleteStrip;
+                    lineControl.Create();
+                    lineControl.MouseMoved += Control_MouseMoved;
+                    lineControl.MouseDowned += Control_MouseDowned;
+                    lineControl.MouseUped += Control_MouseUped;
+                    lineControl.Delete += DeleteWord;
+                    controlList.Add(lineControl);
+                    this.Controls.Add(lineControl);
                 }
-                LabelObject = e.Data.GetData(typeof(CheckBox));
-                if (LabelObject != null)
+                dragData = e.Data.GetData(typeof(CheckBox));
+                if (dragData != null)
                 {
-                    CheckBox labelname = (CheckBox)LabelObject;
+                    CheckBox checkBox = (CheckBox)dragData;
                     // A checked box means the field is already on the surface. The flag is reset
                     // here so the next drop is not blocked.
-                    if (labelname.Checked)
+                    if (checkBox.Checked)
                     {
                         bMouseDown = false;
                         MessageBox.Show("不能重复添加字段"); return;
                     }
-                    labelname.Checked = true;
-                    if (labelname.Text.StartsWith("tmyuewm"))
+                    checkBox.Checked = true;
+                    if (checkBox.Text.StartsWith("tmyuewm"))
                     {
                         PictureBoxRotate pb = new PictureBoxRotate();
                         Code128 code128 = new Code128();
                         code128.ValueFont = null;
-                        pb.Name = labelname.Text;
-                        pb.Tag = labelname.Text;
+                        pb.Name = checkBox.Text;
+                        pb.Tag = checkBox.Text;
                         pb.SizeMode = PictureBoxSizeMode.StretchImage;
                         pb.Location = Pos;
                         pb.IsRotate = false;
                         pb.Height = 50;
                         pb.Width = 100;
-                        pb.Image = code128.GetBarcode(labelname.Text, 150, 75);
+                        pb.Image = code128.GetBarcode(checkBox.Text, 150, 75);
                         pb.ContextMenuStrip = menuStrip;
                         pb.Delete += DeleteWord;
 
@@ -443,8 +443,8 @@ namespace AllCanPaint.Uc
                     {
                         TextBoxRotate txtControl = new TextBoxRotate()
                         {
-                            Name = labelname.Text,
-                            Text = labelname.Text,
+                            Name = checkBox.Text,
+                            Text = checkBox.Text,
                             Location = Pos,
                             Tag = "宋体",
                             BorderStyle = BorderStyle.None,

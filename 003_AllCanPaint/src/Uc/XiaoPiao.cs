@@ -220,7 +220,7 @@ namespace AllCanPaint.Uc
                 }
                 else
                 {
-                    TextBoxRotate txt3 = new TextBoxRotate()
+                    TextBoxRotate textBox = new TextBoxRotate()
                     {
                         Name = dr["Txt"].ToString().Trim(),
                         Text = dr["Txt"].ToString().Trim(),
@@ -233,21 +233,21 @@ namespace AllCanPaint.Uc
                     };
                     var isBold = bool.Parse(dr["Bold"].ToString());
                     Font font = isBold ? new Font(dr["fontfamily"].ToString().Trim(), float.Parse(dr["fontsize"].ToString().Trim()), FontStyle.Bold) : new Font(dr["fontfamily"].ToString().Trim(), float.Parse(dr["fontsize"].ToString().Trim()), FontStyle.Regular);
-                    txt3.Font = font;
-                    txt3.ContextMenuStrip = deleteStrip;
+                    textBox.Font = font;
+                    textBox.ContextMenuStrip = deleteStrip;
                     // Tag carries the font family name. The font dialog reads its starting family
                     // from it.
-                    txt3.Tag = dr["fontfamily"].ToString().Trim();
+                    textBox.Tag = dr["fontfamily"].ToString().Trim();
                     var borderStyle = dr["BorderStyle"].ToString().Trim();
-                    txt3.BorderStyle = (BorderStyle)Enum.Parse(typeof(BorderStyle), string.IsNullOrWhiteSpace(borderStyle) ? "None" : borderStyle);
-                    this.Controls.Add(txt3);
-                    txt3.Create();
-                    txt3.DoubleClick += new EventHandler(txt_DoubleClick);
-                    txt3.MouseMoved += Control_MouseMoved;
-                    txt3.MouseDowned += Control_MouseDowned;
-                    txt3.MouseUped += Control_MouseUped;
-                    txt3.Delete += DeleteWord;
-                    this.controlList.Add(txt3);
+                    textBox.BorderStyle = (BorderStyle)Enum.Parse(typeof(BorderStyle), string.IsNullOrWhiteSpace(borderStyle) ? "None" : borderStyle);
+                    this.Controls.Add(textBox);
+                    textBox.Create();
+                    textBox.DoubleClick += new EventHandler(txt_DoubleClick);
+                    textBox.MouseMoved += Control_MouseMoved;
+                    textBox.MouseDowned += Control_MouseDowned;
+                    textBox.MouseUped += Control_MouseUped;
+                    textBox.Delete += DeleteWord;
+                    this.controlList.Add(textBox);
                 }
                 i++;
             }
@@ -375,12 +375,12 @@ namespace AllCanPaint.Uc
                 {
                     // The "N" format gives 32 hex digits, so the name is 36 characters long.
                     // Init(DataTable) depends on that length to recognise separators.
-                    string temp = "line" + System.Guid.NewGuid().ToString("N");
+                    string lineName = "line" + System.Guid.NewGuid().ToString("N");
                     //使用自定义Label的原因是自定义Label中有拉拽控件的功能
                     LabelRotate lab = new LabelRotate()
                     {
-                        Name = temp,
-                        Text = temp,
+                        Name = lineName,
+                        Text = lineName,
                         Location = point,
                         Tag = "宋体",
                         BorderStyle = BorderStyle.None,
@@ -442,7 +442,7 @@ namespace AllCanPaint.Uc
                     }
                     else
                     {
-                        TextBoxRotate lab = new TextBoxRotate()
+                        TextBoxRotate textBox = new TextBoxRotate()
                         {
                             Name = ck.Text,
                             Text = ck.Text,
@@ -452,16 +452,16 @@ namespace AllCanPaint.Uc
                             Cursor = System.Windows.Forms.Cursors.Default,
                             IsRotate = false
                         };
-                        lab.DoubleClick += new EventHandler(txt_DoubleClick);
-                        this.Controls.Add(lab);
-                        lab.ContextMenuStrip = this.deleteStrip;
-                        lab.Create();
-                        lab.MouseMoved += Control_MouseMoved;
-                        lab.MouseDowned += Control_MouseDowned;
-                        lab.MouseUped += Control_MouseUped;
-                        lab.Delete += DeleteWord;
-                        this.controlList.Add(lab);
-                        this.Controls.Add(lab);
+                        textBox.DoubleClick += new EventHandler(txt_DoubleClick);
+                        this.Controls.Add(textBox);
+                        textBox.ContextMenuStrip = this.deleteStrip;
+                        textBox.Create();
+                        textBox.MouseMoved += Control_MouseMoved;
+                        textBox.MouseDowned += Control_MouseDowned;
+                        textBox.MouseUped += Control_MouseUped;
+                        textBox.Delete += DeleteWord;
+                        this.controlList.Add(textBox);
+                        this.Controls.Add(textBox);
                     }
                 }
                 // The flag is cleared after every handled drop, whatever was dropped.
