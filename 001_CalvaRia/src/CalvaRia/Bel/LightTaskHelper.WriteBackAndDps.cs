@@ -20,14 +20,14 @@ namespace CalvaRia.Bel
     {
         public void StartDPS(string comIpTxt)
         {
-            SqlSugarClient m = new SqlSugarClient(CreateConnection.CreateSqlServerConfig());
-            List<LempContectTable> lempContectList = m.Queryable<LempContectTable>().Where((LempContectTable d) => d.Jwh.StartsWith("FHT")).ToList();
-            lempContectList.ForEach(delegate (LempContectTable d)
+            SqlSugarClient sqlLemp = new SqlSugarClient(CreateConnection.CreateSqlServerConfig());
+            List<LempContectTable> lempContectList = sqlLemp.Queryable<LempContectTable>().Where(d => d.Jwh.StartsWith("FHT")).ToList();
+            lempContectList.ForEach(d =>
             {
                 lempList.Add(d);
 
                 string jwh = d.Jwh.Substring(3);
-                FHTFenZu.AddOrUpdate(jwh, d.FenZu, (string s, string c) => d.FenZu);
+                FHTFenZu.AddOrUpdate(jwh, d.FenZu, (s, c) => d.FenZu);
                 if (!FHTLemp.ContainsKey(jwh))
                 {
                     FHTLemp.TryAdd(jwh, new LempContectData
@@ -81,19 +81,19 @@ namespace CalvaRia.Bel
                 tokenTotall = ctsTotall.Token;
                 if (this.thLiangDeng == null)
                 {
-                    this.thLiangDeng = new Thread(new ThreadStart(this.tiLiangDeng_Tick));
+                    this.thLiangDeng = new Thread(this.tiLiangDeng_Tick);
                     this.thLiangDeng.IsBackground = true;
                     this.thLiangDeng.Start();
                 }
                 if (this.thChuLiJieGuo == null)
                 {
-                    this.thChuLiJieGuo = new Thread(new ThreadStart(this.tiChuLiJieGuo_Tick));
+                    this.thChuLiJieGuo = new Thread(this.tiChuLiJieGuo_Tick);
                     this.thChuLiJieGuo.IsBackground = true;
                     this.thChuLiJieGuo.Start();
                 }
                 if (this.tiReciveMsg == null)
                 {
-                    this.tiReciveMsg = new System.Threading.Timer(new TimerCallback(this.tiReciveMsg_Tick), null, 0, 10);
+                    this.tiReciveMsg = new System.Threading.Timer(this.tiReciveMsg_Tick, null, 0, 10);
                 }
             }
             ctsDPS = new System.Threading.CancellationTokenSource();
@@ -106,13 +106,13 @@ namespace CalvaRia.Bel
                 this.serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 this.serverSocket.Bind(serverEP);
                 this.serverSocket.Listen(0);
-                this.svrThread = new Thread(new ThreadStart(this.ListenClientConnect));
+                this.svrThread = new Thread(this.ListenClientConnect);
                 this.svrThread.Start();
                 SetDPSTips("服务监听已启动[" + serverEP.ToString() + "]发送端口[" + this.ClientPort.ToString() + "]");
             }
             if (this.thChuLiFh == null || !this.thChuLiFh.IsAlive)
             {
-                this.thChuLiFh = new Thread(new ThreadStart(this.thChuLiFhAction));
+                this.thChuLiFh = new Thread(this.thChuLiFhAction);
                 this.thChuLiFh.Start();
             }
         }
@@ -126,17 +126,17 @@ namespace CalvaRia.Bel
                     try
                     {
                         string fhtJwh = this.FHTLempList[lemp.GatewayID.ToString() + lemp.NodeAddr];
-                        string jpsk = this.FHTFenZu[fhtJwh];
-                        if (OnlyOne.Intence.DPSFactory.ContainsKey(jpsk))
+                        string fenzu = this.FHTFenZu[fhtJwh];
+                        if (OnlyOne.Intence.DPSFactory.ContainsKey(fenzu))
                         {
-                            if (OnlyOne.Intence.DPSFactory[jpsk].State)
+                            if (OnlyOne.Intence.DPSFactory[fenzu].State)
                             {
-                                this.SetDPSTips("当前任务已经完成，复核台播种位" + fhtJwh + ",分组" + jpsk);
+                                this.SetDPSTips("当前任务已经完成，复核台播种位" + fhtJwh + ",分组" + fenzu);
                                 continue;
                             }
                             if (lemp.State == 1)
                             {
-                                DPSJobState taskState = OnlyOne.Intence.DPSFactory[jpsk].Jobs.FirstOrDefault((DPSJobState d) => d.FhtAddr == fhtJwh);
+                                DPSJobState taskState = OnlyOne.Intence.DPSFactory[fenzu].Jobs.FirstOrDefault(d => d.FhtAddr == fhtJwh);
                                 if (taskState == null)
                                 {
                                     this.LiangDengDataQueue.Enqueue(new LempLiangData
@@ -170,19 +170,19 @@ namespace CalvaRia.Bel
                             }
                             else if (lemp.State == 0)
                             {
-                                DPSJobState job = OnlyOne.Intence.DPSFactory[jpsk].Jobs.FirstOrDefault((DPSJobState d) => d.FhtAddr == fhtJwh);
+                                DPSJobState job = OnlyOne.Intence.DPSFactory[fenzu].Jobs.FirstOrDefault(d => d.FhtAddr == fhtJwh);
                                 if (job == null)
                                 {
-                                    this.SetDPSTips("当前任务未找到该播种位的任务，复核台播种位" + fhtJwh + ",分组" + jpsk);
+                                    this.SetDPSTips("当前任务未找到该播种位的任务，复核台播种位" + fhtJwh + ",分组" + fenzu);
                                     continue;
                                 }
                                 job.State = 2;
                             }
-                            bool isAllTaskDone = OnlyOne.Intence.DPSFactory[jpsk].Jobs.All((DPSJobState d) => d.State == 2);
+                            bool isAllTaskDone = OnlyOne.Intence.DPSFactory[fenzu].Jobs.All(d => d.State == 2);
                             if (isAllTaskDone)
                             {
-                                OnlyOne.Intence.DPSFactory[jpsk].State = true;
-                                Task.Factory.StartNew(delegate
+                                OnlyOne.Intence.DPSFactory[fenzu].State = true;
+                                Task.Factory.StartNew(() =>
                                 {
                                     this.SendSocketClient(fhtJwh, lemp.State == 0);
                                 });
@@ -190,7 +190,7 @@ namespace CalvaRia.Bel
                         }
                         else
                         {
-                            Task.Factory.StartNew(delegate
+                            Task.Factory.StartNew(() =>
                             {
                                 this.SendSocketClient(fhtJwh, lemp.State == 0);
                             });
@@ -222,9 +222,8 @@ namespace CalvaRia.Bel
                                 {
                                     this.SetJPSTips($"开始处理明细Job_no:{job.Job_No},Djbh:{job.djbh},Djsn{job.dj_sn}回写任务");
                                 }
-                                JobMx dzbqMx = job;
                                 SqlSugarClient sqlLocal=new SqlSugarClient(CreateConnection.CreateSqlServerConfig());
-                                dzbqMx.jkbs = 2;
+                                job.jkbs = 2;
                                 List<BiaoQianHcMx> jkMx = new List<BiaoQianHcMx>();
                                 TaskDataModel mixedData = taskHz.FirstOrDefault(d => d.Job_No == job.Job_No);
                                 if (mixedData == null)
@@ -232,31 +231,31 @@ namespace CalvaRia.Bel
                                     this.SetJPSTips(job.Job_No + "未找到明细");
                                     continue;
                                 }
-                                List<dzbq_mx> jobMxList = mixedData.dzbqMx.Where(d => d.Job_No == dzbqMx.Job_No && d.jwh == dzbqMx.jwh).ToList();
+                                List<dzbq_mx> jobMxList = mixedData.dzbqMx.Where(d => d.Job_No == job.Job_No && d.jwh == job.jwh).ToList();
                                 if (jobMxList.Count == 1)
                                 {
                                     jkMx.Add(new BiaoQianHcMx
                                     {
-                                        shl = dzbqMx.shl,
-                                        shans = dzbqMx.shans,
-                                        sjshl = dzbqMx.sjshl,
-                                        spid = dzbqMx.spid,
-                                        dj_sn = dzbqMx.dj_sn,
-                                        color = dzbqMx.color,
-                                        djbh = dzbqMx.djbh,
-                                        dw = dzbqMx.dw,
-                                        ID = dzbqMx.ID,
-                                        jhwctime = dzbqMx.jhwctime,
+                                        shl = job.shl,
+                                        shans = job.shans,
+                                        sjshl = job.sjshl,
+                                        spid = job.spid,
+                                        dj_sn = job.dj_sn,
+                                        color = job.color,
+                                        djbh = job.djbh,
+                                        dw = job.dw,
+                                        ID = job.ID,
+                                        jhwctime = job.jhwctime,
                                         jkbs = 2,
-                                        Job_No = dzbqMx.Job_No,
-                                        jwh = dzbqMx.jwh,
-                                        lzh = dzbqMx.lzh,
-                                        PickupName = dzbqMx.PickupName,
-                                        pihao = dzbqMx.pihao,
-                                        spmch = dzbqMx.spmch,
-                                        shengccj = dzbqMx.shengccj,
-                                        Shpgg = dzbqMx.Shpgg,
-                                        yxqz = dzbqMx.yxqz
+                                        Job_No = job.Job_No,
+                                        jwh = job.jwh,
+                                        lzh = job.lzh,
+                                        PickupName = job.PickupName,
+                                        pihao = job.pihao,
+                                        spmch = job.spmch,
+                                        shengccj = job.shengccj,
+                                        Shpgg = job.Shpgg,
+                                        yxqz = job.yxqz
                                     });
                                 }
                                 else
@@ -273,17 +272,17 @@ namespace CalvaRia.Bel
                                                       djbh = d.djbh,
                                                       dw = d.dw,
                                                       ID = d.ID,
-                                                      jhwctime = dzbqMx.jhwctime,
+                                                      jhwctime = job.jhwctime,
                                                       jkbs = 2,
                                                       Job_No = d.Job_No,
-                                                      jwh = dzbqMx.jwh,
-                                                      lzh = dzbqMx.lzh,
-                                                      PickupName = dzbqMx.PickupName,
-                                                      pihao = dzbqMx.pihao,
-                                                      spmch = dzbqMx.spmch,
-                                                      shengccj = dzbqMx.shengccj,
-                                                      Shpgg = dzbqMx.Shpgg,
-                                                      yxqz = dzbqMx.yxqz
+                                                      jwh = job.jwh,
+                                                      lzh = job.lzh,
+                                                      PickupName = job.PickupName,
+                                                      pihao = job.pihao,
+                                                      spmch = job.spmch,
+                                                      shengccj = job.shengccj,
+                                                      Shpgg = job.Shpgg,
+                                                      yxqz = job.yxqz
                                                   });
                                 }
                                 sqlLocal.Updateable(jkMx).ExecuteCommand();
@@ -297,7 +296,7 @@ namespace CalvaRia.Bel
                                 }
                                 SqlSugarClient sqlLocal = new SqlSugarClient(CreateConnection.CreateSqlServerConfig());
                                 SqlSugarClient sqlTask = new SqlSugarClient(CreateConnection.CreateFromConfig());
-                                List<dzbq_mx> detailList = fenzu.Details.Select((JobMx d) => d as dzbq_mx).ToList();
+                                List<dzbq_mx> detailList = fenzu.Details.Select(d => d as dzbq_mx).ToList();
                                 TaskDataModel mixed = taskHz.FirstOrDefault(d => d.Job_No == fenzu.Job_No);
                                 if (mixed == null)
                                 {
@@ -310,7 +309,7 @@ namespace CalvaRia.Bel
                                 List<dzbq_mx> dzbqMx = new List<dzbq_mx>();
                                 foreach (dzbq_mx bzmx in detailList)
                                 {
-                                    List<dzbq_mx> jobList = mixed.dzbqMx.Where((dzbq_mx d) => d.Job_No == bzmx.Job_No && d.jwh == bzmx.jwh).ToList();
+                                    List<dzbq_mx> jobList = mixed.dzbqMx.Where(d => d.Job_No == bzmx.Job_No && d.jwh == bzmx.jwh).ToList();
                                     if (jobList.Count == 1)
                                     {
                                         jobList[0] = mixed.dzbqMx[mixed.dzbqMx.IndexOf(jobList[0])] = bzmx;
@@ -318,7 +317,7 @@ namespace CalvaRia.Bel
                                     }
                                     else
                                     {
-                                        jobList.ForEach(delegate (dzbq_mx d)
+                                        jobList.ForEach(d =>
                                         {
                                             d.jkbs = 2;
                                             d.sjshl = d.shl;
@@ -331,14 +330,14 @@ namespace CalvaRia.Bel
                                 }
                                 if (this.GetTaskType == 2 && this.LanZiType == 0)
                                 {
-                                    List<JianHuoLanZiHao> whList = sqlLocal.Queryable<JianHuoLanZiHao>().Where((JianHuoLanZiHao d) => d.Job_No == dzbqhz.Job_No).ToList();
+                                    List<JianHuoLanZiHao> whList = sqlLocal.Queryable<JianHuoLanZiHao>().Where(d => d.Job_No == dzbqhz.Job_No).ToList();
                                     if (whList == null || whList.Count == 0)
                                     {
                                         this.unReturnDataQueue.Enqueue(obj);
                                         this.SetJPSTips("未获取到后扫篮子的篮子信息");
                                         continue;
                                     }
-                                    List<caldetia_wms_jhlzh> zzwms = whList.Select((JianHuoLanZiHao d) => new caldetia_wms_jhlzh
+                                    List<caldetia_wms_jhlzh> zzwms = whList.Select(d => new caldetia_wms_jhlzh
                                     {
                                         lzh = d.lzh,
                                         createtime = d.createtime,
@@ -350,7 +349,7 @@ namespace CalvaRia.Bel
                                     }).ToList();
                                     sqlTask.Insertable(zzwms).ExecuteCommand();
                                 }
-                                sqlTask.Ado.UseTran(delegate
+                                sqlTask.Ado.UseTran(() =>
                                 {
                                     sqlTask.Updateable(dzbqMx).ExecuteCommand();
                                     sqlTask.Updateable(dzbqhz).ExecuteCommand();
@@ -459,7 +458,7 @@ namespace CalvaRia.Bel
                     this.SetDPSTips("等待接收消息");
                     Socket listenSocket = this.serverSocket.Accept();
                     listenSocket.Send(Encoding.Unicode.GetBytes("Server Say Hello"));
-                    Action receive = delegate
+                    Action receive = () =>
                     {
                         this.ReceiveMessage(listenSocket);
                     };
@@ -540,21 +539,21 @@ namespace CalvaRia.Bel
         {
             if (recStr == ":ledreset")
             {
-                foreach (int gatewayId in this.FHTLemp.Values.Select((LempContectData d) => d.GatewayID).Distinct())
+                foreach (int gatewayId in this.FHTLemp.Values.Select(d => d.GatewayID).Distinct())
                 {
                     LED.Tag_Reset(gatewayId, 0);
                 }
             }
             else if (recStr == ":ledon")
             {
-                foreach (int gatewayId in this.FHTLemp.Values.Select((LempContectData d) => d.GatewayID).Distinct())
+                foreach (int gatewayId in this.FHTLemp.Values.Select(d => d.GatewayID).Distinct())
                 {
                     LED.Tag_GetAddr(gatewayId, 0);
                 }
             }
             else if (recStr == ":ledoff")
             {
-                foreach (int gatewayId in this.FHTLemp.Values.Select((LempContectData d) => d.GatewayID).Distinct())
+                foreach (int gatewayId in this.FHTLemp.Values.Select(d => d.GatewayID).Distinct())
                 {
                     LED.Tag_Clear(gatewayId, 0);
                 }
