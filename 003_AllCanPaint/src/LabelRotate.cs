@@ -102,8 +102,8 @@ namespace AllCanPaint
             this.MouseMove += new MouseEventHandler(Control_MouseMove);
             this.MouseUp += new MouseEventHandler(Control_MouseUp);
 
-            this.Click += new EventHandler(TextBoxRotate_Click);
-            this.KeyDown += new KeyEventHandler(TextBoxRotate_KeyDown);
+            this.Click += new EventHandler(LabelRotate_Click);
+            this.KeyDown += new KeyEventHandler(LabelRotate_KeyDown);
 
             using (Graphics graphics = this.CreateGraphics())
                 this.InvokePaint(this, new PaintEventArgs(graphics, this.ClientRectangle));
@@ -147,11 +147,9 @@ namespace AllCanPaint
         {
 
             base.OnPaint(e);
-
-            Graphics g = e.Graphics;
         }
 
-        void TextBoxRotate_KeyDown(object sender, KeyEventArgs e)
+        void LabelRotate_KeyDown(object sender, KeyEventArgs e)
         {
             // Ctrl+arrow resizes while the top-left corner stays put. Up and Left shrink, Down and
             // Right grow, and neither side goes below 1.
@@ -175,18 +173,17 @@ namespace AllCanPaint
                 return;
             }
 
-            // Key codes 37 to 40 are Left, Up, Right and Down. Each press moves one pixel and is
-            // reported as a move followed by a mouse-up, so listeners treat it the same way as a
-            // finished drag.
-            if (e.KeyValue == 37 || e.KeyValue == 38 || e.KeyValue == 39 || e.KeyValue == 40)
+            // Each arrow press moves one pixel and is reported as a move followed by a mouse-up, so
+            // listeners treat it the same way as a finished drag.
+            if (e.KeyCode == Keys.Left || e.KeyCode == Keys.Up || e.KeyCode == Keys.Right || e.KeyCode == Keys.Down)
             {
                 int xAmount = 0;
                 int yAmount = 0;
 
-                if (e.KeyValue == 37) { Left -= 1; xAmount = -1; }
-                if (e.KeyValue == 38) { Top -= 1; yAmount = -1; }
-                if (e.KeyValue == 39) { Left += 1; xAmount = 1; }
-                if (e.KeyValue == 40) { Top += 1; yAmount = 1; }
+                if (e.KeyCode == Keys.Left) { Left -= 1; xAmount = -1; }
+                if (e.KeyCode == Keys.Up) { Top -= 1; yAmount = -1; }
+                if (e.KeyCode == Keys.Right) { Left += 1; xAmount = 1; }
+                if (e.KeyCode == Keys.Down) { Top += 1; yAmount = 1; }
 
                 MoveHandles();
 
@@ -206,7 +203,7 @@ namespace AllCanPaint
             }
         }
 
-        void TextBoxRotate_Click(object sender, EventArgs e)
+        void LabelRotate_Click(object sender, EventArgs e)
         {
         }
         #endregion

@@ -109,15 +109,15 @@ namespace AllCanPaint
                 return;
             }
 
-            if (e.KeyValue == 37 || e.KeyValue == 38 || e.KeyValue == 39 || e.KeyValue == 40)
+            if (e.KeyCode == Keys.Left || e.KeyCode == Keys.Up || e.KeyCode == Keys.Right || e.KeyCode == Keys.Down)
             {
                 int xAmount = 0;
                 int yAmount = 0;
 
-                if (e.KeyValue == 37) { Left -= 1; xAmount = -1; }
-                if (e.KeyValue == 38) { Top -= 1; yAmount = -1; }
-                if (e.KeyValue == 39) { Left += 1; xAmount = 1; }
-                if (e.KeyValue == 40) { Top += 1; yAmount = 1; }
+                if (e.KeyCode == Keys.Left) { Left -= 1; xAmount = -1; }
+                if (e.KeyCode == Keys.Up) { Top -= 1; yAmount = -1; }
+                if (e.KeyCode == Keys.Right) { Left += 1; xAmount = 1; }
+                if (e.KeyCode == Keys.Down) { Top += 1; yAmount = 1; }
 
                 MoveHandles();
 
