@@ -51,7 +51,7 @@ namespace AllCanPaint.Uc
         public event Action<int> WidthChanged;
         public event Action<object> ToChangeHeight;
 
-        protected void lbl_MouseDown(object sender, MouseEventArgs e)
+        protected void chk_MouseDown(object sender, MouseEventArgs e)
         {
             var chk = (CheckBox) sender;
             // The checkbox itself is the drag payload, so the drop target can read its Name and
@@ -128,7 +128,7 @@ namespace AllCanPaint.Uc
                     Location = new Point(x, y),
                     AutoCheck = false
                 };
-                chk.MouseDown += lbl_MouseDown;
+                chk.MouseDown += chk_MouseDown;
                 PnlList.Controls.Add(chk);
                 // Rows are spaced 30 px apart. The divider line is placed after the last field
                 // row.
@@ -162,31 +162,31 @@ namespace AllCanPaint.Uc
         //移动8个操作手柄的位置
         protected void MoveHandles()
         {
-            // The handles sit on a frame BoxSize larger than the control. With BoxSize 7, shit is
+            // The handles sit on a frame BoxSize larger than the control. With BoxSize 7, halfBox is
             // 3 (integer division), so the top-left handle lands at Left - 4.
             int left = Left - BoxSize;
             int top = Top - BoxSize;
             int width = Width + BoxSize;
             int height = Height + BoxSize;
-            int shit = BoxSize / 2;
+            int halfBox = BoxSize / 2;
             var X = new[] { //计算每个操作手柄的x坐标
-                              left + shit,                    //左上的点
+                              left + halfBox,                    //左上的点
                               left + width / 2,                    //正上方的点
-                              left + width - shit,                //右上的点
-                              left + width - shit,                //右边的点
-                              left + width - shit,                //右下方点
+                              left + width - halfBox,                //右上的点
+                              left + width - halfBox,                //右边的点
+                              left + width - halfBox,                //右下方点
                               left + width / 2,                    //下方的点
-                              left + shit,                    //左下方的点
-                              left+ shit                       //左边的点
+                              left + halfBox,                    //左下方的点
+                              left+ halfBox                       //左边的点
                           };
             var Y = new[] { //计算每个操作手柄的Y坐标
-                              top + shit,                    //左上的点
-                              top + shit,                    //正上方的点
-                              top + shit,                    //右上的点
+                              top + halfBox,                    //左上的点
+                              top + halfBox,                    //正上方的点
+                              top + halfBox,                    //右上的点
                               top + height / 2,                    //右边的点
-                              top + height - shit,                //右下方点
-                              top + height - shit,                //下方的点
-                              top + height - shit,                //左下方的点
+                              top + height - halfBox,                //右下方点
+                              top + height - halfBox,                //下方的点
+                              top + height - halfBox,                //左下方的点
                               top + height / 2                     //左边的点
                           };
             //设置操作手柄的位置
@@ -513,9 +513,9 @@ namespace AllCanPaint.Uc
                 graphics.DrawString(ucName, font, brush, new Point(0, 0));
         }
 
-        private void DrawRact(bool b)
+        private void DrawRact(bool show)
         {
-            using (var brush = new SolidBrush(b ? Color.Gray : BackColor))
+            using (var brush = new SolidBrush(show ? Color.Gray : BackColor))
             using (var pen = new Pen(brush) {DashStyle = System.Drawing.Drawing2D.DashStyle.Dot})
             using (var graphics = CreateGraphics())
                 graphics.DrawRectangle(pen, MouseRect);
