@@ -46,9 +46,8 @@ namespace CalvaRia.Bel
                             foreach (var lmp in FenOrderShine[lz.FenZu])
                             {
                                 // Details[0] assumes the zone already holds a task with at least
-                                // one detail that is a BiaoQianHcMx; otherwise this throws or the
-                                // cast gives null.
-                                LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = (OnlyOne.Intence.JPSFactory[fenzu].Details[0] as BiaoQianHcMx).lzh, Information = string.Format("重新点亮分组{0}未完成的任务:{1}=G:{2}N:{3}，篮子号{4}", fenzu, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, (OnlyOne.Intence.JPSFactory[fenzu].Details[0] as BiaoQianHcMx).lzh) });
+                                // one detail; otherwise this throws.
+                                LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = OnlyOne.Intence.JPSFactory[fenzu].Details[0].lzh, Information = string.Format("重新点亮分组{0}未完成的任务:{1}=G:{2}N:{3}，篮子号{4}", fenzu, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, OnlyOne.Intence.JPSFactory[fenzu].Details[0].lzh) });
                             }
                         }
                         // The zone is restarted even when no labels were lit, for example when
@@ -63,10 +62,10 @@ namespace CalvaRia.Bel
 
                         // An order in this zone whose details all have jkbs 2 was finished but not
                         // written back. It is queued again with every detail marked State true.
-                        var boss = taskHz.FirstOrDefault(d => d.dzbqMx.All(a => a.jkbs == 2) && d.Fenzu == fenzu);
-                        if (boss != null)
+                        var unwritten = taskHz.FirstOrDefault(d => d.dzbqMx.All(a => a.jkbs == 2) && d.Fenzu == fenzu);
+                        if (unwritten != null)
                         {
-                            var c = boss.dzbqMx.Select(m => new JobMx()
+                            var mxs = unwritten.dzbqMx.Select(m => new JobMx()
                             {
 
                                 shans = m.shans,
@@ -93,20 +92,20 @@ namespace CalvaRia.Bel
                             }).ToList();
                             backDataQueue.Enqueue(new FenZuTask()
                             {
-                                Job_No = boss.Job_No,
-                                rwbs = boss.dzbqHz.rwbs,
-                                fhtbh = boss.dzbqHz.fhtbh,
-                                bgyrq = boss.dzbqHz.bgyrq,
-                                ID = boss.ID,
-                                jhwctime = boss.dzbqHz.jhwctime,
-                                jkbs = boss.jkbs,
-                                tms = boss.dzbqHz.tms,
-                                up_bj = boss.dzbqHz.up_bj,
-                                MxCount = boss.dzbqMx.Count,
+                                Job_No = unwritten.Job_No,
+                                rwbs = unwritten.dzbqHz.rwbs,
+                                fhtbh = unwritten.dzbqHz.fhtbh,
+                                bgyrq = unwritten.dzbqHz.bgyrq,
+                                ID = unwritten.ID,
+                                jhwctime = unwritten.dzbqHz.jhwctime,
+                                jkbs = unwritten.jkbs,
+                                tms = unwritten.dzbqHz.tms,
+                                up_bj = unwritten.dzbqHz.up_bj,
+                                MxCount = unwritten.dzbqMx.Count,
                                 TaskState = EFzTState.DisTributeToBw,
-                                Details = c
+                                Details = mxs
                             });
-                            SetJPSTips("存在未回写单据，已回写！" + boss.Job_No);
+                            SetJPSTips("存在未回写单据，已回写！" + unwritten.Job_No);
                         }
 
 
@@ -120,25 +119,25 @@ namespace CalvaRia.Bel
                             {
                                 foreach (var lmp in FenOrderShine[lz.FenZu])
                                 {
-                                    LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = "E" + (OnlyOne.Intence.JPSFactory[fenzu].Details[0] as BiaoQianHcMx).lzh, Information = string.Format("分组{0}存在未完成的任务:{1}=G:{2}N:{3}，篮子号{4}", fenzu, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, (OnlyOne.Intence.JPSFactory[fenzu].Details[0] as BiaoQianHcMx).lzh) });
+                                    LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = "E" + OnlyOne.Intence.JPSFactory[fenzu].Details[0].lzh, Information = string.Format("分组{0}存在未完成的任务:{1}=G:{2}N:{3}，篮子号{4}", fenzu, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, OnlyOne.Intence.JPSFactory[fenzu].Details[0].lzh) });
                                 }
                             }
                             SetJPSTips("分组" + fenzu + "当前存在未完成任务，无法触发篮子号" + lz.Lzh + "的检索");
                             continue;
                         }
 
-                        string by = "00";
-                        TaskDataModel xd = null;
+                        string showFenzu = "00";
+                        TaskDataModel basketTask = null;
                         //检查篮子是否已被用于其他地方
 
-                        TaskDataModel xd2 = taskHz.FirstOrDefault(d => d.Fenzu == fenzu && d.dzbqMx.Any(s => s.jkbs == 2) && d.dzbqMx.Any(s => s.jkbs != 2));
+                        TaskDataModel halfDone = taskHz.FirstOrDefault(d => d.Fenzu == fenzu && d.dzbqMx.Any(s => s.jkbs == 2) && d.dzbqMx.Any(s => s.jkbs != 2));
 
-                        if (xd2 != null)
+                        if (halfDone != null)
                         {
                             // Scanning the same basket again resumes its own half-done order.
-                            if (xd2.Lzh == lz.Lzh)
+                            if (halfDone.Lzh == lz.Lzh)
                             {
-                                xd = xd2;
+                                basketTask = halfDone;
                             }
                             else
                             {
@@ -146,37 +145,37 @@ namespace CalvaRia.Bel
                                 {
                                     foreach (var lmp in FenOrderShine[lz.FenZu])
                                     {
-                                        LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = "E" + xd2.Lzh, Information = string.Format("分组{0}存在未完成的任务:{1}=G:{2}N:{3}，篮子号{4}", fenzu, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, xd2.Lzh) });
+                                        LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = "E" + halfDone.Lzh, Information = string.Format("分组{0}存在未完成的任务:{1}=G:{2}N:{3}，篮子号{4}", fenzu, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, halfDone.Lzh) });
                                     }
                                 }
-                                SetJPSTips("分组" + fenzu + "存在篮子号" + xd2.Lzh + "未完成的任务");
+                                SetJPSTips("分组" + fenzu + "存在篮子号" + halfDone.Lzh + "未完成的任务");
                                 continue;
                             }
                         }
                         else
                         {
                             // Orders for this basket with no finished detail. If the basket only
-                            // has orders in another zone, xd stays null and by holds that zone,
+                            // has orders in another zone, basketTask stays null and showFenzu holds that zone,
                             // which the labels then show.
-                            var no = taskHz.Where(d => d.Lzh == lz.Lzh && d.dzbqMx.All(s => s.jkbs != 2)).ToList();
+                            var untouched = taskHz.Where(d => d.Lzh == lz.Lzh && d.dzbqMx.All(s => s.jkbs != 2)).ToList();
 
-                            if (no.Count == 0)
+                            if (untouched.Count == 0)
                             {
-                                xd = null;
+                                basketTask = null;
                             }
                             else
                             {
-                                xd = no.FirstOrDefault(d => d.Fenzu == fenzu);
-                                by = no.FirstOrDefault()?.Fenzu;
-                                // by is "00" when no order was found, so the labels show "000000".
-                                if (by == null) by = "00";
+                                basketTask = untouched.FirstOrDefault(d => d.Fenzu == fenzu);
+                                showFenzu = untouched.FirstOrDefault()?.Fenzu;
+                                // showFenzu is "00" when no order was found, so the labels show "000000".
+                                if (showFenzu == null) showFenzu = "00";
 
                             }
 
                         }
 
 
-                        if (xd == null)
+                        if (basketTask == null)
                         {
                             if (hasOrderShine && this.GetTaskType == 1)
                             {
@@ -184,16 +183,16 @@ namespace CalvaRia.Bel
                                 {
                                     // The display text is the zone code followed by "0000", e.g.
                                     // zone "03" shows "030000".
-                                    LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = by + "0000", Information = string.Format("不存在该篮子{0}的任务:{1}=G:{2}N:{3}，篮子号{4}", lz.Lzh, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, lz.Lzh) });
+                                    LiangDengDataQueue.Enqueue(new LempLiangData() { GatewayID = lmp.GatewayID, NodeAddr = int.Parse(lmp.NodeAddr), IsFmq = false, PieceUnit = 0, Ldbs = "0", Interval = 0, DdxsqStr = showFenzu + "0000", Information = string.Format("不存在该篮子{0}的任务:{1}=G:{2}N:{3}，篮子号{4}", lz.Lzh, lz.FenZu, lmp.GatewayID, lmp.NodeAddr, lz.Lzh) });
                                 }
                             }
-                            SetJPSTips("分组" + fenzu + "不存在该篮子" + lz.Lzh + "的任务+" + by + "0000");
+                            SetJPSTips("分组" + fenzu + "不存在该篮子" + lz.Lzh + "的任务+" + showFenzu + "0000");
                             continue;
                         }
 
-                        List<JobMx> jiuxins = new List<JobMx>();
-                        string jpsjob = "";
-                        foreach (var m in xd.dzbqMx)
+                        List<JobMx> jobList = new List<JobMx>();
+                        string jobNo = "";
+                        foreach (var m in basketTask.dzbqMx)
                         {
                             JobMx job = new JobMx()
                             {
@@ -247,33 +246,33 @@ namespace CalvaRia.Bel
                             // Details sharing one jwh go to one label, so their quantities are
                             // summed into the first job. For example, two lines of 3 and 5 on the
                             // same jwh show 8.
-                            var findshow = jiuxins.FirstOrDefault(d => d.jwh == m.jwh);
+                            var findshow = jobList.FirstOrDefault(d => d.jwh == m.jwh);
                             if (findshow != null)
                             {
                                 findshow.shl += m.shl;
                             }
-                            else jiuxins.Add(job);
+                            else jobList.Add(job);
 
-                            jpsjob = m.Job_No;
+                            jobNo = m.Job_No;
                         }
 
                         FenZuTask fzTask = new FenZuTask()
                         {
-                            Job_No = xd.dzbqHz.Job_No,
-                            rwbs = xd.dzbqHz.rwbs,
-                            fhtbh = xd.dzbqHz.fhtbh,
-                            bgyrq = xd.dzbqHz.bgyrq,
-                            ID = xd.dzbqHz.ID,
-                            jhwctime = xd.dzbqHz.jhwctime,
-                            jkbs = xd.dzbqHz.jkbs,
-                            tms = xd.dzbqHz.tms,
-                            up_bj = xd.dzbqHz.up_bj,
-                            MxCount = jiuxins.Where(d => d.jkbs == 4).Count(),
+                            Job_No = basketTask.dzbqHz.Job_No,
+                            rwbs = basketTask.dzbqHz.rwbs,
+                            fhtbh = basketTask.dzbqHz.fhtbh,
+                            bgyrq = basketTask.dzbqHz.bgyrq,
+                            ID = basketTask.dzbqHz.ID,
+                            jhwctime = basketTask.dzbqHz.jhwctime,
+                            jkbs = basketTask.dzbqHz.jkbs,
+                            tms = basketTask.dzbqHz.tms,
+                            up_bj = basketTask.dzbqHz.up_bj,
+                            MxCount = jobList.Where(d => d.jkbs == 4).Count(),
                             TaskState = EFzTState.DisTributeToBw,
-                            Details = jiuxins
+                            Details = jobList
                         };
 
-                        xd.jkbs = 4;
+                        basketTask.jkbs = 4;
                         // A zone that already has a running task keeps it, and fzTask is dropped
                         // even though its details are already marked 4.
                         if (OnlyOne.Intence.JPSFactory.ContainsKey(fenzu))

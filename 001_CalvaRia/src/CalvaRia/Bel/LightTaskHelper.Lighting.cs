@@ -203,10 +203,10 @@ namespace CalvaRia.Bel
                                 {
                                     FenZuTask fenzuTask = OnlyOne.Intence.JPSFactory[Fenzu];
                                     //查询缓存层装箱员是否持有集货栏
-                                    SqlSugarClient db1 = new SqlSugarClient(CreateConnection.CreateSqlServerConfig());
+                                    SqlSugarClient sqlLemp = new SqlSugarClient(CreateConnection.CreateSqlServerConfig());
                                     // A new database client is created for each check, on every
                                     // pass, while the wait lasts.
-                                    var queryCase = db1.Queryable<JianHuoLanZiHao>().Where(d => d.Job_No == fenzuTask.Job_No).ToList();
+                                    var queryCase = sqlLemp.Queryable<JianHuoLanZiHao>().Where(d => d.Job_No == fenzuTask.Job_No).ToList();
                                     if (queryCase == null || queryCase.Count == 0)
                                     {
                                         this.LiangDengDataQueue.Enqueue(new LempLiangData()
@@ -231,8 +231,8 @@ namespace CalvaRia.Bel
                                 // made by TransClass is what goes to backDataQueue, so it already
                                 // carries the new state.
                                 taskItem.TaskState = EFzTState.Unactived;
-                                FenZuTask local = TransClass<FenZuTask, FenZuTask>.Trans(taskItem);
-                                backDataQueue.Enqueue(local);
+                                FenZuTask copy = TransClass<FenZuTask, FenZuTask>.Trans(taskItem);
+                                backDataQueue.Enqueue(copy);
 
 
                                 //订单显示器配置显示复核台和不显示的都要灭掉
@@ -405,32 +405,32 @@ namespace CalvaRia.Bel
                     // The quantity is split into chunks of at most 999. For example, 2100 gives
                     // 999, 999, 102, and 500 gives 500. A quantity of 0 or less still queues one
                     // chunk of 999.
-                    int num = 999;
-                    int s = mx.shl;
-                    int k = 0;
+                    int chunk = 999;
+                    int rest = mx.shl;
+                    int before = 0;
                     //3位灭窗口劈成多段亮数字
                     do
                     {
-                        k = s;
-                        s -= num;
-                        // On the last, short chunk, num takes the remainder that is left.
-                        if (s < 0) num = k;
+                        before = rest;
+                        rest -= chunk;
+                        // On the last, short chunk, chunk takes the remainder that is left.
+                        if (rest < 0) chunk = before;
                         this.LiangDengDataQueue.Enqueue(new LempLiangData()
                         {
                             #region 灯具相关
                             GatewayID = mx.Lemp.GatewayID, //所属网关id
                             NodeAddr = int.Parse(mx.Lemp.NodeAddr),      //灯具地址,
                             CaseUnit = "",     //单品数量
-                            PieceUnit = num,  //件包数量
+                            PieceUnit = chunk,  //件包数量
                             Ldbs = "N",
                             Interval = 0,
                             DdxsqStr = mx.jwh, //订单显示器请求串---------------------------------,
-                            Information = $"3位一窗标签亮N-拣货任务-任务{fenzu}=G:{mx.Lemp.GatewayID}N:{mx.Lemp.NodeAddr}Job:{mx.Job_No},ID{mx.ID}数量{num}",//操作说明，亮灯类型分析，成功失败信息提示等
+                            Information = $"3位一窗标签亮N-拣货任务-任务{fenzu}=G:{mx.Lemp.GatewayID}N:{mx.Lemp.NodeAddr}Job:{mx.Job_No},ID{mx.ID}数量{chunk}",//操作说明，亮灯类型分析，成功失败信息提示等
                             ID = mx.ID//标签转单改为使用ID
 
                             #endregion
                         });
-                    } while (s > 0);
+                    } while (rest > 0);
 
                 }
                 // Type 8 always shows slot plus quantity in one entry, even when the quantity is

@@ -33,15 +33,15 @@ namespace CalvaRia.Bel
                 {
                     if (LiangDengDataQueue.TryDequeue(out LempLiangData data) && data != null)
                     {
-                        string hasException = "";
+                        string delayNote = "";
                         try
                         {
                             // Tags are keyed by GatewayID and NodeAddr joined as text, e.g.
                             // gateway 3 and node 15 give "315". Every dictionary in this class
                             // uses the same key form. A missing key throws and is logged by the
                             // catch below.
-                            var lIfo = GateLemp[data.GatewayID + data.NodeAddr.ToString()];
-                            int lempType = lIfo.LempType;
+                            var lempInfo = GateLemp[data.GatewayID + data.NodeAddr.ToString()];
+                            int lempType = lempInfo.LempType;
                             
                             if (IsPickLemp(lempType))
                             {
@@ -50,7 +50,7 @@ namespace CalvaRia.Bel
                                 if (data.IsFmq && Last_FM == 1)
                                 {
                                     if (FrmMain.isShowMx == 1) SetJPSTips($"即将{(data.Interval == -3 ? "熄灭" : "点亮")}蜂鸣器：{data.GatewayID}-{data.NodeAddr}");
-                                    LED.AB_AHA_DspStr(data.GatewayID, data.NodeAddr, data.DdxsqStr, data.IsFmq, (short)data.FmqState, (byte)lIfo.Color.Value, data.Interval);
+                                    LED.AB_AHA_DspStr(data.GatewayID, data.NodeAddr, data.DdxsqStr, data.IsFmq, (short)data.FmqState, (byte)lempInfo.Color.Value, data.Interval);
                                 }
                                 else
                                 {
@@ -73,7 +73,7 @@ namespace CalvaRia.Bel
                                             DengWaitingDataQueue.TryAdd(data.GatewayID.ToString() + data.NodeAddr.ToString(), new ConcurrentQueue<LempLiangData>());
                                         }
                                         DengWaitingDataQueue[data.GatewayID.ToString() + data.NodeAddr.ToString()].Enqueue(data);
-                                        hasException = "--延迟点亮";
+                                        delayNote = "--延迟点亮";
                                     }
                                     else
                                     {
@@ -82,9 +82,9 @@ namespace CalvaRia.Bel
                                         // request for this tag is judged against the job now being
                                         // shown.
                                         GateLemp[data.GatewayID.ToString() + data.NodeAddr.ToString()].State = data.Interval == -3 ? 0 : 1;
-                                        if (lempType == 0) LED.Tag_ShowData_Two(data.GatewayID, data.NodeAddr, data.CaseUnit, data.PieceUnit, data.Dot, data.Interval, (byte)lIfo.Color.Value);
-                                        if (lempType == 4 || lempType == 6) LED.Tag_ShowData_One(data.GatewayID, data.NodeAddr, data.CaseUnit, data.PieceUnit, data.Ldbs, data.Interval, (byte)lIfo.Color.Value, data.Dot);
-                                        if (lempType == 5) LED.Tag_ShowData_Three(data.GatewayID, data.NodeAddr, data.CaseUnit, data.PieceUnit, data.Dot, data.Interval, (byte)lIfo.Color.Value);
+                                        if (lempType == 0) LED.Tag_ShowData_Two(data.GatewayID, data.NodeAddr, data.CaseUnit, data.PieceUnit, data.Dot, data.Interval, (byte)lempInfo.Color.Value);
+                                        if (lempType == 4 || lempType == 6) LED.Tag_ShowData_One(data.GatewayID, data.NodeAddr, data.CaseUnit, data.PieceUnit, data.Ldbs, data.Interval, (byte)lempInfo.Color.Value, data.Dot);
+                                        if (lempType == 5) LED.Tag_ShowData_Three(data.GatewayID, data.NodeAddr, data.CaseUnit, data.PieceUnit, data.Dot, data.Interval, (byte)lempInfo.Color.Value);
                                         if (lempType == 8)
                                         {
                                             string lg = "";
@@ -97,7 +97,7 @@ namespace CalvaRia.Bel
                                                 int id = data.ID;
                                                 // Other jobs show the detail row whose ID matches
                                                 // the job. If no row matches, an empty text is sent.
-                                                var jobMx = OnlyOne.Intence.JPSFactory[lIfo.FenZu].Details.Where(d => d.ID == id).FirstOrDefault();
+                                                var jobMx = OnlyOne.Intence.JPSFactory[lempInfo.FenZu].Details.Where(d => d.ID == id).FirstOrDefault();
                                                 if (jobMx != null)
                                                 {
                                                     lg = $"{jobMx.jwh},{jobMx.spmch},{jobMx.Shpgg},{jobMx.shengccj},{jobMx.pihao},{data.PieceUnit},{jobMx.dw},";
@@ -112,7 +112,7 @@ namespace CalvaRia.Bel
                             {
                                 if (FrmMain.isShowMx == 1) SetJPSTips($"即将{(data.Interval == -3 ? "熄灭" : "点亮")}廊灯：{data.GatewayID}-{data.NodeAddr}");
                                 if (lempType == 3)
-                                    LED.AB_LB_DspNum(data.GatewayID, data.NodeAddr, data.PieceUnit, data.Ldbs, data.Interval, (byte)lIfo.Color.Value);
+                                    LED.AB_LB_DspNum(data.GatewayID, data.NodeAddr, data.PieceUnit, data.Ldbs, data.Interval, (byte)lempInfo.Color.Value);
                                 else if (lempType == 7)
                                     LED.AB_DIO_SetDO(data.GatewayID, data.NodeAddr, int.Parse(data.DdxsqStr), data.Interval);
                                 else if (lempType == 9)
@@ -124,9 +124,9 @@ namespace CalvaRia.Bel
                             else
                             {
                                 if (FrmMain.isShowMx == 1) SetJPSTips($"即将{(data.Interval == -3 ? "熄灭" : "点亮")}{(!data.IsFmq ? "订单显示器" : "蜂鸣器")}：{data.GatewayID}-{data.NodeAddr}");
-                                LED.AB_AHA_DspStr(data.GatewayID, data.NodeAddr, data.DdxsqStr, data.IsFmq, (short)data.FmqState, (byte)lIfo.Color.Value, data.Interval);
+                                LED.AB_AHA_DspStr(data.GatewayID, data.NodeAddr, data.DdxsqStr, data.IsFmq, (short)data.FmqState, (byte)lempInfo.Color.Value, data.Interval);
                             }
-                            if (FrmMain.isShowMx == 1) SetJPSTips($"{data.Information}{hasException}");
+                            if (FrmMain.isShowMx == 1) SetJPSTips($"{data.Information}{delayNote}");
                         }
                         catch (Exception ex)
                         {
@@ -210,11 +210,11 @@ namespace CalvaRia.Bel
                 data = data.Trim();
                 // The first character selects how the rest is split. An empty string throws here
                 // and is logged by the catch.
-                var pefix = data.Substring(0, 1);
+                var prefix = data.Substring(0, 1);
                 var caseNum = "";
                 var pieceNum = 0;
 
-                switch (pefix)
+                switch (prefix)
                 {
                     case "P": caseNum = data.Substring(1); break;
                     // "C0205" gives case "02" and piece 5: two case digits after the prefix, then
@@ -260,7 +260,7 @@ namespace CalvaRia.Bel
                     NodeAddr = nodeAddr,
                     CaseUnit = caseNum,
                     PieceUnit = pieceNum,
-                    Ldbs = pefix,
+                    Ldbs = prefix,
                     Interval = 0,
                     DdxsqStr = "",
                     Information = $"检测到不符合流程的信号：{UID}=G:{gatewayID}N:{nodeAddr}重新亮灯,data={data}"
@@ -462,7 +462,7 @@ namespace CalvaRia.Bel
                                 PieceUnit = 0,
                                 Ldbs = "O",
                                 Interval = 0,
-                                DdxsqStr = ((BiaoQianHcHz)OnlyOne.Intence.JPSFactory[fenzu]).rwbs,
+                                DdxsqStr = OnlyOne.Intence.JPSFactory[fenzu].rwbs,
                                 Information = $"订单未完成时拍灭了订单显示器，则继续点亮{fenzu}=G:{lemp.GatewayID}N:{lemp.NodeAddr}"
                             });
                         }
@@ -475,25 +475,25 @@ namespace CalvaRia.Bel
                         if (data != null) LiangDengDataQueue.Enqueue(data);
                     }
                     var isOver = true;
-                    var hd = lemp.Data;
-                    var real_hd = "";
+                    var result = lemp.Data;
+                    var quantity = "";
                     // H, P and W results are partial, and the tag waits for another press.
-                    if (hd.StartsWith("H") || hd.StartsWith("P") || hd.StartsWith("W"))
+                    if (result.StartsWith("H") || result.StartsWith("P") || result.StartsWith("W"))
                         isOver = false;
                     // The quantity follows the prefix: "C" skips three characters ("C0205" gives
                     // "05"), others skip one ("N12" gives "12").
-                    if (hd.StartsWith("C"))
+                    if (result.StartsWith("C"))
                     {
-                        real_hd = hd.Substring(3);
+                        quantity = result.Substring(3);
                     }
                     else
                     {
-                        real_hd = hd.Substring(1);
+                        quantity = result.Substring(1);
                     }
                     if (FrmMain.isShowMx == 1) SetJPSTips($"分组" + fenzu + "=>" + lemp.GatewayID.ToString() + "-" + lemp.NodeAddr.ToString() + (isOver ? "任务已完成" : "任务未完成，等待下一次拍灯"));
                     // F and O results never complete a row. Other complete results close exactly
                     // one row.
-                    if (isOver && !hd.StartsWith("F") && !hd.StartsWith("O"))
+                    if (isOver && !result.StartsWith("F") && !result.StartsWith("O"))
                     {
                         // Among rows with jkbs 1 or 4, the first still-open one on this tag in
                         // shelf-position order is closed. The break ensures one press closes one
@@ -507,9 +507,9 @@ namespace CalvaRia.Bel
                                     item.jkbs = 2;
                                     // If the quantity is not a number, the row is still closed,
                                     // and sjshl keeps its previous value.
-                                    if (int.TryParse(real_hd, out int sjshl))
+                                    if (int.TryParse(quantity, out int sjshl))
                                         item.sjshl = sjshl;
-                                    else SetJPSTips($"回写实际拣货数量发生异常，结果是非数字型：lemp.Data-{lemp.Data},data-{real_hd}");
+                                    else SetJPSTips($"回写实际拣货数量发生异常，结果是非数字型：lemp.Data-{lemp.Data},data-{quantity}");
                                     item.jhwctime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                     item.State = true;
                                     if (!string.IsNullOrWhiteSpace(lemp.UID) && RFID_On == 1) item.PickupName = DzyNameList[lemp.UID];
@@ -518,8 +518,8 @@ namespace CalvaRia.Bel
                                     OnlyOne.Intence.JPSFactory[fenzu].MxCount = OnlyOne.Intence.JPSFactory[fenzu].MxCount - 1;
                                     // A copy is queued for write-back, so later changes to the
                                     // live row do not alter what is sent.
-                                    var hccy = TransClass<JobMx, JobMx>.Trans(item);
-                                    backDataQueue.Enqueue(hccy);
+                                    var copy = TransClass<JobMx, JobMx>.Trans(item);
+                                    backDataQueue.Enqueue(copy);
                                     break;
                                 }
 

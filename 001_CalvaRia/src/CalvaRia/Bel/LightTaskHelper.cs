@@ -1,26 +1,26 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using det = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.FenZuTask>>;
+using FenZuTaskQueues = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.FenZuTask>>;
 using CalvaRia.Model;
 using System.Collections.Generic;
 using CalvaRia.Del;
-using det1 = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentBag<CalvaRia.Model.LempLiangData>>;
-using det2 = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentBag<CalvaRia.Model.LempContectTable>>;
-using det4 = System.Collections.Concurrent.ConcurrentDictionary<string, object>;
+using FenZuLiangBags = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentBag<CalvaRia.Model.LempLiangData>>;
+using FenZuLempBags = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentBag<CalvaRia.Model.LempContectTable>>;
+using ObjectMap = System.Collections.Concurrent.ConcurrentDictionary<string, object>;
 using SqlSugar;
 using System.Linq;
-using det5 = System.Collections.Concurrent.ConcurrentDictionary<string, string>;
+using StringMap = System.Collections.Concurrent.ConcurrentDictionary<string, string>;
 using Newtonsoft.Json;
 using System.Net.Sockets;
-using De = System.Collections.Concurrent.ConcurrentDictionary<string, CalvaRia.Model.LempContectData>;
-using Ca = System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.LempLiangData>;
+using LempDataMap = System.Collections.Concurrent.ConcurrentDictionary<string, CalvaRia.Model.LempContectData>;
+using LiangDataQueue = System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.LempLiangData>;
 #if WCS
 using WCS;
 #endif
 using System.Text;
-using det3 = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.LempLiangData>>;
-using qb = System.Collections.Concurrent.ConcurrentQueue<object>;
+using LiangDataQueues = System.Collections.Concurrent.ConcurrentDictionary<string, System.Collections.Concurrent.ConcurrentQueue<CalvaRia.Model.LempLiangData>>;
+using ObjectQueue = System.Collections.Concurrent.ConcurrentQueue<object>;
 using CalvaRia.Bel;
 using System.Collections.Concurrent;
 
@@ -33,7 +33,7 @@ namespace CalvaRia.Bel
     {
         public int RwcsKjfs;
 
-        private det1 LastFmAddr;
+        private FenZuLiangBags LastFmAddr;
 
         #region 定时器与工作线程
         /// <summary>
@@ -212,7 +212,7 @@ namespace CalvaRia.Bel
 
                     if (Last_FM == 1)
                     {
-                        LastFmAddr = new det1();
+                        LastFmAddr = new FenZuLiangBags();
                     }
                     #region 定时器与线程
                     #region 定时拉取表mssql数据 软件启动的时候 -01
@@ -451,16 +451,16 @@ namespace CalvaRia.Bel
                 {
                     return;
                 }
-                FenZuTask ttmp = OnlyOne.Intence.JPSFactory[fenzu];
-                bool haveFalse = true;
-                // Details not yet marked State are the labels still lit. If any exist, haveFalse
+                FenZuTask fenzuTask = OnlyOne.Intence.JPSFactory[fenzu];
+                bool allPicked = true;
+                // Details not yet marked State are the labels still lit. If any exist, allPicked
                 // ends false and each is turned off first; if none exist, the whole task is
                 // treated as finished and the group displays are reset instead.
-                var listNeedDengOff = ttmp.Details.Where(d => !d.State);
+                var listNeedDengOff = fenzuTask.Details.Where(d => !d.State);
 
                 foreach (JobMx m in listNeedDengOff)
                 {
-                    haveFalse = false;
+                    allPicked = false;
                     #region 重送前灭灯
                     LiangDengDataQueue.Enqueue(new LempLiangData()
                     {
@@ -473,7 +473,7 @@ namespace CalvaRia.Bel
                         DdxsqStr = m.jwh,
                         Information = string.Format("任务重送,先灭掉已经亮灯的标签:{0}=G:{1}N:{2}", fenzu, m.Lemp.GatewayID, m.Lemp.NodeAddr)
                     });
-                    LempLiangData tmp = null;
+                    LempLiangData parked = null;
                     // Drain every pending light command still waiting for this gateway+node key,
                     // so a stale command cannot relight the label after the off command queued
                     // above. The loop ends on the first null from TryDequeue.
@@ -481,13 +481,13 @@ namespace CalvaRia.Bel
                     {
                         do
                         {
-                            DengWaitingDataQueue[m.Lemp.GatewayID.ToString() + m.Lemp.NodeAddr].TryDequeue(out tmp);
+                            DengWaitingDataQueue[m.Lemp.GatewayID.ToString() + m.Lemp.NodeAddr].TryDequeue(out parked);
                         }
-                        while (tmp != null);
+                        while (parked != null);
                     }
                     #endregion
                 }
-                if (haveFalse)
+                if (allPicked)
                 {
                     // Order-display and buzzer resets run only when order displays were loaded at
                     // startup and FhtShowBs is 0. FhtShowBs 1 instead turns off every pick label
@@ -536,8 +536,8 @@ namespace CalvaRia.Bel
                                     GatewayID = item.GatewayID,
                                     NodeAddr = int.Parse(item.NodeAddr),
 
-                                    CaseUnit = ((BiaoQianHcHz)ttmp).fhtbh.Split('-')[0],
-                                    PieceUnit = int.Parse(((BiaoQianHcHz)ttmp).fhtbh.Split('-')[1]),
+                                    CaseUnit = fenzuTask.fhtbh.Split('-')[0],
+                                    PieceUnit = int.Parse(fenzuTask.fhtbh.Split('-')[1]),
                                     Ldbs = "M",
                                     Interval = -3,
                                     DdxsqStr = "",
@@ -556,8 +556,8 @@ namespace CalvaRia.Bel
                     // MxCount is reset to the number of details not yet sent and submitted
                     // successfully. Those same details are marked unlit so the send loop will
                     // light them again.
-                    OnlyOne.Intence.JPSFactory[fenzu].MxCount = ttmp.Details.Where(d => d.jkbs != (int)EJkbs.SendSuccessAndSubmitSuccess).Count();
-                    ttmp.Details.Where(d => d.jkbs != (int)EJkbs.SendSuccessAndSubmitSuccess).ToList().ForEach((d) => d.State = false);
+                    OnlyOne.Intence.JPSFactory[fenzu].MxCount = fenzuTask.Details.Where(d => d.jkbs != (int)EJkbs.SendSuccessAndSubmitSuccess).Count();
+                    fenzuTask.Details.Where(d => d.jkbs != (int)EJkbs.SendSuccessAndSubmitSuccess).ToList().ForEach((d) => d.State = false);
                 }
 
                 SetJPSTips("任务重送完成");
