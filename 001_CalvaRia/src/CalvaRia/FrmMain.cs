@@ -108,7 +108,7 @@ namespace CalvaRia
             }
             // Any() is false on an empty set, so start is allowed when no gateway state is
             // recorded yet.
-            if (LightTaskHelper.GatewayState.Values.Any(d => d != 7))
+            if (LightTaskHelper.GatewayState.Values.Any(d => d != (int)EGWState.Connected))
             {
                 MessageBox.Show("存在控制器连接异常！");
                 return;
@@ -185,8 +185,8 @@ namespace CalvaRia
                 }
                 if (tstr.Length > 2)
                 {
-                    var stem = int.TryParse(tstr[2], out ltHelper.taskInterval);//任务间隔
-                    if (!stem)
+                    var parsed = int.TryParse(tstr[2], out ltHelper.taskInterval);//任务间隔
+                    if (!parsed)
                     {
                         // Unlike the other fields, an unparsable interval falls back to 1, not 0.
                         ltHelper.taskInterval = 1;
@@ -275,10 +275,10 @@ namespace CalvaRia
                     while ((line = sr.ReadLine()) != null)
                     {
                         Match m = r.Match(line);
-                        var deNo = m.Groups[1].Value;
+                        var gatewayNo = m.Groups[1].Value;
                         var ip = m.Groups[3].Value;
-                        var ndex = m.Groups[2].Value;
-                        ltHelper.GatewayIDs.Add(int.Parse(deNo));//网关编号
+                        var port = m.Groups[2].Value;
+                        ltHelper.GatewayIDs.Add(int.Parse(gatewayNo));//网关编号
                     }
                 }
             }
@@ -835,7 +835,7 @@ namespace CalvaRia
                 MessageBox.Show("请先注册DPS模块！");
                 return;
             }
-            if (LightTaskHelper.GatewayState.Values.Any(d => d != 7))
+            if (LightTaskHelper.GatewayState.Values.Any(d => d != (int)EGWState.Connected))
             {
                 MessageBox.Show("存在控制器连接异常！");
                 return;
