@@ -31,9 +31,9 @@ namespace CalvaRia.Bel
                     // review-station number and becomes OutLightActived; OutLight is switched off,
                     // becomes Unactived and is handed back. Any exception is only logged, and the
                     // next pass starts again at once.
-                    foreach (var task in fenzuConCurrent)
+                    foreach (var fenzuRow in fenzuConCurrent)
                     {
-                        string Fenzu = task.FenZu;
+                        string Fenzu = fenzuRow.FenZu;
                         if (OnlyOne.Intence.JPSFactory.ContainsKey(Fenzu))
                         {
                             FenZuTask taskItem = OnlyOne.Intence.JPSFactory[Fenzu];
