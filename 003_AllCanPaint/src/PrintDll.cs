@@ -116,16 +116,16 @@ namespace AllCanPaint
                         model.toPage = 0;
                     }
                     {   //2017年10月14日 19:20:04 采用此种嵌套型函数控制页面定位更加精确
-                        RectangleF rePrinterLocate = printDocument.DefaultPageSettings.Bounds;   
+                        RectangleF printerBounds = printDocument.DefaultPageSettings.Bounds;   
                         // Layout units are scaled to the printer's printable width. With bounds
                         // 850 wide and a paper width of 1000, percent is 0.85, and a 1000 x 1400
                         // layout becomes an 850 x 1190 custom sheet.
-                        decimal percent = (decimal)rePrinterLocate.Width / (decimal)(model.paper.Width);
+                        decimal percent = (decimal)printerBounds.Width / model.paper.Width;
                         // RawKind 0 marks the size as custom rather than a predefined printer
                         // paper kind.
-                        PaperSize cu = new PaperSize("ZDY", (int)(model.paper.Width * percent), (int)(model.paper.Height * percent)) { RawKind = 0 };
-                        printDocument.DefaultPageSettings.PaperSize = cu;
-                        printDocument.PrinterSettings.DefaultPageSettings.PaperSize = cu;
+                        PaperSize customPaper = new PaperSize("ZDY", (int)(model.paper.Width * percent), (int)(model.paper.Height * percent)) { RawKind = 0 };
+                        printDocument.DefaultPageSettings.PaperSize = customPaper;
+                        printDocument.PrinterSettings.DefaultPageSettings.PaperSize = customPaper;
                         // The layout scale is capped at 1, so a printer wider than the design
                         // never enlarges the content. The paper size itself is not capped.
                         ChargePrint(percent>decimal.One?decimal.One:percent, model);
@@ -164,12 +164,11 @@ namespace AllCanPaint
                             }
                             foreach (var mx in pm)
                             {
-                                if (mx is TextPrint text)
+                                if (mx is TextPrint textPrint)
                                 {
                                     e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
                                     e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                                     e.Graphics.CompositingMode = CompositingMode.SourceOver;
-                                    var textPrint = text;
                                     // The page-number placeholder is only filled in at print time,
                                     // because totalPage is known only after every page has been
                                     // laid out.
@@ -190,49 +189,44 @@ namespace AllCanPaint
                                     e.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
                                     e.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                                     e.Graphics.CompositingMode = CompositingMode.SourceCopy;
-                                    var rePrint = picturePrint;
-                                    e.Graphics.DrawImage(rePrint.Pic, rePrint.Rec);
+                                    e.Graphics.DrawImage(picturePrint.Pic, picturePrint.Rec);
                                 }
                                 else if (mx is RectanglePrint rectanglePrint)
                                 {
                                     e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
                                     e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                                     e.Graphics.CompositingMode = CompositingMode.SourceOver;
-                                    var rePrint = rectanglePrint;
-                                    e.Graphics.DrawRectangle(rePrint.Pen, rePrint.Rec);
+                                    e.Graphics.DrawRectangle(rectanglePrint.Pen, rectanglePrint.Rec);
                                 }
                                 else if (mx is LineRectanglePrint linePrintRec)
                                 {
                                     e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
                                     e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                                     e.Graphics.CompositingMode = CompositingMode.SourceOver;
-                                    var rePrint = linePrintRec;
                                     // LineRectanglePrint draws only the bottom and right edges of
                                     // its cell. Neighbouring cells and the separate top and left
                                     // LinePrint entries close the grid, so adjacent cells never
                                     // draw a shared edge twice.
-                                    e.Graphics.DrawLine(rePrint.Pen, rePrint.Rec.X, rePrint.Rec.Y + rePrint.Rec.Height,
-                                        rePrint.Rec.X + rePrint.Rec.Width, rePrint.Rec.Y + rePrint.Rec.Height);
-                                    e.Graphics.DrawLine(rePrint.Pen, rePrint.Rec.X + rePrint.Rec.Width, rePrint.Rec.Y,
-                                        rePrint.Rec.X + rePrint.Rec.Width, rePrint.Rec.Y + rePrint.Rec.Height);
+                                    e.Graphics.DrawLine(linePrintRec.Pen, linePrintRec.Rec.X, linePrintRec.Rec.Y + linePrintRec.Rec.Height,
+                                        linePrintRec.Rec.X + linePrintRec.Rec.Width, linePrintRec.Rec.Y + linePrintRec.Rec.Height);
+                                    e.Graphics.DrawLine(linePrintRec.Pen, linePrintRec.Rec.X + linePrintRec.Rec.Width, linePrintRec.Rec.Y,
+                                        linePrintRec.Rec.X + linePrintRec.Rec.Width, linePrintRec.Rec.Y + linePrintRec.Rec.Height);
                                 }else if (mx is LinePrint linePrint)
                                 {
                                     e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
                                     e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                                     e.Graphics.CompositingMode = CompositingMode.SourceOver;
-                                    var rePrint = linePrint;
                                     // LinePrint stores its end point in Rec.Width and Rec.Height,
                                     // so this draws from (X, Y) to (Width, Height) as coordinates,
                                     // not as a size. A horizontal rule at y=120 from x=40 to x=540
                                     // is stored as Rectangle(40, 120, 540, 120).
-                                    e.Graphics.DrawLine(rePrint.Pen, rePrint.Rec.X, rePrint.Rec.Y, rePrint.Rec.Width, rePrint.Rec.Height);
+                                    e.Graphics.DrawLine(linePrint.Pen, linePrint.Rec.X, linePrint.Rec.Y, linePrint.Rec.Width, linePrint.Rec.Height);
                                 }else if (mx is LabelPrint label)
                                 {
                                     e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
                                     e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                                     e.Graphics.CompositingMode = CompositingMode.SourceOver;
-                                    var rePrint = label;
-                                    e.Graphics.FillRectangle(rePrint.Brush,rePrint.Rec);
+                                    e.Graphics.FillRectangle(label.Brush,label.Rec);
                                 }
                             }
 
@@ -392,13 +386,13 @@ namespace AllCanPaint
                         // Builds an IN list of the result's column names, with single quotes
                         // doubled, to look up display captions. Remove then drops the trailing
                         // comma. For columns "qty" and "sku" the list is ('qty','sku').
-                        var sqlTables =
+                        var captionSql =
                             localData.Columns.Cast<DataColumn>()
                                 .Aggregate("select fdname,chnname from fldlist where fdname in (",
                                     (current, dc) => current + ("'" + dc.ColumnName.Trim().Replace("'", "''") + "',"));
-                        sqlTables = sqlTables.Remove(sqlTables.Length - 1) + ")";
+                        captionSql = captionSql.Remove(captionSql.Length - 1) + ")";
                         {
-                            var dataNames = model.sql.RunSqlReturnDataTable(sqlTables);
+                            var dataNames = model.sql.RunSqlReturnDataTable(captionSql);
                             // Captions are stored under "Fldlist" plus TabIndex, and the table
                             // branch reads them back under that same key.
                             strData.Add("Fldlist" + c.TabIndex, dataNames);
@@ -454,24 +448,24 @@ namespace AllCanPaint
                     var btm = 0;
                     isPrintEnd = true;
                     List<PrintModel> printSource = new List<PrintModel>();
-                    var isFill = new Dictionary<string, decimal>();
+                    var pageTotals = new Dictionary<string, decimal>();
                     // The page's totals start from the previous page's sums and are overwritten as
                     // rows are added.
                     foreach (var v in dicHj)
                     {
-                        isFill.Add(dicCol[v.Key], v.Value);
+                        pageTotals.Add(dicCol[v.Key], v.Value);
                     }
                     // The page is registered before it is filled. The list is shared by reference,
                     // so items added below still reach it.
                     model.printSource.Add(yeMa,printSource);
                     if (isHj)
                     {
-                        model.sumValue.Add(yeMa, isFill);
+                        model.sumValue.Add(yeMa, pageTotals);
                     }
                     
                     foreach (var uc in model.controls)
                     {
-                        var tabPx = 0;//px表示比例
+                        var blockTop = 0;//px表示比例
                         var tabData = strData[uc.Name];
                         // A control whose query returned no rows is skipped entirely, including
                         // its captions and totals.
@@ -485,14 +479,13 @@ namespace AllCanPaint
                                 // Top-docked blocks stack downward from top. Bottom-docked blocks
                                 // are placed up from the paper's bottom edge after the bottom
                                 // blocks already placed.
-                                tabPx = uc.LocalDock == DockStyle.Top ? top : model.paper.Height - btm - uc.Height;
+                                blockTop = uc.LocalDock == DockStyle.Top ? top : model.paper.Height - btm - uc.Height;
                                 #region 生成数据对象
-                                if (obj is TextBoxModel tm)
+                                if (obj is TextBoxModel textBoxModel)
                                 {
                                     var brush = new SolidBrush(Color.Black);
                                     var sf = new StringFormat { LineAlignment = StringAlignment.Center };//垂直对齐
-                                    var textBoxModel = tm;
-                                    var rec = new Rectangle((int)(textBoxModel.Left * px), (int)((textBoxModel.Top + tabPx) * px), (int)(textBoxModel.Width * px), (int)(textBoxModel.Height * px));
+                                    var rec = new Rectangle((int)(textBoxModel.Left * px), (int)((textBoxModel.Top + blockTop) * px), (int)(textBoxModel.Width * px), (int)(textBoxModel.Height * px));
                                     var font = textBoxModel.Font;
                                     #region 边框
                                     if (textBoxModel.BorderStyle == BorderStyle.FixedSingle)
@@ -512,24 +505,22 @@ namespace AllCanPaint
                                     }
                                     printSource.Add(new TextPrint { Brush = Brushes.Black, Font = font, Format = sf, Rec = rec, Title = title });
                                 }
-                                else if (obj is Picture)
+                                else if (obj is Picture picture)
                                 {
 
-                                    var tc = obj as Picture;
                                     // The barcode is rendered at a fixed 1500 x 750 and then
                                     // scaled into the designed rectangle.
-                                    var img = new Code128 { ValueFont = null }.GetBarcode(tabData.Rows[i][tc.Tag.ToString()].ToString().Trim(), 1500, 750); //条码单独做对齐处理的原因,采用矩阵二次生成图片
+                                    var img = new Code128 { ValueFont = null }.GetBarcode(tabData.Rows[i][picture.Tag.ToString()].ToString().Trim(), 1500, 750); //条码单独做对齐处理的原因,采用矩阵二次生成图片
                                     printSource.Add(new PicturePrint
                                     {
-                                        Pic = tc.IsRotate ? XiaoPiao.RotateImage(img) : img,
-                                        Rec = new Rectangle((int)(tc.Left * px), (int)((tc.Top + tabPx) * px), (int)(tc.Width * px), (int)(tc.Height * px))
+                                        Pic = picture.IsRotate ? XiaoPiao.RotateImage(img) : img,
+                                        Rec = new Rectangle((int)(picture.Left * px), (int)((picture.Top + blockTop) * px), (int)(picture.Width * px), (int)(picture.Height * px))
                                     });
                                 }
-                                else if (obj is LabelModel lm)
+                                else if (obj is LabelModel labelModel)
                                 {
                                     var brush = new SolidBrush(Color.Black);
-                                    var oLabel = lm;
-                                    var rec = new Rectangle((int)(oLabel.Left * px), (int)((oLabel.Top + tabPx) * px), (int)(oLabel.Width * px), (int)(oLabel.Height * px));
+                                    var rec = new Rectangle((int)(labelModel.Left * px), (int)((labelModel.Top + blockTop) * px), (int)(labelModel.Width * px), (int)(labelModel.Height * px));
                                     printSource.Add(new LabelPrint { Rec = rec,Brush = brush });
                                 }
                                 #endregion
@@ -571,11 +562,10 @@ namespace AllCanPaint
                             var lineTop = 0;
                             foreach (var obj in ((BiaoGe)uc).ListObj)
                             {
-                                if (obj is TextBoxModel tm)
+                                if (obj is TextBoxModel textBoxModel)
                                 {
                                     var brush = new SolidBrush(Color.Black);
                                     var sf = new StringFormat { LineAlignment = StringAlignment.Center };//垂直对齐
-                                    var textBoxModel = tm;
                                     var name = fldlist.Select("fdname ='" + textBoxModel.Text + "'").Length == 0 ? textBoxModel.Text : fldlist.Select("fdname ='" + textBoxModel.Text + "'")[0]["chnname"].ToString();
                                     var rec = new Rectangle((int)(textBoxModel.Left * px), (int)((textBoxModel.Top + top) * px), (int)(textBoxModel.Width * px), (int)(textBoxModel.Height * px));
                                     printSource.Add(new LineRectanglePrint { Rec = rec,Pen = new Pen(brush) });
@@ -629,7 +619,7 @@ namespace AllCanPaint
                                             isPrintEnd = false;
                                             foreach (var v in dicHj)
                                             {
-                                                isFill[dicCol[v.Key]] = v.Value;
+                                                pageTotals[dicCol[v.Key]] = v.Value;
                                             }
                                             if (uc.BandPrint)
                                             {
@@ -641,10 +631,9 @@ namespace AllCanPaint
                                                 {
                                                     foreach (var obj in ((BiaoGe)uc).ListObj)
                                                     {
-                                                        if (obj is TextBoxModel tm)
+                                                        if (obj is TextBoxModel textBoxModel)
                                                         {
                                                             var brush = new SolidBrush(Color.Black);
-                                                            var textBoxModel = tm;
                                                             var rec = new Rectangle(
                                                                 (int)(textBoxModel.Left * px),
                                                                 (int)((textBoxModel.Top + top) * px),
@@ -672,11 +661,10 @@ namespace AllCanPaint
                                     #endregion
                                     foreach (var obj in ((BiaoGe)uc).ListObj)
                                     {
-                                        if (obj is TextBoxModel tm)
+                                        if (obj is TextBoxModel textBoxModel)
                                         {
                                             var brush = new SolidBrush(Color.Black);
                                             var sf = new StringFormat { LineAlignment = StringAlignment.Center };//垂直对齐
-                                            var textBoxModel = tm;
                                             var str = oDr[textBoxModel.Text].ToString();
                                             var rec = new Rectangle((int)(textBoxModel.Left * px), (int)((textBoxModel.Top + top) * px), (int)(textBoxModel.Width * px), (int)(textBoxModel.Height * px));
                                             printSource.Add(new LineRectanglePrint { Rec = rec,Pen = new Pen(brush) });
@@ -684,13 +672,13 @@ namespace AllCanPaint
                                             printSource.Add(new TextPrint { Brush = brush, Font = font, Format = sf, Rec = rec, Title = str });
                                             if (isHj && dicHj.Keys.Contains(textBoxModel.Text))
                                             {
-                                                var m1 = new decimal(.1);
+                                                var amount = new decimal(.1);
                                                 // Text that cannot be parsed as a number is left out
                                                 // of the sum. The 0.1 starting value is always
                                                 // overwritten by TryParse.
-                                                if (decimal.TryParse(str, out m1))
+                                                if (decimal.TryParse(str, out amount))
                                                 {
-                                                    dicHj[textBoxModel.Text] += m1;
+                                                    dicHj[textBoxModel.Text] += amount;
                                                 }
                                             }
 
@@ -704,7 +692,7 @@ namespace AllCanPaint
                                     model.nowRowIndex = j + 1;
                                     foreach (var v in dicHj)
                                     {
-                                        isFill[dicCol[v.Key]] = v.Value;
+                                        pageTotals[dicCol[v.Key]] = v.Value;
                                     }
                                     // The page breaks when one more row would exceed the limit and
                                     // rows remain. The last row never forces an empty extra page.
@@ -727,10 +715,9 @@ namespace AllCanPaint
                                             {
                                                 foreach (var obj in ((BiaoGe)uc).ListObj)
                                                 {
-                                                    if (obj is TextBoxModel tm)
+                                                    if (obj is TextBoxModel textBoxModel)
                                                     {
                                                         var brush = new SolidBrush(Color.Black);
-                                                        var textBoxModel = tm;
                                                         var rec = new Rectangle(
                                                             (int)(textBoxModel.Left * px),
                                                             (int)((textBoxModel.Top + top) * px),
@@ -764,11 +751,10 @@ namespace AllCanPaint
                                 var oDr = tabData.Rows[j];
                                 foreach (var obj in ((HDBiaoGe)uc).ListObj)
                                 {
-                                    if (obj is TextBoxModel tm)
+                                    if (obj is TextBoxModel textBoxModel)
                                     {
                                         var brush = new SolidBrush(Color.Black);
                                         var sf = new StringFormat { LineAlignment = StringAlignment.Center };//垂直对齐
-                                        var textBoxModel = tm;
 
                                         var str = oDr[textBoxModel.Text].ToString();
                                         var rec = new Rectangle((int)(textBoxModel.Left * px), (int)((textBoxModel.Top + top) * px), (int)(textBoxModel.Width * px), (int)(textBoxModel.Height * px));
@@ -781,33 +767,31 @@ namespace AllCanPaint
 
                                         if (isHj && dicHj.Keys.Contains(textBoxModel.Text))
                                         {
-                                            var m1 = new decimal(.1);
-                                            if (decimal.TryParse(str, out m1))
+                                            var amount = new decimal(.1);
+                                            if (decimal.TryParse(str, out amount))
                                             {
-                                                dicHj[textBoxModel.Text] += m1;
+                                                dicHj[textBoxModel.Text] += amount;
                                             }
                                         }
                                     }
-                                    else if (obj is Picture)
+                                    else if (obj is Picture picture)
                                     {
 
-                                        var tc = obj as Picture;
-                                        var img = new Code128 { ValueFont = null }.GetBarcode(oDr[tc.Tag.ToString()].ToString().Trim(), 1500, 750); //条码单独做对齐处理的原因,采用矩阵二次生成图片
+                                        var img = new Code128 { ValueFont = null }.GetBarcode(oDr[picture.Tag.ToString()].ToString().Trim(), 1500, 750); //条码单独做对齐处理的原因,采用矩阵二次生成图片
                                         printSource.Add(new PicturePrint
                                         {
-                                            Pic = tc.IsRotate ? XiaoPiao.RotateImage(img) : img,
+                                            Pic = picture.IsRotate ? XiaoPiao.RotateImage(img) : img,
                                             Rec =
-                                                new Rectangle((int)(tc.Left * px), (int)((tc.Top + top) * px),
-                                                    (int)(tc.Width * px), (int)(tc.Height * px)),
+                                                new Rectangle((int)(picture.Left * px), (int)((picture.Top + top) * px),
+                                                    (int)(picture.Width * px), (int)(picture.Height * px)),
 
                                         }
                                         );
                                     }
-                                    else if (obj is LabelModel lm)
+                                    else if (obj is LabelModel labelModel)
                                     {
                                         var brush = new SolidBrush(Color.Black);
-                                        var oLabel = lm;
-                                        var rec = new Rectangle((int)(oLabel.Left * px), (int)((oLabel.Top + top) * px), (int)(oLabel.Width * px), (int)(oLabel.Height * px));
+                                        var rec = new Rectangle((int)(labelModel.Left * px), (int)((labelModel.Top + top) * px), (int)(labelModel.Width * px), (int)(labelModel.Height * px));
                                         printSource.Add(new LabelPrint { Rec = rec, Brush = brush });
                                     }
                                 }
@@ -822,7 +806,7 @@ namespace AllCanPaint
                                     //打印预合计
                                     foreach (var v in dicHj)
                                     {
-                                        isFill[dicCol[v.Key]] = v.Value;
+                                        pageTotals[dicCol[v.Key]] = v.Value;
                                     }
                                     isPrintEnd = false;
 
@@ -833,7 +817,7 @@ namespace AllCanPaint
                                 {
                                     foreach (var v in dicHj)
                                     {
-                                        isFill[dicCol[v.Key]] = v.Value;
+                                        pageTotals[dicCol[v.Key]] = v.Value;
                                     }
                                     continue;
                                 }
@@ -1094,11 +1078,11 @@ namespace AllCanPaint
                     // physical page edge.
                     printDocument.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
                     {   //2017年10月14日 19:20:04 采用此种嵌套型函数控制页面定位更加精确
-                        RectangleF rePrinterLocate = printDocument.DefaultPageSettings.Bounds;
-                        decimal percent = (decimal)rePrinterLocate.Width / (decimal)(paper.Width);
-                        PaperSize cu = new PaperSize("ZDY", (int)(paper.Width * percent), (int)(paper.Height * percent)) { RawKind = 0 };
-                        printDocument.DefaultPageSettings.PaperSize = cu;
-                        printDocument.PrinterSettings.DefaultPageSettings.PaperSize = cu;
+                        RectangleF printerBounds = printDocument.DefaultPageSettings.Bounds;
+                        decimal percent = (decimal)printerBounds.Width / paper.Width;
+                        PaperSize customPaper = new PaperSize("ZDY", (int)(paper.Width * percent), (int)(paper.Height * percent)) { RawKind = 0 };
+                        printDocument.DefaultPageSettings.PaperSize = customPaper;
+                        printDocument.PrinterSettings.DefaultPageSettings.PaperSize = customPaper;
                         ChargePrint(percent > decimal.One ? decimal.One : percent, model);
                         model.nowCs = 0;
                         model.nowRowIndex = 0;
@@ -1131,12 +1115,11 @@ namespace AllCanPaint
                             }
                             foreach (var mx in pm)
                             {
-                                if (mx is TextPrint text)
+                                if (mx is TextPrint textPrint)
                                 {
                                     e.Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
                                     e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                                     e.Graphics.CompositingMode = CompositingMode.SourceOver;
-                                    var textPrint = text;
                                     var str = textPrint.Title == "第{0}/{1}页" ? string.Format(textPrint.Title, model.yeMa, model.totalPage) : textPrint.Title ?? "";
                                     str = isSum && sumDict.Keys.Contains(str) ? sumDict[str].ToString() : str;
                                     e.Graphics.DrawString(str, textPrint.Font, textPrint.Brush,
@@ -1149,29 +1132,24 @@ namespace AllCanPaint
                                     e.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
                                     e.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                                     e.Graphics.CompositingMode = CompositingMode.SourceCopy;
-                                    var rePrint = picturePrint;
-                                    e.Graphics.DrawImage(rePrint.Pic, rePrint.Rec);
+                                    e.Graphics.DrawImage(picturePrint.Pic, picturePrint.Rec);
                                 }
                                 else if (mx is RectanglePrint rectanglePrint)
                                 {
-                                    var rePrint = rectanglePrint;
-                                    e.Graphics.DrawRectangle(rePrint.Pen, rePrint.Rec);
+                                    e.Graphics.DrawRectangle(rectanglePrint.Pen, rectanglePrint.Rec);
                                 }
                                 else if (mx is LineRectanglePrint linePrintRec)
                                 {
-                                    var rePrint = linePrintRec;
-                                    e.Graphics.DrawLine(rePrint.Pen, rePrint.Rec.X, rePrint.Rec.Y + rePrint.Rec.Height,
-                                        rePrint.Rec.X + rePrint.Rec.Width, rePrint.Rec.Y + rePrint.Rec.Height);
-                                    e.Graphics.DrawLine(rePrint.Pen, rePrint.Rec.X + rePrint.Rec.Width, rePrint.Rec.Y,
-                                        rePrint.Rec.X + rePrint.Rec.Width, rePrint.Rec.Y + rePrint.Rec.Height);
+                                    e.Graphics.DrawLine(linePrintRec.Pen, linePrintRec.Rec.X, linePrintRec.Rec.Y + linePrintRec.Rec.Height,
+                                        linePrintRec.Rec.X + linePrintRec.Rec.Width, linePrintRec.Rec.Y + linePrintRec.Rec.Height);
+                                    e.Graphics.DrawLine(linePrintRec.Pen, linePrintRec.Rec.X + linePrintRec.Rec.Width, linePrintRec.Rec.Y,
+                                        linePrintRec.Rec.X + linePrintRec.Rec.Width, linePrintRec.Rec.Y + linePrintRec.Rec.Height);
                                 }else if (mx is LinePrint linePrint)
                                 {
-                                    var rePrint=linePrint;
-                                    e.Graphics.DrawLine(rePrint.Pen, rePrint.Rec.X, rePrint.Rec.Y, rePrint.Rec.Width, rePrint.Rec.Height);
+                                    e.Graphics.DrawLine(linePrint.Pen, linePrint.Rec.X, linePrint.Rec.Y, linePrint.Rec.Width, linePrint.Rec.Height);
                                 }else if (mx is LabelPrint label)
                                 {
-                                    var rePrint = label;
-                                    e.Graphics.FillRectangle(rePrint.Brush,rePrint.Rec);
+                                    e.Graphics.FillRectangle(label.Brush,label.Rec);
                                 }
                             }
 
