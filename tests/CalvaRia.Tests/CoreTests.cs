@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CalvaRia.Tests
 {
-    /// <summary>Issue 9: the engine's pull, start and DPS listener, as FrmMain runs them behind the licence check.</summary>
+    /// <summary>The engine's pull, start and DPS listener, as FrmMain runs them behind the licence check.</summary>
     public class CoreTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 namespace CalvaRia.Tests
 {
     /// <summary>
-    /// Issue 14: the DPS sowing server, started behind the registration check as FrmMain does (StartDPS(ip)), with
+    /// The DPS sowing server, started behind the registration check as FrmMain does (StartDPS(ip)), with
     /// review-station labels FHT01/FHT03 (zone A) and FHT02 (zone B) on the AblePick stand-in; the test plays the
     /// client PC on 127.0.0.1 (requests to the server port, callbacks on the client port).
     /// </summary>

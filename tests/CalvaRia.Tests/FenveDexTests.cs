@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CalvaRia.Tests
 {
-    /// <summary>Issue 12: the FenveDex label path (GenitopElecDll stand-in), behind the licence check.</summary>
+    /// <summary>The FenveDex label path (GenitopElecDll stand-in), behind the licence check.</summary>
     public class FenveDexTests
     {
         static LightTaskHelper Start(string orders)

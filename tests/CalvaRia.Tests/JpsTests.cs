@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CalvaRia.Tests
 {
-    /// <summary>Issue 13: picking (JPS) end to end behind the licence check, on the AblePick stand-in (gateway 1).</summary>
+    /// <summary>Picking (JPS) end to end behind the licence check, on the AblePick stand-in (gateway 1).</summary>
     public class JpsTests
     {
         static EFzTState? State(string zone) => OnlyOne.Intence.JPSFactory.TryGetValue(zone, out var t) ? t.TaskState : (EFzTState?)null;
