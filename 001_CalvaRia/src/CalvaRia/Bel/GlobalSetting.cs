@@ -11,9 +11,3 @@ namespace CalvaRia
 {
     public enum MessageType { info = 0, warning = 2 }
 }
-
-namespace RfidBel { }
-namespace RfidBel.Model { }
-namespace CalvaRia.Dao { }
-namespace CalvaRia.App { }
-namespace CalvaRia.BLL { }

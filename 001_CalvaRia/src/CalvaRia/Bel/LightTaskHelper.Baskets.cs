@@ -1,5 +1,4 @@
 using CalvaRia.Bel;
-using CalvaRia.Dao;
 using CalvaRia.Model;
 using Newtonsoft.Json;
 using SqlSugar;

@@ -9,11 +9,8 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 
-using RfidBel;
 using SqlSugar;
-using CalvaRia.App;
 using CalvaRia.Model;
-using CalvaRia.BLL;
 using Newtonsoft.Json;
 
 namespace CalvaRia.Bel

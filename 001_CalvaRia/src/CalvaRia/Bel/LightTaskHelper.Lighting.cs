@@ -1,7 +1,6 @@
 using CalvaRia.Del;
 using CalvaRia.Model;
 using Newtonsoft.Json;
-using RfidBel.Model;
 using SqlSugar;
 using System;
 using System.Collections.Concurrent;

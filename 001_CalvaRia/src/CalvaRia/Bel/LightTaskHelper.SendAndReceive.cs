@@ -1,5 +1,3 @@
-using RfidBel;
-using RfidBel.Model;
 using System;
 using DataBaseConnectionString;
 using System.Collections.Concurrent;
